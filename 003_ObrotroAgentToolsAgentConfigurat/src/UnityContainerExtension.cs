@@ -1,0 +1,13 @@
+using Obrotro.Agent.Tools.AgentConfiguration.Logging;
+using Obrotro.Agent.Tools.AgentConfiguration.PInvoke;
+
+using Microsoft.Practices.Unity;
+
+namespace Obrotro.Agent.Tools.AgentConfiguration {
+    public static class UnityContainerExtension {
+        public static void RegisterCoreComponents(this IUnityContainer container) {
+            // The container keeps a single provider, so every Resolve returns the same instance.
+            container.RegisterType<IConfigurationProvider, ConfigurationProvider>(new ContainerControlledLifetimeManager());
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using Obrotro.Agent.Tools.PresentationModel.Internal;
+using Microsoft.Practices.Unity;
+using System;
+
+namespace Obrotro.Agent.Tools.PresentationModel
+{
+    public static class UnityContainerExtension
+    {
+        public static void RegisterPresentationModel(this IUnityContainer container)
+        {
+            // The owner provider is a container singleton, so its cached last active window is
+            // shared by every dialog.
+            container.RegisterType<IDialogOwnerProvider, DialogOwnerProvider>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IMessageBox, MessageBox>();
+            container.RegisterType<IOpenFileDialog, OpenFileDialog>();
+            container.RegisterType<ISaveFileDialog, SaveFileDialog>();
+        }
+
+        /// <summary>
+        /// Resolves with the default, unnamed registration and returns null or the default value
+        /// instead of throwing.
+        /// </summary>
+        public static T TryResolve<T>(this IUnityContainer container)
+        {
+            return TryResolve<T>(container, String.Empty);
+        }
+
+        public static T TryResolve<T>(this IUnityContainer container, string name)
+        {
+            try
+            {
+                return container.Resolve<T>(name);
+            }
+            catch (ResolutionFailedException)
+            {
+                return default(T);
+            }
+        }
+    }
+}

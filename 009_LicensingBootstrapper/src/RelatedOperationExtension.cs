@@ -1,0 +1,32 @@
+using Licensing.Common;
+
+namespace Licensing.Bootstrapper
+{
+    /// <summary>
+    /// Reverse mapping. It keeps the name ToRelatedComponentOperation even though it returns Burn's
+    /// RelatedOperation, and any value without its own case becomes RelatedOperation.None.
+    /// </summary>
+    public static class RelatedOperationExtension
+    {
+        public static Microsoft.Tools.WindowsInstallerXml.Bootstrapper.RelatedOperation ToRelatedComponentOperation(this RelatedComponentOperation value)
+        {
+            switch (value)
+            {
+                case RelatedComponentOperation.Downgrade:
+                    return Microsoft.Tools.WindowsInstallerXml.Bootstrapper.RelatedOperation.Downgrade;
+                case RelatedComponentOperation.Install:
+                    return Microsoft.Tools.WindowsInstallerXml.Bootstrapper.RelatedOperation.Install;
+                case RelatedComponentOperation.MajorUpgrade:
+                    return Microsoft.Tools.WindowsInstallerXml.Bootstrapper.RelatedOperation.MajorUpgrade;
+                case RelatedComponentOperation.MinorUpdate:
+                    return Microsoft.Tools.WindowsInstallerXml.Bootstrapper.RelatedOperation.MinorUpdate;
+                case RelatedComponentOperation.Remove:
+                    return Microsoft.Tools.WindowsInstallerXml.Bootstrapper.RelatedOperation.Remove;
+                case RelatedComponentOperation.Repair:
+                    return Microsoft.Tools.WindowsInstallerXml.Bootstrapper.RelatedOperation.Repair;
+                default:
+                    return Microsoft.Tools.WindowsInstallerXml.Bootstrapper.RelatedOperation.None;
+            }
+        }
+    }
+}
