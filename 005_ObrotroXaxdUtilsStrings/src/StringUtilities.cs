@@ -121,7 +121,9 @@ namespace Obrotro.Xaxd.Utils.Strings
                         pattern = pattern.Substring(1);
                     }
 
-                    string regexPattern = "";
+                    // Without a slash the pattern matches at any depth, so it must start the input
+                    // or follow a "/": "foo" matches "a/foo" but not "xfoo".
+                    string regexPattern = "(?:^|/)";
 
                     if (pattern.StartsWith("/"))
                     {
@@ -185,11 +187,11 @@ namespace Obrotro.Xaxd.Utils.Strings
                         {
                             string str = split[patternIndex];
 
-                            // The "*" and "?" expansions add no dots, so escaping dots afterwards
-                            // only touches literal dots in the pattern.
+                            // Regex characters of a file name are escaped before "*" and "?" are
+                            // expanded, so the expansions stay as they are: "c++" matches itself.
+                            str = Regex.Replace(str, @"[.+()$|{}]", @"\$&");
                             str = str.Replace("*", "[^/]*");
                             str = str.Replace("?", "[^/]");
-                            str = str.Replace(".", "\\.");
 
                             patternCopy += (previousWasDoubleStar ? "" : "/") + str;
 
