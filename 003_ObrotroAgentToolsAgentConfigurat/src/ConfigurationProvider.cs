@@ -6,7 +6,7 @@ using Obrotro.Agent.Tools.AgentConfiguration.Exceptions;
 using Obrotro.Agent.Tools.AgentConfiguration.Logging;
 using Obrotro.Agent.Tools.AgentConfiguration.PInvoke;
 using Obrotro.Agent.Tools.AgentConfiguration.Utils;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Win32;
 using Interop.NetFwTypeLib;
 using Registry = Microsoft.Win32.Registry;

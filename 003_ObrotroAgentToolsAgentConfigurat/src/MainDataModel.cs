@@ -14,7 +14,7 @@ using Obrotro.Agent.Tools.AgentConfiguration.PInvoke;
 using Obrotro.Agent.Tools.AgentConfiguration.Utils;
 using Obrotro.Agent.Tools.PresentationModel.Collections;
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Obrotro.Agent.Tools.AgentConfiguration {
     /// <summary>

@@ -7,6 +7,14 @@ namespace Obrotro.Agent.Tools
         /// </summary>
         Refreshing,
         Abort,
-        Ok
+        Ok,
+
+        /// <summary>
+        /// The commit action icons: a started action shows Unknown until it ends in Success or
+        /// Failure.
+        /// </summary>
+        Unknown,
+        Failure,
+        Success
     }
 }

@@ -70,8 +70,9 @@ namespace Licensing.Common
 
                     }
                 } 
-                // Possible list of parameters - that is, json file
-                else if(quotedQuotesRegex.IsMatch(currentArg, 2))
+                // Possible list of parameters - that is, json file. A value shorter than two
+                // characters (such as "1") cannot be one, and IsMatch would throw for it.
+                else if(currentArg.Length >= 2 && quotedQuotesRegex.IsMatch(currentArg, 2))
                 {
                     if (paramValue != null)
                     {

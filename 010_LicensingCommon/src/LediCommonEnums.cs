@@ -189,9 +189,13 @@ namespace Licensing.Common
         IncorrectArgs = 224,
         InvalidClustergroup = 225,
         /// <summary>
-        /// Exception is the last code; it covers failures that carry no more specific result.
+        /// Exception covers failures that carry no more specific result.
         /// </summary>
-        Exception = 226
+        Exception = 226,
+        /// <summary>
+        /// A licensing service could not be stopped (configuration tool).
+        /// </summary>
+        ServiceStopError = 227
     }
     /// <summary>
     /// Represents the cluster quorum configuration.

@@ -8,6 +8,7 @@ namespace LibraryExample
         static void Main(string[] args)
         {
             RendezvousAndStringsExample.Run();
+            AgentConfigurationExample.Run();
         }
     }
 }

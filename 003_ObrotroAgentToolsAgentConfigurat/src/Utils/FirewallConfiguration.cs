@@ -4,11 +4,9 @@ using System.Linq;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using System.ServiceProcess;
-using Obrotro.Agent.Tools.Shared;
 
-using Microsoft.Practices.Unity;
+using Unity;
 using Obrotro.Agent.Tools.AgentConfiguration.Logging;
-using Obrotro.Agent.Tools.AgentConfiguration.Wrapper;
 
 namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
 {

@@ -1,9 +1,8 @@
 using Obrotro.Agent.Tools.AgentConfiguration.Exceptions;
-using Obrotro.Agent.Tools.AgentConfiguration.Instances;
 using Obrotro.Agent.Tools.AgentConfiguration.PInvoke;
 using Obrotro.Agent.Tools.AgentConfiguration.Logging;
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,7 @@
 using Obrotro.Agent.Tools.AgentConfiguration.Logging;
 using Obrotro.Agent.Tools.AgentConfiguration.PInvoke;
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 using System;
 using System.Collections.Generic;

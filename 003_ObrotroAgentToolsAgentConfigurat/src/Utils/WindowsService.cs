@@ -1,3 +1,4 @@
+using Licensing.Common;
 using Obrotro.Agent.Tools.AgentConfiguration.PInvoke;
 using System;
 using System.Collections.Generic;
@@ -8,9 +9,10 @@ using System.Threading;
 namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
 {
   /// <summary>
-  /// Manager for Windows service tasks.
+  /// Manager for Windows service tasks: static calls by service name, or an instance for one named
+  /// service.
   /// </summary>
-  public static class WindowsService
+  public class WindowsService
   {
     /// <summary>
     /// Default timeout period to wait for a service to start or stop.
@@ -21,6 +23,51 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
     /// Default value in milliseconds for sleeping in loops waiting for service statuses to change.
     /// </summary>
     private const int DefaultSleepMilliseconds = 250;
+
+    /// <summary>
+    /// Name of the service an instance manages.
+    /// </summary>
+    private readonly string _serviceName;
+
+    /// <summary>
+    /// Create a manager for the named service.
+    /// </summary>
+    /// <param name="serviceName">Name of the service.</param>
+    public WindowsService(string serviceName)
+    {
+      _serviceName = serviceName;
+    }
+
+    /// <summary>
+    /// Start this service.
+    /// </summary>
+    /// <param name="timeout">Maximum time to wait for the service to start.</param>
+    /// <returns>Status of the Windows service starting.</returns>
+    public WindowsServiceStatus Start(TimeSpan timeout)
+    {
+      return Start(_serviceName, timeout);
+    }
+
+    /// <summary>
+    /// Stop this service.
+    /// </summary>
+    /// <param name="timeout">Maximum time to wait for the service to stop.</param>
+    /// <returns>Status of the Windows service stopping.</returns>
+    public WindowsServiceStatus Stop(TimeSpan timeout)
+    {
+      return Stop(_serviceName, timeout);
+    }
+
+    /// <summary>
+    /// Wait for this service to be updated to the specified status.
+    /// </summary>
+    /// <param name="waitForService">The status of the service to wait for.</param>
+    /// <param name="timeout">Maximum time to wait for the service to reach the status.</param>
+    /// <returns>Status of the Windows service after waiting for the specified status.</returns>
+    public WindowsServiceStatus WaitFor(WaitForService waitForService, TimeSpan timeout)
+    {
+      return WaitFor(_serviceName, waitForService, timeout);
+    }
 
     /// <summary>
     /// Start the named service.
@@ -470,6 +517,27 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
         using (ServiceController controller = new ServiceController(serviceName))
         {
           if (controller.Status == ServiceControllerStatus.Running)
+          {
+            return true;
+          }
+        }
+      }
+
+      return false;
+    }
+
+    /// <summary>
+    /// Check whether the specified service is stopped.
+    /// </summary>
+    /// <param name="serviceName">Name of the Windows service to check if stopped.</param>
+    /// <returns><c>true</c> if the service is stopped; otherwise <c>false</c>.</returns>
+    public static bool IsServiceStopped(string serviceName)
+    {
+      if (!string.IsNullOrEmpty(serviceName))
+      {
+        using (ServiceController controller = new ServiceController(serviceName))
+        {
+          if (controller.Status == ServiceControllerStatus.Stopped)
           {
             return true;
           }

@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Obrotro.Agent.Tools.PresentationModel
 {

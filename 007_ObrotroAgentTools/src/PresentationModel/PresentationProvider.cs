@@ -2,7 +2,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using Obrotro.Agent.Tools.PresentationModel.View;
 using Obrotro.Agent.Tools.PresentationModel.ViewModel;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Obrotro.Agent.Tools.PresentationModel
 {

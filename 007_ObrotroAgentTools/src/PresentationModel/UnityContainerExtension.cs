@@ -1,5 +1,6 @@
 using Obrotro.Agent.Tools.PresentationModel.Internal;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using System;
 
 namespace Obrotro.Agent.Tools.PresentationModel

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Obrotro.Agent.Tools.PresentationModel.ViewModel;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Obrotro.Agent.Tools.PresentationModel.View
 {

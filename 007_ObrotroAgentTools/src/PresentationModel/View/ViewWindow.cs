@@ -1,5 +1,5 @@
 using Obrotro.Agent.Tools.PresentationModel.ViewModel;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Windows;
 using System.ComponentModel;
@@ -7,7 +7,7 @@ using System.ComponentModel;
 namespace Obrotro.Agent.Tools.PresentationModel.View
 {
     // ReSharper disable RedundantExtendsListEntry
-    public class ViewWindow : Window, IViewModelTypeInfo, IViewWindow, IHaveContainer
+    public class ViewWindow : Window, IViewModelTypeInfo, IViewWindow, IViewDialog, ISyncInvoker, IHaveContainer
     // ReSharper restore RedundantExtendsListEntry
     {
         /* DependencyProperties */
