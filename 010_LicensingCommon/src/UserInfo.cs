@@ -7,7 +7,7 @@ namespace Licensing.Common
     /// </summary>
     public class UserInfo
     {
-        public UserInfo(WindowsIdentity identity)
+        internal UserInfo(WindowsIdentity identity)
         {
             // Windows names the account "DOMAIN\name"; a name without a domain keeps an empty one.
             string fullName = identity.Name ?? string.Empty;
