@@ -12,7 +12,7 @@ using Obrotro.Console.CommonControls.Services;
 using Obrotro.MetaInstaller.UI.Common.Commands;
 using Obrotro.MetaInstaller.UI.Common.ViewModels;
 using Obrotro.MetaInstaller.WizardFramework.Properties;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Obrotro.MetaInstaller.WizardFramework
 {
@@ -588,10 +588,17 @@ namespace Obrotro.MetaInstaller.WizardFramework
             return CurrentPage != null && CurrentPage.NextButtonEnabled;
         }
 
+        private ICommand _nextCommand;
+        /// <summary>
+        /// Exposes the NextCommand to the UI; a wizard may swap it for a page's own command.
+        /// </summary>
         public ICommand NextCommand
         {
-            get;
-            set;
+            get { return _nextCommand; }
+            set
+            {
+                OnPropertyChanged(ref _nextCommand, value, () => NextCommand);
+            }
         }
         #endregion
 

@@ -1,0 +1,22 @@
+using System;
+using System.Collections.Generic;
+
+namespace Obrotro.Console.Common
+{
+    /// <summary>
+    /// Extensions for sequences.
+    /// </summary>
+    public static class EnumerableExtensions
+    {
+        /// <summary>
+        /// Runs the action on each item of the sequence, in order.
+        /// </summary>
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (T item in items)
+            {
+                action(item);
+            }
+        }
+    }
+}
