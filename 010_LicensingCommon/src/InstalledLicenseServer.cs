@@ -9,7 +9,7 @@ namespace Licensing.Common
     /// <summary>
     /// Reads what an installed License Server holds into InstallationEnvironment and its
     /// UserPreferences: its folders, its ports (conf\server.xml, and the Listen line of the web
-    /// services' httpd.conf), whether the web services (SLS) are installed beside it, their renewal
+    /// services' httpd.conf), whether it upgrades an earlier Simple License Service (SLS), the renewal
     /// option and the cluster settings. These are the install details that the installer's
     /// PreInstallConfigHelper reads before an upgrade; the configuration tool reads them here.
     /// </summary>
@@ -91,8 +91,10 @@ namespace Licensing.Common
                 return OperationResult.CannotAccessFile;
             }
 
+            // The install key of the earlier Simple License Service marks an upgrade from LAC with SLS.
+            InstallationEnvironment.UpgradeFrom = GetValue(SimpleLicenseServiceInstallKey, SimpleLicenseServiceInstallKeyWow64, "sls_Install_Dir") != null ?
+                UpgradeFrom.LAC_WITH_SLS : UpgradeFrom.NONE;
             string webServicesDir = WebServicesDir;
-            InstallationEnvironment.UpgradeFrom = webServicesDir != null ? UpgradeFrom.LAC_WITH_SLS : UpgradeFrom.LAC_WITHOUT_SLS;
             if (webServicesDir != null)
             {
                 OperationResult result = ReadWebServicesSettings(webServicesDir);

@@ -52,10 +52,9 @@ namespace Licensing.UI.Common
                         Resources.MergedDictionaries.Add((ResourceDictionary)LoadComponent(uri));
                         Resources.MergedDictionaries.Add((ResourceDictionary)LoadComponent(uri2));
                         _mainWindow = new MainWindow { DataContext = _viewModel };
-                        // The window has not been shown yet, so this handle is normally zero until
-                        // the window is created; the server object receives whatever value it is
-                        // now.
-                        IntPtr winhandle = new WindowInteropHelper(_mainWindow).Handle;
+                        // The window has not been shown yet, so its handle is created here; the
+                        // server object needs it before the window is shown.
+                        IntPtr winhandle = new WindowInteropHelper(_mainWindow).EnsureHandle();
                         _licenseServerApplication.SetWindowPtr(winhandle);
                         // The splash stays up until the window has finished loading, so there is
                         // no blank gap between them.

@@ -21,32 +21,41 @@ namespace Licensing.UI.Common
         {
             try
             {
-                // A white window brush gets the black image and any other high-contrast color gets
-                // the white one, so the logo stays visible.
-                if (SystemParameters.HighContrast)
-                {
-                    Log.TraceInfo("We are in High Contrast"); 
-                    if (SystemColors.WindowBrush.Color == Colors.White)
-                    {
-                        Log.TraceInfo("We are in High Contrast white"); 
-                        _splashScreen = new SplashScreen(Assembly.GetAssembly(typeof(LicenseServerWpfApplication)), "images/Studio_loader_520X300_black.png");
-                    }
-                    else
-                    {
-                        Log.TraceInfo("We are in High Contrast black"); 
-                        _splashScreen = new SplashScreen(Assembly.GetAssembly(typeof(LicenseServerWpfApplication)), "images/Studio_loader_520X300_white.png");
-                    }
-                }
-                else
-                {
-                    _splashScreen = new SplashScreen(Assembly.GetAssembly(typeof(LicenseServerWpfApplication)), "Images/Studio_loader_520X300_original.png");
-                }
+                _splashScreen = CreateSplashScreen();
             }
             catch (Exception ex)
             {
                 Log.TraceException(ex);
             }
 
+        }
+
+        /// <summary>
+        /// Creates the WPF splash screen; kept apart from the constructor so that a run without a
+        /// user interface can construct this class where WPF is not available.
+        /// </summary>
+        private static SplashScreen CreateSplashScreen()
+        {
+            // A white window brush gets the black image and any other high-contrast color gets
+            // the white one, so the logo stays visible.
+            if (SystemParameters.HighContrast)
+            {
+                Log.TraceInfo("We are in High Contrast"); 
+                if (SystemColors.WindowBrush.Color == Colors.White)
+                {
+                    Log.TraceInfo("We are in High Contrast white"); 
+                    return new SplashScreen(Assembly.GetAssembly(typeof(LicenseServerWpfApplication)), "images/Studio_loader_520X300_black.png");
+                }
+                else
+                {
+                    Log.TraceInfo("We are in High Contrast black"); 
+                    return new SplashScreen(Assembly.GetAssembly(typeof(LicenseServerWpfApplication)), "images/Studio_loader_520X300_white.png");
+                }
+            }
+            else
+            {
+                return new SplashScreen(Assembly.GetAssembly(typeof(LicenseServerWpfApplication)), "Images/Studio_loader_520X300_original.png");
+            }
         }
 
         public void Show()

@@ -13,8 +13,7 @@ namespace Licensing.UI.Common.Controls
 
         static TextBoxWithErrorMarker()
         {
-            // The metadata passes null as the default for a bool property.
-            HasErrorProperty = DependencyProperty.Register("HasError", typeof(bool), typeof(TextBoxWithErrorMarker), new UIPropertyMetadata(null));
+            HasErrorProperty = DependencyProperty.Register("HasError", typeof(bool), typeof(TextBoxWithErrorMarker), new UIPropertyMetadata(false));
             // Points the control at its own default style so the template can show the error
             // marker.
             DefaultStyleKeyProperty.OverrideMetadata(typeof(TextBoxWithErrorMarker), new FrameworkPropertyMetadata(typeof(TextBoxWithErrorMarker)));

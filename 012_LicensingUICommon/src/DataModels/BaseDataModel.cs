@@ -14,7 +14,7 @@ namespace Licensing.UI.Common.DataModels
         private bool _disposed;
         protected UserPreferences UserPrefs { get; private set; }
 
-        private OperationResult _result = OperationResult.InProgress;
+        private OperationResult _result = OperationResult.None;
         private bool _canceled;
         private InstallationState _currentState;
 

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Windows;
-using Microsoft.Practices.Unity;
+using Unity;
 using Licensing.Common;
 using Obrotro.Console.CommonControls.Services;
 using Obrotro.Console.CommonControls.DialogHost;

@@ -1,7 +1,7 @@
 using System;
 using System.Text.RegularExpressions;
 using System.Windows;
-using Microsoft.Practices.Unity;
+using Unity;
 using Licensing.Common;
 using Microsoft.Win32;
 using Obrotro.Console.CommonControls.Services;
@@ -73,7 +73,7 @@ namespace Licensing.UI.Common.Utilities
             }
 
             // Check for UI mode and Console mode, in Console mode, report error to Console
-            if (InstallationEnvironment.UserPrefs.DisplayMode == DisplayMode.Console)
+            if (InstallationEnvironment.UserPrefs.DisplayMode == DisplayMode.Quiet)
             {
                 // Written to standard error with no trailing newline, e.g. "Error: Application
                 // Name: Port in use".
@@ -110,9 +110,17 @@ namespace Licensing.UI.Common.Utilities
                     Log.TraceException(applicationDialogException);
                     Log.TraceInfo("End non-Fatal exception, while reporting an error");
                     // safely fall back and use an windows dialog
-                    MessageBox.Show(errorText, applicationName);
+                    ShowMessageBox(errorText, applicationName);
                 }
             }
+        }
+
+        /// <summary>
+        /// Shows a plain message box; kept apart from ReportText so that console runs need no WPF.
+        /// </summary>
+        private static void ShowMessageBox(string text, string caption)
+        {
+            MessageBox.Show(text, caption);
         }
 
         /// <summary>
@@ -146,7 +154,7 @@ namespace Licensing.UI.Common.Utilities
 
             // Concatenating the exception writes its ToString, so the console gets type, message
             // and stack trace, e.g. "Error:<name>:System.IO.IOException: ...".
-            if (InstallationEnvironment.UserPrefs.DisplayMode == DisplayMode.Console)
+            if (InstallationEnvironment.UserPrefs.DisplayMode == DisplayMode.Quiet)
             {
                 // Check for UI mode and Console mode, in Console mode, report error to Console
                 Console.Error.Write(messageTypeString + ":" + applicationName + ":" + errorText);
@@ -266,7 +274,7 @@ namespace Licensing.UI.Common.Utilities
                     switch (webConsole)
                     {
                         // WSL URL   
-                        case WebConsole.WSLInstallLicense:
+                        case WebConsole.SLS:
                             arguments = String.Format("https://localhost:{0}/#InstallLicense",
                                 InstallationEnvironment.UserPrefs.WSLPort);
                             break;

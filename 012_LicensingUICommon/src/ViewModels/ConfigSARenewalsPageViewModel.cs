@@ -34,7 +34,7 @@ namespace Licensing.UI.Common.ViewModels
                 case LaunchMode.Configure:
                     NextText = UIPageStrings.ConfigureText;
                     break;
-                case LaunchMode.Unset:
+                case LaunchMode.None:
                     break;
                 default:
                     NextText = UIPageStrings.InstallText;
@@ -71,7 +71,7 @@ namespace Licensing.UI.Common.ViewModels
             // neither forward nor backward navigation stops here.
             if (BaseDataModel.ConfigureLater == true)
             {
-                if (action == WizardOperation.Forward)
+                if (action == WizardOperation.NavigatingForwards)
                 {
                     JumpToNextPage();
                 }

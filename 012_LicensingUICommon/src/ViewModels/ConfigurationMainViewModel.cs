@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Obrotro.MetaInstaller.WizardFramework;
 using Licensing.Common;
 using Licensing.UI.Common.DataModels;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Runtime.CompilerServices;
 
 namespace Licensing.UI.Common.ViewModels
@@ -33,13 +33,13 @@ namespace Licensing.UI.Common.ViewModels
 
             // Upgrades from SLS that already have the renewal option set get no configuration
             // pages at all, only progress and finish.
-            if (InstallationEnvironment.UpgradeFrom != UpgradeFrom.SLS || !InstallationEnvironment.SARenewalOptionConfigured)
+            if (InstallationEnvironment.UpgradeFrom != UpgradeFrom.LAC_WITH_SLS || !InstallationEnvironment.SARenewalOptionConfigured)
             {
                 WizardPage configurationStepPage = new ConfigurationStepPageViewModel(this, _dataModel);
                 pageList.Add(configurationStepPage);
 
                 // Port and cluster settings are offered only when not upgrading from SLS.
-                if (InstallationEnvironment.UpgradeFrom != UpgradeFrom.SLS)
+                if (InstallationEnvironment.UpgradeFrom != UpgradeFrom.LAC_WITH_SLS)
                 {
                     WizardPage configurationSubpage = new ConfigurationPageViewModel(this, _dataModel, configurationStepPage);
                     pageList.Add(configurationSubpage);

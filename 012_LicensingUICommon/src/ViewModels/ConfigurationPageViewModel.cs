@@ -44,7 +44,7 @@ namespace Licensing.UI.Common.ViewModels
 
             // Cluster handlers are wired only for install or unset launch modes on a cluster
             // machine; elsewhere the page stays in non-cluster mode.
-            if ((runMode == LaunchMode.Install || runMode == LaunchMode.Unset) && InstallationEnvironment.FailoverCluster.IsCluster)
+            if ((runMode == LaunchMode.Install || runMode == LaunchMode.None) && InstallationEnvironment.FailoverCluster.IsCluster)
             {
                 // Both the backing fields and the properties are set so the initial values match
                 // the data model before change handlers exist.
@@ -99,7 +99,7 @@ namespace Licensing.UI.Common.ViewModels
                         case LaunchMode.Configure:
                             NextText = UIPageStrings.ConfigureText;
                             break;
-                        case LaunchMode.Unset:
+                        case LaunchMode.None:
                             break;
                         default:
                             NextText = UIPageStrings.InstallText;
@@ -109,11 +109,11 @@ namespace Licensing.UI.Common.ViewModels
             });
 
             // True for a fresh install or an upgrade from LMC.
-            UpgradeFromLMCOrFresh = (InstallationEnvironment.UpgradeFrom == UpgradeFrom.Nothing) || (InstallationEnvironment.UpgradeFrom == UpgradeFrom.LMC);
+            UpgradeFromLMCOrFresh = (InstallationEnvironment.UpgradeFrom == UpgradeFrom.NONE) || (InstallationEnvironment.UpgradeFrom == UpgradeFrom.LMC);
 
 
             // Same as above but also true for an upgrade from WithoutSLS.
-            UpgradeFromWithoutSLSOrFresh = (InstallationEnvironment.UpgradeFrom == UpgradeFrom.Nothing) || (InstallationEnvironment.UpgradeFrom == UpgradeFrom.LMC) || (InstallationEnvironment.UpgradeFrom == UpgradeFrom.WithoutSLS);
+            UpgradeFromWithoutSLSOrFresh = (InstallationEnvironment.UpgradeFrom == UpgradeFrom.NONE) || (InstallationEnvironment.UpgradeFrom == UpgradeFrom.LMC) || (InstallationEnvironment.UpgradeFrom == UpgradeFrom.LAC_WITHOUT_SLS);
         }
 
         private string clmAdminInfoMessage = string.Empty;
@@ -311,7 +311,7 @@ namespace Licensing.UI.Common.ViewModels
             }
 
             OperationResult validateResult = Validator.ValidateUserInputs();
-            if (validateResult != OperationResult.SUCCESS)
+            if (validateResult != OperationResult.Success)
             {
                 ErrorInPage = true;
 
@@ -319,23 +319,23 @@ namespace Licensing.UI.Common.ViewModels
                 // the page in error without flagging a field.
                 switch (validateResult)
                 {
-                    case OperationResult.LSPORT_OUT_OF_RANGE:
-                    case OperationResult.LSPORT_IN_USE:
+                    case OperationResult.LSPortInvalid:
+                    case OperationResult.LSPortInUse:
                         LSPortError = true;
                         break;
-                    case OperationResult.VDPORT_OUT_OF_RANGE:
+                    case OperationResult.VDPortInvalid:
                         VDPortError = true;
                         break;
-                    case OperationResult.VDPORT_IN_USE:
+                    case OperationResult.VDPortInUse:
                         VDPortError = true;
                         break;
-                    case OperationResult.WSLPORT_OUT_OF_RANGE:
+                    case OperationResult.WSLPortInvalid:
                         WSLPortError = true;
                         break;
-                    case OperationResult.WSLPORT_IN_USE:
+                    case OperationResult.WSLPortInUse:
                         WSLPortError = true;
                         break;
-                    case OperationResult.SAME_PORTS_SET:
+                    case OperationResult.SamePortsValue:
                         // For duplicate ports, flag exactly the fields that share a value; when
                         // all three match, all three are flagged.
                         if (InstallationEnvironment.UserPrefs.LSPort == InstallationEnvironment.UserPrefs.VDPort && InstallationEnvironment.UserPrefs.LSPort == InstallationEnvironment.UserPrefs.WSLPort)
@@ -458,11 +458,11 @@ namespace Licensing.UI.Common.ViewModels
             ErrorInPage = false;
             NextButtonEnabled = true;
 
-            if (IsLastClusterNode && (InstallationEnvironment.LaunchMode == LaunchMode.Install || InstallationEnvironment.LaunchMode == LaunchMode.Unset))
+            if (IsLastClusterNode && (InstallationEnvironment.LaunchMode == LaunchMode.Install || InstallationEnvironment.LaunchMode == LaunchMode.None))
             {
                 // Verification runs only on the last cluster node during install or unset launch
                 // mode.
-                if (InstallationEnvironment.FailoverCluster.Verify(InstallationEnvironment.UserPrefs.InstallationDrive, ClusterGroup) != OperationResult.SUCCESS)
+                if (InstallationEnvironment.FailoverCluster.Verify(InstallationEnvironment.UserPrefs.InstallationDrive, ClusterGroup) != OperationResult.Success)
                 {
                     Log.TraceInfo("Verification failed");
                     _clusterWarningMessage = InstallationEnvironment.ResultHandler.Message;
@@ -513,7 +513,7 @@ namespace Licensing.UI.Common.ViewModels
             Result result = Result.Success;
             // Error flags are cleared before validating so only the current problems are shown.
             ErrorInPage = LSPortError = WSLPortError = VDPortError = false;
-            if(action==WizardOperation.Forward)
+            if(action==WizardOperation.NavigatingForwards)
             {
                 result = CheckAndUpdateError();
                 
@@ -525,13 +525,13 @@ namespace Licensing.UI.Common.ViewModels
                 
                 // In unset launch mode with "Cluster Group" selected, errors from the check are
                 // overridden and the page passes.
-                if (InstallationEnvironment.LaunchMode == LaunchMode.Unset && InstallationEnvironment.UserPrefs.ClusterGroupName == "Cluster Group")
+                if (InstallationEnvironment.LaunchMode == LaunchMode.None && InstallationEnvironment.UserPrefs.ClusterGroupName == "Cluster Group")
                 {
                     result = Result.Success;
                 }
                 return result;
             }
-            else if (action == WizardOperation.Backward)
+            else if (action == WizardOperation.NavigatingBackwards)
             {
                 // Going back clears every error so the page is clean when revisited.
                 ErrorInPage = LSPortError = WSLPortError = VDPortError = false;

@@ -20,13 +20,13 @@ namespace Licensing.UI.Common.ViewModels
 
         public override Result PageActivate(Obrotro.MetaInstaller.WizardFramework.WizardOperation action)
         {
-            // Forward and Auto both skip on to the first child page.
-            if (action == Obrotro.MetaInstaller.WizardFramework.WizardOperation.Forward || action == Obrotro.MetaInstaller.WizardFramework.WizardOperation.Auto)
+            // Moving forward and starting the wizard both skip on to the first child page.
+            if (action == Obrotro.MetaInstaller.WizardFramework.WizardOperation.NavigatingForwards || action == Obrotro.MetaInstaller.WizardFramework.WizardOperation.InitializingWizard)
             {
                 JumpToNextPage();
                 IsCurrentPage = true;
             }
-            else if (action == Obrotro.MetaInstaller.WizardFramework.WizardOperation.Backward)
+            else if (action == Obrotro.MetaInstaller.WizardFramework.WizardOperation.NavigatingBackwards)
             {
                 WizardWindowViewModel.PageBackward();
                 IsCurrentPage = false;

@@ -25,7 +25,7 @@ namespace Licensing.UI.Common.ViewModels
         private bool _showTelemetryMessage = true;
         private bool _isShown = true;
         private bool _showAnalyicsOption = true;
-        private AnalyticsOptIn _analycticsOptIn = AnalyticsOptIn.Undefined;
+        private AnalyticsOptIn _analycticsOptIn = AnalyticsOptIn.Empty;
         private HorizontalAlignment _userInfoAllignment;
 
         #endregion
@@ -134,7 +134,7 @@ namespace Licensing.UI.Common.ViewModels
                         return UIPageStrings.FinishPage_InstallSuccess;
                     }
 
-                    if (result == OperationResult.Cancelled)
+                    if (result == OperationResult.Cancel)
                     {
                         CloseButtonEnabled = true;
                         return UIPageStrings.FinishPage_InstallCancel;
@@ -152,7 +152,7 @@ namespace Licensing.UI.Common.ViewModels
                             // the Analytics operation only reads existing settings. It is cleared
                             // straight after so later Analytics runs behave normally.
                             InstallationEnvironment.UserPrefs.ReadAnalyticsOnly = true;
-                            OperationResult ceipReadStatus = InstallationEnvironment.Manager.PerformOperation(LaunchMode.Analytics);
+                            OperationResult ceipReadStatus = InstallationEnvironment.Manager.PerformOperation(LaunchMode.Configure);
                             Log.TraceError("PerformOperation result: {0}", ceipReadStatus);
                             InstallationEnvironment.UserPrefs.ReadAnalyticsOnly = false;
                             if (ceipReadStatus == OperationResult.Success)
@@ -170,13 +170,13 @@ namespace Licensing.UI.Common.ViewModels
                                 CloseButtonEnabled = false;
                                 ShowAnalyticsOptions = true;
                                 //set Undefined as default value
-                                AnalyticsOptInSelection = AnalyticsOptIn.Undefined;
+                                AnalyticsOptInSelection = AnalyticsOptIn.Empty;
                             }
                         }
                         return UIPageStrings.FinishPage_UpgradeSuccess;
                     }
 
-                    if (result == OperationResult.Cancelled)
+                    if (result == OperationResult.Cancel)
                     {
                         CloseButtonEnabled = true;
                         return UIPageStrings.FinishPage_UpgradeCancel;
@@ -193,14 +193,14 @@ namespace Licensing.UI.Common.ViewModels
                         return UIPageStrings.FinishPage_RemoveSuccess;
                     }
 
-                    if (result == OperationResult.Cancelled)
+                    if (result == OperationResult.Cancel)
                     {
                         return UIPageStrings.FinishPage_RemoveCancel;
                     }
 
                     return UIPageStrings.FinishPage_RemoveFailure;
 
-                case LaunchMode.Analytics:
+                case LaunchMode.Configure:
                     if (result == OperationResult.Success)
                     {
                         if (BaseDataModel.ConfigureLater)
@@ -214,7 +214,7 @@ namespace Licensing.UI.Common.ViewModels
                         return UIPageStrings.FinishPage_ConfigureSuccess;
                     }
 
-                    if (result == OperationResult.Cancelled)
+                    if (result == OperationResult.Cancel)
                     {
                         return UIPageStrings.FinishPage_ConfigureCancel;
                     }
@@ -227,7 +227,7 @@ namespace Licensing.UI.Common.ViewModels
                         return UIPageStrings.FinishPage_InstallSuccess;
                     }
 
-                    if (result == OperationResult.Cancelled)
+                    if (result == OperationResult.Cancel)
                     {
                         return UIPageStrings.FinishPage_InstallCancel;
                     }
@@ -385,7 +385,7 @@ namespace Licensing.UI.Common.ViewModels
                 {
                     //call opt in/out
                     InstallationEnvironment.UserPrefs.ConfigureAnalyticsOnly = true;
-                    var status = InstallationEnvironment.Manager.PerformOperation(LaunchMode.Analytics);
+                    var status = InstallationEnvironment.Manager.PerformOperation(LaunchMode.Configure);
                     Log.TraceInfo("CEIP Config Update returned {0}", status.ToString());
                 }
                 if (LaunchSLS)
@@ -464,16 +464,16 @@ namespace Licensing.UI.Common.ViewModels
                     }
                     break;
 
-                case OperationResult.Cancelled:
-                    Log.TraceInfo("Updating user info message for {0}", OperationResult.Cancelled.ToString());
-                    OperationCompletion = GetOperationCompleteMessage(OperationResult.Cancelled);
+                case OperationResult.Cancel:
+                    Log.TraceInfo("Updating user info message for {0}", OperationResult.Cancel.ToString());
+                    OperationCompletion = GetOperationCompleteMessage(OperationResult.Cancel);
                     IsShown = false;
                     UserInfoMessage = string.Empty;
                     break;
 
-                case OperationResult.VersionMismatch:
-                    Log.TraceInfo("Updating user info message for {0}", OperationResult.VersionMismatch.ToString());
-                    OperationCompletion = GetOperationCompleteMessage(OperationResult.VersionMismatch);
+                case OperationResult.NewerVersionInstalled:
+                    Log.TraceInfo("Updating user info message for {0}", OperationResult.NewerVersionInstalled.ToString());
+                    OperationCompletion = GetOperationCompleteMessage(OperationResult.NewerVersionInstalled);
                     IsShown = false;
                     UserInfoMessage = string.Empty;
                     break;
@@ -482,7 +482,7 @@ namespace Licensing.UI.Common.ViewModels
                     OperationCompletion = GetOperationCompleteMessage(BaseDataModel.Result);
                     // The handler's message is shown only when the global handler itself holds a
                     // real error. A generic or non-error state leaves the user message as it was.
-                    if (!((InstallationEnvironment.ResultHandler.Result == OperationResult.Success) || (InstallationEnvironment.ResultHandler.Result == OperationResult.Cancelled) || (InstallationEnvironment.ResultHandler.Result == OperationResult.VersionMismatch)))
+                    if (!((InstallationEnvironment.ResultHandler.Result == OperationResult.Success) || (InstallationEnvironment.ResultHandler.Result == OperationResult.Cancel) || (InstallationEnvironment.ResultHandler.Result == OperationResult.NewerVersionInstalled)))
                     {
                         UserInfoAllignment = HorizontalAlignment.Center;
                         UserInfoMessage = InstallationEnvironment.ResultHandler.Message;

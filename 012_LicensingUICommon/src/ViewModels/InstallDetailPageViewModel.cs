@@ -151,7 +151,7 @@ namespace Licensing.UI.Common.ViewModels
         {
             // Only forward moves are blocked. Going back is always allowed, even with an invalid
             // location.
-            if (action == WizardOperation.Move && !ValidatePageInputs())
+            if (action == WizardOperation.NavigatingForwards && !ValidatePageInputs())
             {
                 return Result.RetryOperation;
             }

@@ -8,7 +8,7 @@ using Obrotro.MetaInstaller.UI.Common.Controls;
 using Obrotro.MetaInstaller.WizardFramework;
 using Licensing.Common;
 using Licensing.UI.Common.DataModels;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Licensing.UI.Common.ViewModels
 {
@@ -38,7 +38,7 @@ namespace Licensing.UI.Common.ViewModels
             _dataModel = dataModel;
             _cancelWizardCommand = CancelCommand;
             // An Analytics-only run can never be cancelled from the progress page.
-            _cancelInstallCommandCanExecute = (LaunchMode.Analytics != InstallationEnvironment.LaunchMode);
+            _cancelInstallCommandCanExecute = (LaunchMode.Configure != InstallationEnvironment.LaunchMode);
             _cancelInstallCommnd = new SimpleParameterCommand(CancelInstallCommandExecute, CancelInstallCommandCanExecute);
             // Each page change chooses which cancel command the shared Cancel button is bound to.
             RegisterOnPropertyChangedHandler(() => CurrentPage, ChangeCancelCommand);
@@ -71,10 +71,10 @@ namespace Licensing.UI.Common.ViewModels
             bool result = messageDialog.ShowQuestion(owner, new SimpleMessage(new SimpleMessageViewModel(Resources.UIPageStrings.Warning_InstallInProgress)));
             if (result)
             {
-                _dataModel.Result = OperationResult.Cancelled;
+                _dataModel.Result = OperationResult.Cancel;
                 //set this to cancelled, especially in the case of crashes, the progress page
                 //apears to be successful even when there is a cancelation.
-                InstallationEnvironment.ResultHandler.SetResult(OperationResult.Cancelled);
+                InstallationEnvironment.ResultHandler.SetResult(OperationResult.Cancel);
                 // This is a one-shot action. A second cancel is refused, although the button state
                 // updates only when the command re-queries it.
                 _cancelInstallCommandCanExecute = false;

@@ -54,7 +54,7 @@ namespace Licensing.UI.Common.ViewModels
                     break;
                 // Removal and configuration cannot be cancelled from this page, so Cancel is
                 // disabled from the start.
-                case LaunchMode.Uninstall:
+                case LaunchMode.Remove:
                     NextText = UIPageStrings.RemoveText;
                     CancelButtonEnabled = false;
                     break;
@@ -87,7 +87,7 @@ namespace Licensing.UI.Common.ViewModels
 
         public override Result PageActivate(WizardOperation action)
         {
-            if (InstallationEnvironment.LaunchMode == LaunchMode.Uninstall)
+            if (InstallationEnvironment.LaunchMode == LaunchMode.Remove)
                 BackVisible = false;
 
             BackgroundWorker performOpWorker = new BackgroundWorker();
@@ -127,7 +127,7 @@ namespace Licensing.UI.Common.ViewModels
                 case InstallationState.Configuring:
                     CurrentState = UIPageStrings.Progress_Configuring;
                     break;
-                case InstallationState.Complete:
+                case InstallationState.Completed:
                     CurrentState = UIPageStrings.Progress_Completed;
                     break;
                 // Any other state is described by the launch mode. Configure and unknown modes
@@ -138,7 +138,7 @@ namespace Licensing.UI.Common.ViewModels
                         case LaunchMode.Install:
                             CurrentState = UIPageStrings.Progress_Installing;
                             break;
-                        case LaunchMode.Uninstall:
+                        case LaunchMode.Remove:
                             CurrentState = UIPageStrings.Progress_Removing;
                             break;
                         case LaunchMode.Upgrade:

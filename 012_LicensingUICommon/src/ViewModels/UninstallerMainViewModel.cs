@@ -7,7 +7,7 @@ using Obrotro.Console.CommonControls.Services;
 using Obrotro.MetaInstaller.UI.Common.Commands;
 using Obrotro.MetaInstaller.UI.Common.Controls;
 using Obrotro.MetaInstaller.WizardFramework;
-using Microsoft.Practices.Unity;
+using Unity;
 using Licensing.Common;
 using Licensing.UI.Common.DataModels;
 using Licensing.UI.Common.Resources;

@@ -7,7 +7,7 @@ using Obrotro.Console.CommonControls.Services;
 using Obrotro.MetaInstaller.UI.Common.Commands;
 using Obrotro.MetaInstaller.UI.Common.Controls;
 using Obrotro.MetaInstaller.WizardFramework;
-using Microsoft.Practices.Unity;
+using Unity;
 using Licensing.Common;
 using Licensing.UI.Common.DataModels;
 using Licensing.UI.Common.Resources;
@@ -54,13 +54,13 @@ namespace Licensing.UI.Common.ViewModels
 
             // The configuration and renewal pages are all skipped only when upgrading from TP3
             // with the renewal option already configured on a non-cluster install.
-            if (InstallationEnvironment.UpgradeFrom != UpgradeFrom.TP3 || !InstallationEnvironment.SARenewalOptionConfigured || (InstallationEnvironment.UserPrefs.IsClusterInstallation == true))
+            if (InstallationEnvironment.UpgradeFrom != UpgradeFrom.LAC_WITH_SLS || !InstallationEnvironment.SARenewalOptionConfigured || (InstallationEnvironment.UserPrefs.IsClusterInstallation == true))
             {
                 WizardPage leinstallPage = null;
 
                 // The configuration pages are shown for upgrades not from TP3, and for any cluster
                 // installation.
-                if(InstallationEnvironment.UpgradeFrom != UpgradeFrom.TP3 || InstallationEnvironment.UserPrefs.IsClusterInstallation == true)
+                if(InstallationEnvironment.UpgradeFrom != UpgradeFrom.LAC_WITH_SLS || InstallationEnvironment.UserPrefs.IsClusterInstallation == true)
                 {
                     //configuration of license server
                     leinstallPage = new ConfigurationStepPageViewModel(this, _dataModel);
@@ -76,7 +76,7 @@ namespace Licensing.UI.Common.ViewModels
                 // The renewal page is shown unless this is a TP3 upgrade with renewal already
                 // configured. On a TP3 non-cluster upgrade leinstallPage is null, so the renewal
                 // page has no parent.
-                if (InstallationEnvironment.UpgradeFrom != UpgradeFrom.TP3 || !InstallationEnvironment.SARenewalOptionConfigured)
+                if (InstallationEnvironment.UpgradeFrom != UpgradeFrom.LAC_WITH_SLS || !InstallationEnvironment.SARenewalOptionConfigured)
                 {
                     WizardPage sarenewalsPage = new ConfigSARenewalsPageViewModel(this, _dataModel, leinstallPage);
                     pages.Add(sarenewalsPage);

@@ -1,0 +1,128 @@
+using System;
+using System.IO;
+using Licensing.Common;
+using Licensing.UI.Common;
+using Licensing.UI.Common.DataModels;
+using Licensing.UI.Common.ViewModels;
+using Obrotro.MetaInstaller.WizardFramework;
+using Unity;
+using Xunit;
+using UiUtilities = Licensing.UI.Common.Utilities.Utilities;
+
+namespace Licensing.UI.Common.Tests
+{
+    /// <summary>
+    /// The rules of the wizard pages that need no WPF, run against a fresh installation environment. (The views, the
+    /// finish page, whose model holds a WPF type, and page navigation are WPF: followed through the code.)
+    /// </summary>
+    public class PageRulesTests
+    {
+        /// <summary>Records the cancel request the progress page passes on.</summary>
+        private class Manager : IManager
+        {
+            public InstallationState CurrentState { get { return InstallationState.None; } }
+            public event EventHandler<ProgressEventArgs> OperationProgress { add { } remove { } }
+            public event EventHandler<ComponentInstallProgressArgs> ComponentInstallProgress { add { } remove { } }
+            public OperationResult Detect(ref LaunchMode predictedRunMode) { return OperationResult.Success; }
+            public OperationResult PerformOperation(LaunchMode runmode) { return OperationResult.Success; }
+            public OperationResult ReadAndValidateUserInputs(string[] args) { return OperationResult.Success; }
+            public OperationResult ReadAndValidateUserInputs(CommandLineArgumentParser cmdLineInputs) { return OperationResult.Success; }
+            public bool CancelOperation { get; set; }
+        }
+
+        private readonly UserPreferences _prefs = new UserPreferences();
+
+        public PageRulesTests()
+        {
+            InstallationEnvironment.Container = new UnityContainer();
+            InstallationEnvironment.Container.RegisterInstance(_prefs);
+            InstallationEnvironment.Container.RegisterInstance(new FailoverCluster());
+            InstallationEnvironment.LaunchMode = LaunchMode.Install;
+        }
+
+        [Fact]
+        public void DataModelWritesThroughToThePreferencesAndResultToTheEnvironment()
+        {
+            var model = new BaseDataModel();
+            var changed = 0;
+            model.PropertyChanged += (s, e) => changed++;
+
+            model.InstallPath = "D:\\Licensing";
+            model.ConfigureLater = true;
+            model.LSPort = 27010;
+            model.Result = OperationResult.Cancel;
+
+            Assert.Equal("D:\\Licensing", _prefs.InstallLocation);
+            Assert.True(_prefs.ConfigureLater);
+            Assert.Equal(27010, _prefs.LSPort);
+            Assert.Equal(OperationResult.Cancel, InstallationEnvironment.InstallResult);
+            Assert.Equal(4, changed);
+        }
+
+        [Theory]
+        [InlineData(27000, 27000, 27000, false, true, true, true)]
+        [InlineData(27000, 27001, 27001, false, false, true, true)]
+        [InlineData(0, 27001, 8080, false, true, false, false)]
+        [InlineData(0, 0, 0, true, false, false, false)]
+        public void ConfigurationPageFlagsTheFaultyPorts(long ls, long vd, long wsl, bool configureLater, bool lsError, bool vdError, bool wslError)
+        {
+            _prefs.LSPort = ls;
+            _prefs.VDPort = vd;
+            _prefs.WSLPort = wsl;
+            _prefs.ConfigureLater = configureLater;
+            var page = new ConfigurationPageViewModel(null, new BaseDataModel());
+
+            Result result = page.PageValidate(WizardOperation.NavigatingForwards);
+
+            Assert.Equal(lsError || vdError || wslError ? Result.Error : Result.Success, result);
+            Assert.Equal(new[] { lsError, vdError, wslError }, new[] { page.LSPortError, page.VDPortError, page.WSLPortError });
+            Assert.Equal(lsError || vdError || wslError, !string.IsNullOrEmpty(page.ErrorOrWarningText));
+        }
+
+        [Fact]
+        public void InstallDetailPageKeepsAnInvalidLocationOnlyGoingForward()
+        {
+            _prefs.InstallLocation = "relative";
+            var page = new InstallDetailPageViewModel(null, new BaseDataModel());
+
+            Assert.Equal(Result.Success, page.PageValidate(WizardOperation.NavigatingBackwards));
+            Assert.Equal(Result.RetryOperation, page.PageValidate(WizardOperation.NavigatingForwards));
+            Assert.True(page.InstallLocationError);
+            Assert.Equal(OperationResult.InvalidPath, InstallationEnvironment.ResultHandler.Result);
+        }
+
+        [Fact]
+        public void CancelSetOnTheDataModelReachesTheManager()
+        {
+            var manager = new Manager();
+            InstallationEnvironment.Manager = manager;
+            var model = new BaseDataModel();
+            new ProgressPageViewModel(null, model);
+
+            model.Result = OperationResult.Success;
+            Assert.False(manager.CancelOperation);
+            model.Result = OperationResult.Cancel;
+            Assert.True(manager.CancelOperation);
+        }
+
+        [Fact]
+        public void SilentRunsReportToStandardErrorWithoutWpf()
+        {
+            _prefs.DisplayMode = DisplayMode.Quiet;
+            var error = new StringWriter();
+            TextWriter original = Console.Error;
+            Console.SetError(error);
+            try
+            {
+                new LicensingSplashScreen();
+                UiUtilities.ReportError("Port in use");
+            }
+            finally
+            {
+                Console.SetError(original);
+            }
+
+            Assert.Equal("Error: Application Name: Port in use", error.ToString());
+        }
+    }
+}
