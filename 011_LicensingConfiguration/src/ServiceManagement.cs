@@ -4,6 +4,7 @@ namespace Licensing.Configuration
     using System;
     using System.Diagnostics;
     using Licensing.Common;
+    using Obrotro.Agent.Tools.AgentConfiguration.Utils;
     #endregion
 
     /// <summary>
@@ -31,7 +32,7 @@ namespace Licensing.Configuration
                 currentProgress = 0; // reset if negative
             }
 
-            ProgressEventArgs args = new ProgressEventArgs(currentProgress, InstallationState.ConfigureProduct);
+            ProgressEventArgs args = new ProgressEventArgs(currentProgress, InstallationState.Configuring);
             // The handler is copied to a local first, so a subscriber removed between the null
             // check and the call cannot cause a NullReferenceException.
             EventHandler<ProgressEventArgs> handler = this.OperationProgress;
@@ -67,10 +68,10 @@ namespace Licensing.Configuration
                 {
                     case WindowsServiceStatus.Failed:
                         Log.TraceError("{0} is failed to start ", "ObrotroWebServicesForLicensing");
-                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.GeneralWebServicesError);
-                        return OperationResult.GeneralWebServicesError;
+                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.WSLServiceStartFailure);
+                        return OperationResult.WSLServiceStartFailure;
 
-                    case WindowsServiceStatus.Timeout:
+                    case WindowsServiceStatus.TimedOut:
                         Log.TraceInfo("{0} is taking more time to start ", "ObrotroWebServicesForLicensing");
                         break;
 
@@ -103,9 +104,9 @@ namespace Licensing.Configuration
                 {
                     case WindowsServiceStatus.Failed:
                         Log.TraceError("{0} is failed to start ", "Obrotro Licensing");
-                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.IctsStartingServiceError);
-                        return OperationResult.IctsStartingServiceError;
-                    case WindowsServiceStatus.Timeout:
+                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.LicensingServiceStartFailure);
+                        return OperationResult.LicensingServiceStartFailure;
+                    case WindowsServiceStatus.TimedOut:
                         Log.TraceInfo("{0} is taking more time to start ", "Obrotro Licensing");
                         break;
 
@@ -139,7 +140,7 @@ namespace Licensing.Configuration
                     // Stop may return before the service has fully stopped. Starting it again
                     // while it is still stopping would not give a clean restart, so this waits
                     // first.
-                    status = wsLicensingService.WaitFor(WaitForService.Stop, timeout);
+                    status = wsLicensingService.WaitFor(WaitForService.ToStop, timeout);
 
                     // check for failures
                     if (status == WindowsServiceStatus.Failed)
@@ -157,9 +158,9 @@ namespace Licensing.Configuration
                 {
                     case WindowsServiceStatus.Failed:
                         Log.TraceError(" {0} is failed to start", "Obrotro Licensing");
-                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.IctsStartingServiceError);
-                        return OperationResult.IctsStartingServiceError;
-                    case WindowsServiceStatus.Timeout:
+                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.LicensingServiceStartFailure);
+                        return OperationResult.LicensingServiceStartFailure;
+                    case WindowsServiceStatus.TimedOut:
                         Log.TraceInfo(" {0} is taking more time to start", "Obrotro Licensing");
                         break;
 
@@ -184,9 +185,9 @@ namespace Licensing.Configuration
                 {
                     case WindowsServiceStatus.Failed:
                         Log.TraceError("{0} is failed to start ", "GalretiaLSPortSvc");
-                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.LsPortStartingServiceError);
-                        return OperationResult.LsPortStartingServiceError;
-                    case WindowsServiceStatus.Timeout:
+                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.SupportServiceStartFailure);
+                        return OperationResult.SupportServiceStartFailure;
+                    case WindowsServiceStatus.TimedOut:
                         Log.TraceInfo("{0} is taking more time to start ", "GalretiaLSPortSvc");
                         break;
 
@@ -214,15 +215,15 @@ namespace Licensing.Configuration
                 // A fresh WindowsService object is used for the wait, while the web services check
                 // further down reuses the instance created at the start.
                 wsLicensingService = new WindowsService("Obrotro Licensing");
-                WindowsServiceStatus status = wsLicensingService.WaitFor(WaitForService.Start, timeout);
+                WindowsServiceStatus status = wsLicensingService.WaitFor(WaitForService.ToStart, timeout);
 
                 // Anything other than Running counts as failure here, including a second Timeout.
                 // This is the point where a slow start finally becomes an error.
-                if (status != WindowsServiceStatus.Running)
+                if (status != WindowsServiceStatus.Successful)
                 {
                     Log.TraceError("Wait for {0} to start has failed with {1}", "Obrotro Licensing", status.ToString());
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.IctsStartingServiceError);
-                    return OperationResult.IctsStartingServiceError;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.LicensingServiceStartFailure);
+                    return OperationResult.LicensingServiceStartFailure;
                 }
             }
 
@@ -232,12 +233,12 @@ namespace Licensing.Configuration
                 Log.TraceInfo("{0} is not started yet", "GalretiaLSPortSvc");
                 wsPortService = new WindowsService("GalretiaLSPortSvc");
 
-                WindowsServiceStatus status = wsPortService.WaitFor(WaitForService.Start, timeout);
-                if (status != WindowsServiceStatus.Running)
+                WindowsServiceStatus status = wsPortService.WaitFor(WaitForService.ToStart, timeout);
+                if (status != WindowsServiceStatus.Successful)
                 {
                     Log.TraceError("Wait for {0} to start has failed with {1}", "GalretiaLSPortSvc", status.ToString());
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.LsPortStartingServiceError);
-                    return OperationResult.LsPortStartingServiceError;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.SupportServiceStartFailure);
+                    return OperationResult.SupportServiceStartFailure;
                 }
             }
 
@@ -245,12 +246,12 @@ namespace Licensing.Configuration
             if (!WindowsService.IsServiceRunning("ObrotroWebServicesForLicensing"))
             {
                 Log.TraceInfo("{0} is not started yet", "ObrotroWebServicesForLicensing");
-                WindowsServiceStatus status = wsWebServices.WaitFor(WaitForService.Start, timeout);
-                if (status != WindowsServiceStatus.Running)
+                WindowsServiceStatus status = wsWebServices.WaitFor(WaitForService.ToStart, timeout);
+                if (status != WindowsServiceStatus.Successful)
                 {
                     Log.TraceError("Wait for {0} to start has failed with {1}", "ObrotroWebServicesForLicensing", status.ToString());
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.GeneralWebServicesError);
-                    return OperationResult.GeneralWebServicesError;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.WSLServiceStartFailure);
+                    return OperationResult.WSLServiceStartFailure;
                 }
             }
 
@@ -375,8 +376,8 @@ namespace Licensing.Configuration
                 if (strProcess.ExitCode != 0)
                 {
                     Log.TraceError("Failed to set service startup type to auto for {0}", "Obrotro Licensing");
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.IctsStartingServiceError);
-                    return OperationResult.IctsStartingServiceError;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.LicensingServiceStartFailure);
+                    return OperationResult.LicensingServiceStartFailure;
                 }
                 #endregion
 
@@ -396,8 +397,8 @@ namespace Licensing.Configuration
                 {
                     Log.TraceError("Failed to set service startup type to auto for {0}",
                         "ObrotroWebServicesForLicensing");
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.GeneralWebServicesError);
-                    return OperationResult.GeneralWebServicesError;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.WSLServiceStartFailure);
+                    return OperationResult.WSLServiceStartFailure;
                 }
                 #endregion
 
@@ -414,8 +415,8 @@ namespace Licensing.Configuration
                 if (strProcess3.ExitCode != 0)
                 {
                     Log.TraceError("Failed to set service startup type to auto for {0}", "GalretiaLSPortSvc");
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.LsPortStartingServiceError);
-                    return OperationResult.LsPortStartingServiceError;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.SupportServiceStartFailure);
+                    return OperationResult.SupportServiceStartFailure;
                 }
                 #endregion
                 UpdateProgress(99);
@@ -424,8 +425,8 @@ namespace Licensing.Configuration
             catch
             {
                 Log.TraceError("Failed to set service startup type to auto.");                
-                InstallationEnvironment.ResultHandler.SetResult(OperationResult.IctsStartingServiceError);
-                return OperationResult.IctsStartingServiceError;
+                InstallationEnvironment.ResultHandler.SetResult(OperationResult.LicensingServiceStartFailure);
+                return OperationResult.LicensingServiceStartFailure;
             }
 
             UpdateProgress(100);
@@ -517,7 +518,7 @@ namespace Licensing.Configuration
             OperationResult result = InstallationEnvironment.FailoverCluster.RegisterService("Obrotro Licensing", InstallationEnvironment.UserPrefs.ClusterGroupName);
             if (result != OperationResult.Success)
             {
-                InstallationEnvironment.ResultHandler.SetResult(OperationResult.ConfigureClusterError);
+                InstallationEnvironment.ResultHandler.SetResult(OperationResult.ClusterConfigurationFailure);
                 // The caller receives the cluster call's own result, while ResultHandler always
                 // records ConfigureClusterError.
                 return result;
@@ -526,21 +527,21 @@ namespace Licensing.Configuration
             result = InstallationEnvironment.FailoverCluster.RegisterService("GalretiaLSPortSvc",InstallationEnvironment.UserPrefs.ClusterGroupName);
             if (result != OperationResult.Success)
             {
-                InstallationEnvironment.ResultHandler.SetResult(OperationResult.ConfigureClusterError);
+                InstallationEnvironment.ResultHandler.SetResult(OperationResult.ClusterConfigurationFailure);
                 return result;
             }
 
             result = InstallationEnvironment.FailoverCluster.RegisterService("Obrotro_GTLicensingProv", InstallationEnvironment.UserPrefs.ClusterGroupName);
             if (result != OperationResult.Success)
             {
-                InstallationEnvironment.ResultHandler.SetResult(OperationResult.ConfigureClusterError);
+                InstallationEnvironment.ResultHandler.SetResult(OperationResult.ClusterConfigurationFailure);
                 return result;
             }
 
             result = InstallationEnvironment.FailoverCluster.RegisterService("ObrotroWebServicesForLicensing", InstallationEnvironment.UserPrefs.ClusterGroupName);
             if (result != OperationResult.Success)
             {
-                InstallationEnvironment.ResultHandler.SetResult(OperationResult.ConfigureClusterError);
+                InstallationEnvironment.ResultHandler.SetResult(OperationResult.ClusterConfigurationFailure);
                 return result;
             }
 
@@ -549,7 +550,7 @@ namespace Licensing.Configuration
             result = InstallationEnvironment.FailoverCluster.BringGroupOnline(InstallationEnvironment.UserPrefs.ClusterGroupName);
             if (result != OperationResult.Success)
             {
-                InstallationEnvironment.ResultHandler.SetResult(OperationResult.ConfigureClusterError);
+                InstallationEnvironment.ResultHandler.SetResult(OperationResult.ClusterConfigurationFailure);
                 return result;
             }
 

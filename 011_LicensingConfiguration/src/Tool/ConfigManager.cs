@@ -82,11 +82,11 @@ namespace Licensing.Configuration.Tool
             if (_configHelper.IsAlreadyConfigured)
             {
                 predictedLaunchMode = LaunchMode.Repair;
-                InstallationEnvironment.ResultHandler.SetResult(OperationResult.ComponentAlreadyConfgiuredConsoleOutput);
-                return OperationResult.ComponentAlreadyConfgiuredConsoleOutput;
+                InstallationEnvironment.ResultHandler.SetResult(OperationResult.AlreadyConfigured);
+                return OperationResult.AlreadyConfigured;
             }
 
-            predictedLaunchMode = LaunchMode.PostConfig;
+            predictedLaunchMode = LaunchMode.Configure;
             InstallationEnvironment.ResultHandler.SetResult(OperationResult.Success);
             return OperationResult.Success;
         }
@@ -103,16 +103,16 @@ namespace Licensing.Configuration.Tool
             OperationResult result = OperationResult.Success;
 
             // Validate the launch mode
-            if (runmode != Common.LaunchMode.PostConfig)
+            if (runmode != Common.LaunchMode.Configure)
             {
                 // Only PostConfig is accepted. Every other launch mode returns InvalidParameter
                 // before any state changes.
                 Log.TraceError("{0} is not supported", runmode.ToString());
-                return OperationResult.InvalidParameter;
+                return OperationResult.IncorrectArgs;
             }
 
             // Check whether CEIP only configuration is requested
-            if (runmode == Common.LaunchMode.PostConfig && (InstallationEnvironment.UserPrefs.ConfigureAnalyticsOnly))
+            if (runmode == Common.LaunchMode.Configure && (InstallationEnvironment.UserPrefs.ConfigureAnalyticsOnly))
             {
                 // The analytics-only update returns straight away and skips UpdateInstallDetails
                 // and Configure completely.
@@ -121,7 +121,7 @@ namespace Licensing.Configuration.Tool
                 return result;
             }
 
-            if (runmode == Common.LaunchMode.PostConfig && (InstallationEnvironment.UserPrefs.ReadAnalyticsOnly))
+            if (runmode == Common.LaunchMode.Configure && (InstallationEnvironment.UserPrefs.ReadAnalyticsOnly))
             {
                 // Read-only mode just logs the stored opt-in. A MissingFieldException from reading
                 // the option file becomes InvalidParameter instead of being thrown to the caller.
@@ -134,13 +134,13 @@ namespace Licensing.Configuration.Tool
 
                 catch (System.MissingFieldException)
                 {
-                    return OperationResult.InvalidParameter;
+                    return OperationResult.IncorrectArgs;
                 }
             }
 
             // Normal postconfig operation
 
-            _currentState = InstallationState.PreConfiguration;
+            _currentState = InstallationState.Configuring;
 
             // Install details must be refreshed before Configure runs. On failure _currentState
             // stays at PreConfiguration.
@@ -155,7 +155,7 @@ namespace Licensing.Configuration.Tool
             // PostConfiguration is set whatever Configure returns, so the state alone does not
             // show success.
             result = _configHelper.Configure();
-            _currentState = InstallationState.PostConfiguration;
+            _currentState = InstallationState.Completed;
             Log.TraceEntryExit("Exit");
             return result;
         }
@@ -184,7 +184,7 @@ namespace Licensing.Configuration.Tool
             Log.TraceEntryExit("Entry");
             // An upgrade from IPMCSilver2010 skips the port arguments entirely, and the ports
             // already in UserPrefs are kept.
-            if (InstallationEnvironment.UpgradeFrom != UpgradeFrom.IPMCSilver2010)
+            if (InstallationEnvironment.UpgradeFrom != UpgradeFrom.LAC_WITH_SLS)
             {
                 // The Count check comes first, but all three ports must also be non-empty. A
                 // fourth argument alone does not satisfy this test.
@@ -193,15 +193,15 @@ namespace Licensing.Configuration.Tool
                     string.IsNullOrEmpty(cmdLineInput[InputArgumentProperty.WebServicesForLicensingPort]) ||
                     string.IsNullOrEmpty(cmdLineInput[InputArgumentProperty.VendorDaemonPort]))
                 {
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.NoInputError);
-                    return OperationResult.NoInputError;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.IncorrectArgs);
+                    return OperationResult.IncorrectArgs;
                 }
 
                 long lsPort;
                 if (!long.TryParse(cmdLineInput[InputArgumentProperty.LicenseServerPort], out lsPort))
                 {
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.InvalidLSPort);
-                    return OperationResult.InvalidLSPort;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.LSPortInvalid);
+                    return OperationResult.LSPortInvalid;
                 }
 
                 // A port of 0 leaves the existing UserPrefs value unchanged, so "0" means keep the
@@ -218,8 +218,8 @@ namespace Licensing.Configuration.Tool
                 long wsPort;
                 if (!long.TryParse(cmdLineInput[InputArgumentProperty.WebServicesForLicensingPort], out wsPort))
                 {
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.WSPortInvalid);
-                    return OperationResult.WSPortInvalid;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.WSLPortInvalid);
+                    return OperationResult.WSLPortInvalid;
                 }
 
                 if (wsPort != 0)
@@ -230,8 +230,8 @@ namespace Licensing.Configuration.Tool
                 long vdPort;
                 if (!long.TryParse(cmdLineInput[InputArgumentProperty.VendorDaemonPort], out vdPort))
                 {
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.InvalidVendorDaemonPort);
-                    return OperationResult.InvalidVendorDaemonPort;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.VDPortInvalid);
+                    return OperationResult.VDPortInvalid;
                 }
 
                 if (vdPort != 0)
@@ -245,8 +245,8 @@ namespace Licensing.Configuration.Tool
             {
                 if (!int.TryParse(cmdLineInput[InputArgumentProperty.NoFirewallException], out noFirewall))
                 {
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.NoInputError);
-                    return OperationResult.NoInputError;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.IncorrectArgs);
+                    return OperationResult.IncorrectArgs;
                 }
 
                 // Any non-zero number disables the firewall exception. For example "1" or "-5"
@@ -274,8 +274,8 @@ namespace Licensing.Configuration.Tool
                 if (!parsedValue)
                 {
                     Log.TraceInfo("CEIPOPTIN invalid");
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.NoInputError);
-                    return OperationResult.NoInputError;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.IncorrectArgs);
+                    return OperationResult.IncorrectArgs;
                 }
             }
 
@@ -314,8 +314,8 @@ namespace Licensing.Configuration.Tool
                 if (!parsedValue)
                 {
                     Log.TraceInfo("SARENEWALOPTIN invalid");
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.NoInputError);
-                    return OperationResult.NoInputError;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.IncorrectArgs);
+                    return OperationResult.IncorrectArgs;
                 }
             }
             

@@ -12,7 +12,8 @@ using Licensing.Common;
 using Licensing.UI.Common;
 using Licensing.UI.Common.DataModels;
 using Licensing.UI.Common.ViewModels;
-using Microsoft.Practices.Unity;
+using Unity;
+using SingleInstance = Obrotro.Agent.Tools.AgentConfiguration.SingleInstance;
 
 namespace Licensing.Configuration.Tool
 {
@@ -79,7 +80,7 @@ namespace Licensing.Configuration.Tool
             // before doing any work.
             if (string.IsNullOrEmpty(singleInstanceGuid))
             {
-                return OperationResult.InvalidParameter;
+                return OperationResult.IncorrectArgs;
             }
 
             Log.TraceInfo("Checking single instance");
@@ -89,13 +90,13 @@ namespace Licensing.Configuration.Tool
                 // without changing anything.
                 if (!singleInstance.IsSingleInstance)
                 {
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.AlreadyRunning);
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.SingleInstanceError);
                     Licensing.UI.Common.Utilities.Utilities.ReportError(InstallationEnvironment.ResultHandler.Message);
 
                     // Bring existing instance to the front.
                     singleInstance.BringProcessToFront();
 
-                    return OperationResult.AlreadyRunning;
+                    return OperationResult.SingleInstanceError;
                 }
 
                 //Supports two modes of operation CEIP Option Only configuration and Full Configuration
@@ -134,7 +135,7 @@ namespace Licensing.Configuration.Tool
 
                     catch (System.MissingFieldException)
                     {
-                        return OperationResult.InvalidParameter;
+                        return OperationResult.IncorrectArgs;
                     }
                 }
 
@@ -149,7 +150,7 @@ namespace Licensing.Configuration.Tool
                 if (displayGUI)
                 {
                     Log.TraceInfo("Its Silent Installation");
-                    InstallationEnvironment.UserPrefs.DisplayMode = Common.DisplayMode.Silent;
+                    InstallationEnvironment.UserPrefs.DisplayMode = Common.DisplayMode.Quiet;
                 }
 
                 LaunchMode mode = LaunchMode.Repair;
@@ -184,7 +185,7 @@ namespace Licensing.Configuration.Tool
                 // into silent mode even with fewer than four arguments.
                 if (!displayGUI)
                 {
-                    if (InstallationEnvironment.UpgradeFrom == UpgradeFrom.IPMCSilver2010 && InstallationEnvironment.SARenewalOptionConfigured)
+                    if (InstallationEnvironment.UpgradeFrom == UpgradeFrom.LAC_WITH_SLS && InstallationEnvironment.SARenewalOptionConfigured)
                     {
 
                         // LACWEB upgrade (SLS installation)
@@ -198,16 +199,15 @@ namespace Licensing.Configuration.Tool
                 {
                     // Show UI.
                     Log.TraceInfo("Configuring in GUI mode");
-                    InstallationEnvironment.UserPrefs.DisplayMode = Common.DisplayMode.UserInterface;
+                    InstallationEnvironment.UserPrefs.DisplayMode = Common.DisplayMode.Full;
                     // The wizard runs inline. The method then returns
                     // InstallationEnvironment.InstallResult, which the wizard is expected to set.
-                    LicenseServerWpfApplication licenseServerWpfApplication = new LicenseServerWpfApplication(this, null);
-                    licenseServerWpfApplication.Run();
+                    RunWizard();
                 }
                 else
                 {
                     Log.TraceInfo("Configuring in Silent mode");
-                    InstallationEnvironment.UserPrefs.DisplayMode = Common.DisplayMode.Silent;
+                    InstallationEnvironment.UserPrefs.DisplayMode = Common.DisplayMode.Quiet;
                     cmdLineResult = InstallationEnvironment.Manager.ReadAndValidateUserInputs(_cmdLineParser);
                     if (cmdLineResult != OperationResult.Success)
                     {
@@ -244,6 +244,16 @@ namespace Licensing.Configuration.Tool
             return InstallationEnvironment.InstallResult;
         }
 
+        /// <summary>
+        /// Shows the wizard. The WPF types stay in this method of their own, so Run is loadable
+        /// where WPF is absent (the command-line and silent modes).
+        /// </summary>
+        private void RunWizard()
+        {
+            LicenseServerWpfApplication licenseServerWpfApplication = new LicenseServerWpfApplication(this, null);
+            licenseServerWpfApplication.Run();
+        }
+
         public override MainWindowViewModel CreateWizardModel()
         {
             BaseDataModel model = new BaseDataModel();
@@ -251,12 +261,12 @@ namespace Licensing.Configuration.Tool
             // null.
             switch (InstallationEnvironment.LaunchMode)
             {
-                case LaunchMode.PostConfig:
+                case LaunchMode.Configure:
                     return new ConfigurationMainViewModel(InstallationEnvironment.Container, model, Licensing.UI.Common.Resources.UIPageStrings.ShortApplicationName);
                 case LaunchMode.Repair:
                     Log.TraceError("Unsupported launch mode in Configuration tool");
                     return null;
-                case LaunchMode.Uninstall:
+                case LaunchMode.Remove:
                     Log.TraceError("Unsupported launch mode in Configuration tool");
                     return null;
                 case LaunchMode.Upgrade:
@@ -359,8 +369,8 @@ namespace Licensing.Configuration.Tool
                     if (!parsedValue)
                     {
                         Log.TraceInfo("CEIPOPTIN invalid");
-                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.NoInputError);
-                        return OperationResult.NoInputError;
+                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.IncorrectArgs);
+                        return OperationResult.IncorrectArgs;
                     }
                 }
 
@@ -389,8 +399,8 @@ namespace Licensing.Configuration.Tool
                 if (!int.TryParse(_cmdLineParser[InputArgumentProperty.AnalyticsConfigurationOnly], out noFirewall))
                 {
                     Log.TraceError("Called for CEIP Only Configuration with incorrect arguments");
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.NoInputError);
-                    return OperationResult.NoInputError;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.IncorrectArgs);
+                    return OperationResult.IncorrectArgs;
                 }
 
                 // Only exactly 1 enables the mode. Values such as 2 or -1 parse correctly but
@@ -415,8 +425,8 @@ namespace Licensing.Configuration.Tool
                 if (!int.TryParse(_cmdLineParser[InputArgumentProperty.ReadAnalyticsConfigurationOnly], out noFirewall))
                 {
                     Log.TraceError("Called for CEIP Only Configuration with incorrect arguments");
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.NoInputError);
-                    return OperationResult.NoInputError;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.IncorrectArgs);
+                    return OperationResult.IncorrectArgs;
                 }
 
                 InstallationEnvironment.UserPrefs.ReadAnalyticsOnly = (noFirewall == 1) ? true : false;
