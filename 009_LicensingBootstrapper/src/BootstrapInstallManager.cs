@@ -25,7 +25,7 @@ namespace Licensing.Bootstrapper
         private LaunchMode _predictedRunMode;
         private LaunchMode _predictedBundleRunMode;
         private InstallationState _currentState;
-        private OperationResult _result = OperationResult.NOT_SET;
+        private OperationResult _result = OperationResult.None;
         private int _phase = 1;
         private int _installStatus = 0;
         private BootstrapperApplication Bootstrapper
@@ -120,41 +120,42 @@ namespace Licensing.Bootstrapper
         }
         private void SetPredictedLaunchMode(Component pkg)
         {
-            LaunchMode componentPredictedRunMode = LaunchMode.NOT_SET;
-            // A related package that is older and being replaced (downgrade or delete relation)
-            // means this run upgrades. A related package that is newer means this run modifies.
-            if ((pkg.Operation == RelatedComponentOperation.PRODUCT_DOWNGRADE) || (pkg.Operation == RelatedComponentOperation.DELETE))
+            LaunchMode componentPredictedRunMode = LaunchMode.None;
+            // A related package that is older and being replaced (Burn reports it as a major
+            // upgrade, or a removal) means this run upgrades. A related package that is newer
+            // (reported as a downgrade) means this run modifies.
+            if ((pkg.Operation == RelatedComponentOperation.MajorUpgrade) || (pkg.Operation == RelatedComponentOperation.Remove))
             {
-                componentPredictedRunMode = LaunchMode.UPGRADE;
+                componentPredictedRunMode = LaunchMode.Upgrade;
             }
-            else if (pkg.Operation == RelatedComponentOperation.PRODUCT_UPGRADE)
+            else if (pkg.Operation == RelatedComponentOperation.Downgrade)
             {
-                componentPredictedRunMode = LaunchMode.MODIFY;
+                componentPredictedRunMode = LaunchMode.Repair;
             }
             else
             {
                 switch (pkg.CurrentState)
                 {
-                    case ComponentState.PARTIAL_CLUSTER_INSTALLED:
-                        componentPredictedRunMode = LaunchMode.ADD_NODE;
+                    case ComponentState.PartialClusterInstalled:
+                        componentPredictedRunMode = LaunchMode.Remove;
                         break;
-                    case ComponentState.ABSENT:
-                        componentPredictedRunMode = LaunchMode.CLEAN_INSTALL;
+                    case ComponentState.Absent:
+                        componentPredictedRunMode = LaunchMode.Install;
                         break;
                     default:
-                        componentPredictedRunMode = LaunchMode.NOT_SET;
+                        componentPredictedRunMode = LaunchMode.None;
                         break;
                 }
             }
             // The first package to give a prediction sets the mode. A later package that predicts
             // a different mode makes it INVALID. NOT_SET predictions never override or conflict.
-            if (_predictedRunMode == LaunchMode.NOT_SET)
+            if (_predictedRunMode == LaunchMode.None)
             {
                 _predictedRunMode = componentPredictedRunMode;
             }
-            else if (componentPredictedRunMode != LaunchMode.NOT_SET && componentPredictedRunMode != _predictedRunMode)
+            else if (componentPredictedRunMode != LaunchMode.None && componentPredictedRunMode != _predictedRunMode)
             {
-                _predictedRunMode = LaunchMode.INVALID;
+                _predictedRunMode = LaunchMode.Unknown;
             }
         }
         private void DetectRelatedBundle(object sender, DetectRelatedBundleEventArgs e)
@@ -165,30 +166,30 @@ namespace Licensing.Bootstrapper
             {
                 if (e.Version.CompareTo(_bundle.Version) < 0)
                 {
-                    _predictedBundleRunMode = LaunchMode.UPGRADE;
+                    _predictedBundleRunMode = LaunchMode.Upgrade;
                     if (e.Version.Major == _bundle.Version.Major && e.Version.Minor == _bundle.Version.Minor && e.Version.Build == _bundle.Version.Build)
                     {
-                        _predictedBundleRunMode = LaunchMode.MODIFY;
+                        _predictedBundleRunMode = LaunchMode.Repair;
                     }
                 }
                 else if (e.Version.CompareTo(_bundle.Version) == 0)
                 {
-                    _predictedBundleRunMode = LaunchMode.NOT_SET; //Same Version so it can be treated as clean install.
+                    _predictedBundleRunMode = LaunchMode.None; //Same Version so it can be treated as clean install.
                 }
                 else if (_bundle.Version.CompareTo(e.Version) < 0)
                 {
-                    _predictedBundleRunMode = LaunchMode.MODIFY; //This is downgrade operation.
+                    _predictedBundleRunMode = LaunchMode.Repair; //This is downgrade operation.
                 }
             }
             else if (e.RelationType == RelationType.Upgrade)
             {
                 if (e.Operation == RelatedOperation.MajorUpgrade || e.Operation == RelatedOperation.MinorUpdate)
                 {
-                    _predictedBundleRunMode = LaunchMode.UPGRADE;
+                    _predictedBundleRunMode = LaunchMode.Upgrade;
                 }
                 else
                 {
-                    _predictedBundleRunMode = LaunchMode.MODIFY;
+                    _predictedBundleRunMode = LaunchMode.Repair;
                 }
             }
         }
@@ -229,14 +230,14 @@ namespace Licensing.Bootstrapper
             Log.TraceInfo("{0} {1} {2} {3}", e.BundleId, e.Result.ToString(), e.State, sender.ToString());
             // During an upgrade the older related bundle is planned as Absent so that it is
             // removed.
-            if (_predictedBundleRunMode == LaunchMode.UPGRADE)
+            if (_predictedBundleRunMode == LaunchMode.Upgrade)
             {
                 e.State = RequestState.Absent;
             }
         }
         private void PlanBegin(object sender, PlanBeginEventArgs e)
         {
-            _currentState = InstallationState.BA_AquiringPayloads;
+            _currentState = InstallationState.Planning;
         }
         /// <summary>
         /// Event to set the plan state for the package .This will indicate the bootstrapper whether to execute the application setup / skip the setup execution
@@ -272,12 +273,12 @@ namespace Licensing.Bootstrapper
             {
                 LicenseServerBootstrapper.LicenseServerBAModel.Result = e.Status;
             }
-            _currentState = InstallationState.BA_AquiredPayloads;
+            _currentState = InstallationState.PlanningComplete;
         }
 
         private void ApplyBegin(object sender, ApplyBeginEventArgs e)
         {
-            _currentState = InstallationState.Installing;
+            _currentState = InstallationState.Applying;
         }
         /// <summary>
         /// Return result to the bootstrapping environment indicating operation success .
@@ -290,14 +291,14 @@ namespace Licensing.Bootstrapper
             LicenseServerBootstrapper.LicenseServerBAModel.Result =e.Status;
             // Once _result is set, for example to USER_CANCELLED by CancelOperation, the apply
             // status no longer changes it. A cancel therefore survives a non-zero status.
-            if (_result == OperationResult.NOT_SET)
+            if (_result == OperationResult.None)
             {
                 //MSIEXEC exit code yet to set.
                 SetResultToMSIExecCode(e.Status);
                 _installStatus = e.Status;
                 Log.TraceInfo("Apply Complete with result {0} and status {1}", e.Status, _result.ToString());
             }
-            _currentState = InstallationState.Installed;
+            _currentState = InstallationState.Completed;
             // This releases PerformOperation, which is blocked in WaitOne. It has to come after
             // _result and _installStatus are set, because the waiting thread reads them as soon as
             // it wakes.
@@ -308,7 +309,7 @@ namespace Licensing.Bootstrapper
         {
             if (status == 0)
             {
-                _result = OperationResult.UserInputValidatedSuccessfully;
+                _result = OperationResult.Success;
             }
             else
             {
@@ -318,16 +319,16 @@ namespace Licensing.Bootstrapper
                 switch (status & 0x0000ffff)
                 {
                     case 2:
-                        _result = OperationResult.ERROR_SETUP_FILE_NOT_FOUND;
+                        _result = OperationResult.MsiMissing;
                         break;
                     case 1618:
-                        _result = OperationResult.ERROR_ANOTHER_INSTALL_IN_PROGRESS;
+                        _result = OperationResult.AnotherInstallationInProgess;
                         break;
                     case 32:
-                        _result = OperationResult.ERROR_SETUP_EXE_FAILED;
+                        _result = OperationResult.CannotAccessFile;
                         break;
                     default:
-                        _result = OperationResult.INSTALLATION_FAILED;
+                        _result = OperationResult.InstallFailure;
                         break;
                 }
             }
@@ -336,7 +337,7 @@ namespace Licensing.Bootstrapper
         {
             if (e.Status == 0)
             {
-                InstallationEnvironment.InstallResult = OperationResult.UserInputValidatedSuccessfully;
+                InstallationEnvironment.InstallResult = OperationResult.Success;
             }
         }
         private void HandleMSIMessage(object sender, ExecuteMsiMessageEventArgs e)
@@ -434,7 +435,7 @@ namespace Licensing.Bootstrapper
                 IInstallableComponent comp = InstallationEnvironment.AvailableInstallableComponents.FirstOrDefault(x => x.ID == e.PackageId);
                 if (comp != null)
                 {
-                    ComponentInstallProgressArgs args = new ComponentInstallProgressArgs(comp, ProgressState.End);
+                    ComponentInstallProgressArgs args = new ComponentInstallProgressArgs(comp, ProgressState.Installed);
                     if (ComponentInstallProgress != null)
                         ComponentInstallProgress(this, args);
                 }
@@ -447,7 +448,7 @@ namespace Licensing.Bootstrapper
                 IInstallableComponent comp = InstallationEnvironment.AvailableInstallableComponents.FirstOrDefault(x => x.ID == e.PackageId);
                 if (comp != null)
                 {
-                    ComponentInstallProgressArgs args = new ComponentInstallProgressArgs(comp, ProgressState.Start);
+                    ComponentInstallProgressArgs args = new ComponentInstallProgressArgs(comp, ProgressState.Installing);
                     if (ComponentInstallProgress != null)
                         ComponentInstallProgress(this, args);
                 }
@@ -482,7 +483,7 @@ namespace Licensing.Bootstrapper
         public OperationResult Detect(ref LaunchMode predictedRunMode)
         {
 			Log.TraceEntryExit("DetectComponents");
-			OperationResult detectionResult = OperationResult.UserInputValidatedSuccessfully;
+			OperationResult detectionResult = OperationResult.Success;
             LicenseServerBootstrapper.LicenseServerBAModel.Engine.Detect();
             _currentState = InstallationState.Detecting;
             // This blocks until DetectionComplete signals, so every detect handler has updated
@@ -492,33 +493,33 @@ namespace Licensing.Bootstrapper
             // A bundle-level upgrade is kept only when the packages also predict UPGRADE.
             // Otherwise the mode is cleared. A bundle-level MODIFY always overrides the package
             // prediction.
-            if (_predictedBundleRunMode == LaunchMode.UPGRADE && _predictedRunMode != LaunchMode.UPGRADE)
+            if (_predictedBundleRunMode == LaunchMode.Upgrade && _predictedRunMode != LaunchMode.Upgrade)
             {
-                _predictedRunMode = LaunchMode.NOT_SET;
+                _predictedRunMode = LaunchMode.None;
             }
-            if(_predictedBundleRunMode == LaunchMode.MODIFY)
+            if(_predictedBundleRunMode == LaunchMode.Repair)
             {
-                _predictedRunMode = LaunchMode.MODIFY;
+                _predictedRunMode = LaunchMode.Repair;
             }
 
-			if (_predictedRunMode == LaunchMode.UPGRADE)
+			if (_predictedRunMode == LaunchMode.Upgrade)
             {
                 detectionResult = _configHelper.UpgradeInfoBeforeInstall();
                 _configHelper.CheckCluster();
                 // If gathering the upgrade information fails, the upgrade prediction is dropped
                 // and the failure is returned through detectionResult.
-                if (detectionResult != OperationResult.UserInputValidatedSuccessfully)
-                    _predictedRunMode = LaunchMode.NOT_SET;
+                if (detectionResult != OperationResult.Success)
+                    _predictedRunMode = LaunchMode.None;
                 Log.TraceInfo("Upgrade from {0}", InstallationEnvironment.UpgradeFrom.ToString());
             }
             // An add-node prediction on a machine that is not yet configured is turned into a
             // configure-only run.
-            if (_predictedRunMode == LaunchMode.ADD_NODE && !_configHelper.IsAlreadyConfigured)
+            if (_predictedRunMode == LaunchMode.Remove && !_configHelper.IsAlreadyConfigured)
             {
-                _predictedRunMode = LaunchMode.CONFIGURE;
+                _predictedRunMode = LaunchMode.Configure;
             }
             Log.TraceInfo("Detection completed. Predicted LaunchMode {0}", _predictedRunMode.ToString());
-            _currentState = InstallationState.Detected;
+            _currentState = InstallationState.DetectComplete;
             predictedRunMode = _predictedRunMode;
             return detectionResult;
         }
@@ -526,31 +527,31 @@ namespace Licensing.Bootstrapper
         {
             Log.TraceEntryExit("Entry");
             Log.TraceInfo("Going to perform opertation {0}", runmode.ToString());
-            if (runmode == LaunchMode.CONFIGURE && InstallationEnvironment.UserPrefs.ConfigureAnalyticsOnly)
+            if (runmode == LaunchMode.Configure && InstallationEnvironment.UserPrefs.ConfigureAnalyticsOnly)
             {
                 ConfigLauncher cl = new ConfigLauncher();
                 Log.TraceInfo("Launching Post Config tool");
                 int exitCode = cl.LaunchPostConfig();
                 if (exitCode != 0)
                     return (OperationResult)exitCode;
-                return OperationResult.UserInputValidatedSuccessfully;
+                return OperationResult.Success;
             }
-            else if (runmode == LaunchMode.CONFIGURE && InstallationEnvironment.UserPrefs.ReadAnalyticsOnly)
+            else if (runmode == LaunchMode.Configure && InstallationEnvironment.UserPrefs.ReadAnalyticsOnly)
             {
                 ConfigLauncher cl = new ConfigLauncher();
                 Log.TraceInfo("Launching Post Config tool");
                 int exitCode = cl.LaunchPostConfig();
                 if (exitCode != 0)
                     return (OperationResult)exitCode;
-                return OperationResult.UserInputValidatedSuccessfully;
+                return OperationResult.Success;
             }
-            else if (runmode == LaunchMode.CONFIGURE && (InstallationEnvironment.UserPrefs.ConfigureLater))
+            else if (runmode == LaunchMode.Configure && (InstallationEnvironment.UserPrefs.ConfigureLater))
             {
-                return OperationResult.USER_CANCELLED;//Cancel the bootstrapper operation as no other applications to be contribute.
+                return OperationResult.Cancel;//Cancel the bootstrapper operation as no other applications to be contribute.
             }
             else
             {
-                if (runmode == LaunchMode.CLEAN_INSTALL || runmode == LaunchMode.UPGRADE)
+                if (runmode == LaunchMode.Install || runmode == LaunchMode.Upgrade)
                 {
                     // Install and upgrade run both cache and execute phases, so progress is
                     // averaged over two. A config share of 20 is reserved only when configuration
@@ -564,51 +565,51 @@ namespace Licensing.Bootstrapper
                     _waitActionCompleteEvent.WaitOne();
                     // A successful install goes straight on to post-install configuration further
                     // below.
-                    if (_result == OperationResult.UserInputValidatedSuccessfully)
-                        runmode = LaunchMode.CONFIGURE;
+                    if (_result == OperationResult.Success)
+                        runmode = LaunchMode.Configure;
                 }
-                else if (runmode == LaunchMode.ADD_NODE)
+                else if (runmode == LaunchMode.Remove)
                 {
                     _phase = 1;
-                    // Add-node plans an Uninstall action through the engine.
+                    // Remove (also the add-node prediction) plans an Uninstall action through the engine.
                     LicenseServerBootstrapper.LicenseServerBAModel.Engine.Plan(LaunchAction.Uninstall);
                     _waitActionCompleteEvent.WaitOne();
                 }
-                if (_result == OperationResult.INSTALLATION_FAILED)
+                if (_result == OperationResult.InstallFailure)
                 {
                     Log.TraceError("Operation failed : {0}", _result.ToString());
-                    // CLEAN_INSTALL maps to INSTALLATION_FAILED_MODIFY. A CONFIGURE run mode
-                    // matches no case here, so no result is set for it.
+                    // Each mode sets its own failure. A Configure run mode matches no case here,
+                    // so no result is set for it.
                     switch (runmode)
                     {
-                        case LaunchMode.CLEAN_INSTALL:
-                            InstallationEnvironment.ResultHandler.SetResult(OperationResult.INSTALLATION_FAILED_MODIFY, _installStatus);
+                        case LaunchMode.Install:
+                            InstallationEnvironment.ResultHandler.SetResult(OperationResult.InstallFailure, _installStatus);
                             break;
-                        case LaunchMode.UPGRADE:
-                            InstallationEnvironment.ResultHandler.SetResult(OperationResult.INSTALLATION_FAILED_UPGRADE, _installStatus);
+                        case LaunchMode.Upgrade:
+                            InstallationEnvironment.ResultHandler.SetResult(OperationResult.UpgradeFailed, _installStatus);
                             break;
-                        case LaunchMode.ADD_NODE:
-                            InstallationEnvironment.ResultHandler.SetResult(OperationResult.INSTALLATION_FAILED_UPDATE, _installStatus);
+                        case LaunchMode.Remove:
+                            InstallationEnvironment.ResultHandler.SetResult(OperationResult.UninstallFailed, _installStatus);
                             break;
                     }
                 }
-                else if (_result == OperationResult.USER_CANCELLED)
+                else if (_result == OperationResult.Cancel)
                 {
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.USER_CANCELLED);
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.Cancel);
                 }
-                else if (_result != OperationResult.UserInputValidatedSuccessfully)
+                else if (_result != OperationResult.Success)
                     InstallationEnvironment.ResultHandler.SetResult(_result, _installStatus);
                 // Cluster installs are configured even when ConfigureLater is set.
-                if (runmode == LaunchMode.CONFIGURE && (!InstallationEnvironment.UserPrefs.ConfigureLater || InstallationEnvironment.UserPrefs.IsClusterInstallation))
+                if (runmode == LaunchMode.Configure && (!InstallationEnvironment.UserPrefs.ConfigureLater || InstallationEnvironment.UserPrefs.IsClusterInstallation))
                 {
-                    if (_result != OperationResult.USER_CANCELLED)
+                    if (_result != OperationResult.Cancel)
                     {
                         _currentState = InstallationState.Configuring;
                         UpdateProgress(_overallProgress + 2);
                         ConfigLauncher cl = new ConfigLauncher();
                         Log.TraceInfo("Launching Post Config tool");
                         int exitCode = cl.LaunchPostConfig();
-                        _currentState = InstallationState.Installed;
+                        _currentState = InstallationState.Completed;
                         UpdateProgress(100);
                         // A non-zero exit code from the config tool is cast straight to
                         // OperationResult, so the tool's codes must line up with that enum's
@@ -616,7 +617,7 @@ namespace Licensing.Bootstrapper
                         if (exitCode != 0)
                             _result = (OperationResult)exitCode;
                         else
-                            _result = OperationResult.UserInputValidatedSuccessfully;
+                            _result = OperationResult.Success;
                         InstallationEnvironment.ResultHandler.SetResult(_result);
                     }
                 } 
@@ -632,13 +633,13 @@ namespace Licensing.Bootstrapper
         {
             get
             {
-                return _result == OperationResult.USER_CANCELLED;
+                return _result == OperationResult.Cancel;
             }
             set
             {
                 if (value)
                 {
-                    _result = OperationResult.USER_CANCELLED;
+                    _result = OperationResult.Cancel;
                 }
             }
         }
@@ -654,8 +655,8 @@ namespace Licensing.Bootstrapper
             int cfg = 0;
             // The port is reset to 0 on every call. It is only ever logged further down.
             InstallationEnvironment.UserPrefs.LACPort = 0;
-            if (InstallationEnvironment.LaunchMode == LaunchMode.CLEAN_INSTALL || (InstallationEnvironment.LaunchMode == LaunchMode.UPGRADE
-                 && InstallationEnvironment.UpgradeFrom == UpgradeFrom.Installer))
+            if (InstallationEnvironment.LaunchMode == LaunchMode.Install || (InstallationEnvironment.LaunchMode == LaunchMode.Upgrade
+                 && InstallationEnvironment.UpgradeFrom == UpgradeFrom.LMC))
             {
                 // Ports are taken only for a clean install or an upgrade from the installer. A
                 // value of 0 parses but leaves the existing preference unchanged. The range is not
@@ -664,8 +665,8 @@ namespace Licensing.Bootstrapper
                 {
                     if (!long.TryParse(cmdLineInput[InputArgumentProperty.LicenseServerPort], out val))
                     {
-                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.INVALID_LICENSE_SERVER_PORT_INPUT);
-                        return OperationResult.INVALID_LICENSE_SERVER_PORT_INPUT;
+                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.LSPortInvalid);
+                        return OperationResult.LSPortInvalid;
                     }
                     if (val != 0)
                         InstallationEnvironment.UserPrefs.LSPort = val;
@@ -674,23 +675,23 @@ namespace Licensing.Bootstrapper
                 {
                     if (!long.TryParse(cmdLineInput[InputArgumentProperty.VendorDaemonPort],out val))
                     {
-                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.INVALID_VENDOR_DAEMON_PORT_INPUT);
-                        return OperationResult.INVALID_VENDOR_DAEMON_PORT_INPUT;
+                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.VDPortInvalid);
+                        return OperationResult.VDPortInvalid;
                     }
                     if(val != 0)
                         InstallationEnvironment.UserPrefs.VDPort = val;
                 }
             }
 
-            if (InstallationEnvironment.LaunchMode == LaunchMode.CLEAN_INSTALL || (InstallationEnvironment.LaunchMode == LaunchMode.UPGRADE
-                 && (InstallationEnvironment.UpgradeFrom == UpgradeFrom.Installer || InstallationEnvironment.UpgradeFrom == UpgradeFrom.Mcrs)))
+            if (InstallationEnvironment.LaunchMode == LaunchMode.Install || (InstallationEnvironment.LaunchMode == LaunchMode.Upgrade
+                 && (InstallationEnvironment.UpgradeFrom == UpgradeFrom.LMC || InstallationEnvironment.UpgradeFrom == UpgradeFrom.LAC_WITHOUT_SLS)))
             {
                 if (!string.IsNullOrEmpty(cmdLineInput[InputArgumentProperty.WebServicesForLicensingPort]))
                 {
                     if (!long.TryParse(cmdLineInput[InputArgumentProperty.WebServicesForLicensingPort], out val))
                     {
-                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.INVALID_METERING_CLIENT_PORT_INPUT);
-                        return OperationResult.INVALID_METERING_CLIENT_PORT_INPUT;
+                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.WSLPortInvalid);
+                        return OperationResult.WSLPortInvalid;
                     }
                     if (val != 0)
                         InstallationEnvironment.UserPrefs.WSLPort = val;
@@ -699,8 +700,8 @@ namespace Licensing.Bootstrapper
                 {
                     if (!int.TryParse(cmdLineInput[InputArgumentProperty.ConfigureLater], out cfg))
                     {
-                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.INVALID_CONFIGURE_LATER_INPUT);
-                        return OperationResult.INVALID_CONFIGURE_LATER_INPUT;
+                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.IncorrectArgs);
+                        return OperationResult.IncorrectArgs;
                     }
                     // Only 1 enables configure-later. Any other integer disables it.
                     InstallationEnvironment.UserPrefs.ConfigureLater = (cfg == 1) ? true : false;
@@ -737,20 +738,20 @@ namespace Licensing.Bootstrapper
                 if (!isExists)
                 {
                     Log.TraceInfo("CEIPOPTIN invalid");
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.INVALID_CONFIGURE_LATER_INPUT);
-                    return OperationResult.INVALID_CONFIGURE_LATER_INPUT;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.IncorrectArgs);
+                    return OperationResult.IncorrectArgs;
                 } 
             }
             else
             {
                 Log.TraceInfo("Read and Validate Else Case - DisplayMode: {0}", InstallationEnvironment.UserPrefs.DisplayMode);
-                if (InstallationEnvironment.UserPrefs.DisplayMode == DisplayMode.Silent)
+                if (InstallationEnvironment.UserPrefs.DisplayMode == DisplayMode.Quiet)
                 {
-                    InstallationEnvironment.UserPrefs.AnalyticsOptInPreference = AnalyticsOptIn.Default;
+                    InstallationEnvironment.UserPrefs.AnalyticsOptInPreference = AnalyticsOptIn.Empty;
                 }
                 else
                 {
-                    InstallationEnvironment.UserPrefs.AnalyticsOptInPreference = AnalyticsOptIn.Disabled;
+                    InstallationEnvironment.UserPrefs.AnalyticsOptInPreference = AnalyticsOptIn.None;
                 }
             }
 
@@ -769,8 +770,8 @@ namespace Licensing.Bootstrapper
                 if (!isExists)
                 {
                     Log.TraceInfo("SARENEWALOPTIN invalid");
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.INVALID_CONFIGURE_LATER_INPUT);
-                    return OperationResult.INVALID_CONFIGURE_LATER_INPUT;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.IncorrectArgs);
+                    return OperationResult.IncorrectArgs;
                 }
                  
             }
@@ -778,8 +779,8 @@ namespace Licensing.Bootstrapper
             {
                 if (!int.TryParse(cmdLineInput[InputArgumentProperty.NoFirewallException], out cfg))
                 {
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.INVALID_CONFIGURE_LATER_INPUT);
-                    return OperationResult.INVALID_CONFIGURE_LATER_INPUT;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.IncorrectArgs);
+                    return OperationResult.IncorrectArgs;
                 }
                 // Here 0 means "add a firewall exception", so the stored flag is the inverse of
                 // the input.

@@ -50,7 +50,7 @@ namespace Licensing.Bootstrapper
                 case "EXE":
                     return ComponentType.EXE;
                 default:
-                    return ComponentType.NONE;
+                    return ComponentType.UNKNOWN;
             }
         }
 

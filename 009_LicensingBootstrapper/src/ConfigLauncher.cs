@@ -88,7 +88,7 @@ namespace Licensing.Bootstrapper
                 catch (Exception ex)
                 {
                     Log.TraceException(ex);
-                    res = OperationResult.ConfigToolLaunchFailure;
+                    res = OperationResult.Exception;
                     return (int)res;
                 }
             }
@@ -130,13 +130,11 @@ namespace Licensing.Bootstrapper
                 arg.AppendFormat(@"/SARENEWALOPTIN={0} ", InstallationEnvironment.UserPrefs.SARenewalOptInPreference.ToString());
                 if (InstallationEnvironment.UserPrefs.ConfigureAnalyticsOnly)
                 {
-                    // These two switches have no space after them, so if both flags are set the
-                    // result is "/CEIPONLY=1/READCEIP=1".
-                    arg.Append(@"/CEIPONLY=1");
+                    arg.Append(@"/CEIPONLY=1 ");
                 }
                 if (InstallationEnvironment.UserPrefs.ReadAnalyticsOnly)
                 {
-                    arg.Append(@"/READCEIP=1");
+                    arg.Append(@"/READCEIP=1 ");
                 }
             }
             catch (Exception ex)
@@ -158,7 +156,7 @@ namespace Licensing.Bootstrapper
                 if (!registryHelper.OpenSubKey(RegistryKeyPath, OldRegistryKeyPath, false))
                 {
                     Log.TraceError(@"Unable to read registry {0}", RegistryKeyPath);
-                    return OperationResult.ReadRegistryFailed;
+                    return OperationResult.RegistryReadFailure;
                 }
 
                 // The value is read from whichever of the two keys was opened, and the error
@@ -166,7 +164,7 @@ namespace Licensing.Bootstrapper
                 if (!registryHelper.GetValue(RegistryValuePostConfigToolDir, out _sLSPostConfigToolLoc))
                 {
                     Log.TraceError(@"Unable to read registry {0}\{1}", registryHelper.Name, RegistryValuePostConfigToolDir);
-                    return OperationResult.ReadRegistryFailed;
+                    return OperationResult.RegistryReadFailure;
                 }
             }
             return OperationResult.Success;

@@ -1,3 +1,6 @@
+// Burn's managed host creates the application named by this attribute.
+[assembly: Microsoft.Tools.WindowsInstallerXml.Bootstrapper.BootstrapperApplication(typeof(Licensing.Bootstrapper.LicenseServerBootstrapper))]
+
 namespace Licensing.Bootstrapper
 {
     using System.Windows.Threading;

@@ -6,7 +6,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Threading;
 
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
 using Obrotro.MetaInstaller.WizardFramework;
@@ -26,7 +26,6 @@ namespace Licensing.Bootstrapper
     public class LicenseServerInstallerApplication : LicenseServerApplication
     {
         private BootstrapperApplication _bootstrapperApp;
-        private LicenseServerWpfApplication _lsWpfApp;
         private CommandLineArgumentParser _cmdLineInput;
         private LicensingSplashScreen _splashScreen;
 
@@ -64,7 +63,7 @@ namespace Licensing.Bootstrapper
                 case Display.Embedded:
                 case Display.None:
                     {
-                        InstallationEnvironment.UserPrefs.DisplayMode = DisplayMode.SilentUnattended;
+                        InstallationEnvironment.UserPrefs.DisplayMode = DisplayMode.Quiet;
                         break;
                     }
                 default:
@@ -96,7 +95,7 @@ namespace Licensing.Bootstrapper
             if (!InstallationEnvironment.CurrentUser.IsAdmin)
             {
                 Utilities.ReportError(ErrorStrings.Error_PrivilegeUserRequired);
-                return OperationResult.UnprivilegedUser;
+                return OperationResult.AdminPrivilegeRequired;
             }
 
             LaunchMode mode = default(LaunchMode);
@@ -121,7 +120,7 @@ namespace Licensing.Bootstrapper
                 if (LicenseServerBootstrapper.LicenseServerBAModel.Command.Action != LaunchAction.Uninstall)
                 {
                     Utilities.ReportError(ErrorStrings.Error_NewerVersionInstalled);
-                    return OperationResult.NewerVersion;
+                    return OperationResult.NewerVersionInstalled;
                 }
             }
 
@@ -132,10 +131,10 @@ namespace Licensing.Bootstrapper
                 if (InstallationEnvironment.LaunchMode == LaunchMode.Install)
                 {
                     Utilities.ReportError(ErrorStrings.Error_UninstallWithoutInstall);
-                    return OperationResult.UnsupportedOperation;
+                    return OperationResult.ProductNotInstalled;
                 }
                 else
-                    InstallationEnvironment.LaunchMode = LaunchMode.Uninstall;
+                    InstallationEnvironment.LaunchMode = LaunchMode.Remove;
             }
             else
             {
@@ -146,10 +145,10 @@ namespace Licensing.Bootstrapper
                             if (InstallationEnvironment.LaunchMode == LaunchMode.Install)
                             {
                                 Utilities.ReportError(ErrorStrings.Error_UninstallWithoutInstall);
-                                return OperationResult.UnsupportedOperation;
+                                return OperationResult.ProductNotInstalled;
                             }
                             else
-                                InstallationEnvironment.LaunchMode = LaunchMode.Uninstall;
+                                InstallationEnvironment.LaunchMode = LaunchMode.Remove;
                             break;
                         }
                     case LaunchAction.Repair:
@@ -162,18 +161,16 @@ namespace Licensing.Bootstrapper
 
             // The command-line values only preload the wizard pages here; in unattended mode the
             // manager reads and validates them itself.
-            if (InstallationEnvironment.UserPrefs.DisplayMode != DisplayMode.SilentUnattended)
+            if (InstallationEnvironment.UserPrefs.DisplayMode != DisplayMode.Quiet)
             {
                 ReadUserInputsForUI(_cmdLineInput);
-                _lsWpfApp = new LicenseServerWpfApplication(this, _splashScreen);
-
-                _lsWpfApp.Run();
+                RunWizard();
             }
             else
             {
                 // Uninstall needs no user inputs, so validation is skipped and result keeps the
                 // Success value from detection.
-                if (InstallationEnvironment.LaunchMode != LaunchMode.Uninstall)
+                if (InstallationEnvironment.LaunchMode != LaunchMode.Remove)
                     result = InstallationEnvironment.Manager.ReadAndValidateUserInputs(_cmdLineInput);
                 if (result == OperationResult.Success)
                     result = InstallationEnvironment.Manager.PerformOperation(InstallationEnvironment.LaunchMode);
@@ -192,6 +189,17 @@ namespace Licensing.Bootstrapper
             return InstallationEnvironment.InstallResult;
         }
 
+        /// <summary>
+        /// Shows the wizard. The WPF types stay in this method of their own, so Run is loadable
+        /// where WPF is absent (the unattended modes).
+        /// </summary>
+        private void RunWizard()
+        {
+            LicenseServerWpfApplication lsWpfApp = new LicenseServerWpfApplication(this, _splashScreen);
+
+            lsWpfApp.Run();
+        }
+
         public override MainWindowViewModel CreateWizardModel()
         {
             var computerDetailsData = new BaseDataModel();
@@ -201,7 +209,7 @@ namespace Licensing.Bootstrapper
             {
                 case LaunchMode.Install:
                     return new InstallerMainViewModel(InstallationEnvironment.Container, computerDetailsData, UIPageStrings.ShortApplicationName);
-                case LaunchMode.Uninstall:
+                case LaunchMode.Remove:
                     return new UninstallerMainViewModel(InstallationEnvironment.Container, computerDetailsData, UIPageStrings.ShortApplicationName);
                 case LaunchMode.Configure:
                     return new ConfigurationMainViewModel(InstallationEnvironment.Container, computerDetailsData, UIPageStrings.ShortApplicationName);
@@ -285,7 +293,7 @@ namespace Licensing.Bootstrapper
             Log.TraceInfo("Start");
             long portValue;
             if (InstallationEnvironment.LaunchMode == LaunchMode.Install ||
-                (InstallationEnvironment.LaunchMode == LaunchMode.Upgrade && InstallationEnvironment.UpgradeFrom == UpgradeFrom.LicensingServer))
+                (InstallationEnvironment.LaunchMode == LaunchMode.Upgrade && InstallationEnvironment.UpgradeFrom == UpgradeFrom.LMC))
             {
                 // A port of 0, an empty value or text that does not parse as a long leaves the
                 // existing default in place.
@@ -302,7 +310,7 @@ namespace Licensing.Bootstrapper
             }
 
             if (InstallationEnvironment.LaunchMode == LaunchMode.Install ||
-                (InstallationEnvironment.LaunchMode == LaunchMode.Upgrade && (InstallationEnvironment.UpgradeFrom == UpgradeFrom.LicensingServer || InstallationEnvironment.UpgradeFrom == UpgradeFrom.WebServicesForLicensing)))
+                (InstallationEnvironment.LaunchMode == LaunchMode.Upgrade && (InstallationEnvironment.UpgradeFrom == UpgradeFrom.LMC || InstallationEnvironment.UpgradeFrom == UpgradeFrom.LAC_WITHOUT_SLS)))
             {
                 if (string.IsNullOrEmpty(cmdLineInput[InputArgumentProperty.WebServicesForLicensingPort]) == false
                     && long.TryParse(cmdLineInput[InputArgumentProperty.WebServicesForLicensingPort], out portValue) && portValue != 0)
@@ -365,12 +373,12 @@ namespace Licensing.Bootstrapper
             // minimum data, any other mode starts opted in.
             if (InstallationEnvironment.UserPrefs.DisplayMode == DisplayMode.Full)
             {
-                InstallationEnvironment.UserPrefs.AnalyticsOptInPreference = AnalyticsOptIn.PopulateWithMininumData;
+                InstallationEnvironment.UserPrefs.AnalyticsOptInPreference = AnalyticsOptIn.Unidentified;
             }
 
             else
             {
-                InstallationEnvironment.UserPrefs.AnalyticsOptInPreference = AnalyticsOptIn.OptedIn;
+                InstallationEnvironment.UserPrefs.AnalyticsOptInPreference = AnalyticsOptIn.Diagnostic;
             }
         }
         #endregion

@@ -169,7 +169,7 @@ namespace Licensing.Bootstrapper
         {
             // Reset first, so that every early return leaves UpgradeFrom at None rather than a
             // value from an earlier run.
-            UpgradeFrom = UpgradeFrom.None;
+            UpgradeFrom = UpgradeFrom.NONE;
 
             if (IsChangePermissionRequired())
             {
@@ -180,17 +180,17 @@ namespace Licensing.Bootstrapper
                 if (-1 == result)
                 {
                     Log.TraceError("Unable to set permissions on registry");
-                    UpgradeFrom = UpgradeFrom.None;
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailed, new object[] { LicenseServerInstallKey });
-                    return OperationResult.RegistryReadFailed;
+                    UpgradeFrom = UpgradeFrom.NONE;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailure, new object[] { LicenseServerInstallKey });
+                    return OperationResult.RegistryReadFailure;
                 }
 
                 if (-2 == result)
                 {
                     Log.TraceError("User canceled UAC control");
-                    UpgradeFrom = UpgradeFrom.None;
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.OperationCanceled);
-                    return OperationResult.OperationCanceled;
+                    UpgradeFrom = UpgradeFrom.NONE;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.Cancel);
+                    return OperationResult.Cancel;
                 }
             }
 
@@ -203,16 +203,16 @@ namespace Licensing.Bootstrapper
                 if (!reghelper.OpenSubKey(LicenseServerInstallKey, LicenseServerInstallKeyWow64, false))
                 {
                     Log.TraceError("Unable to read registry after registry permission updation {0}", LicenseServerInstallKey);
-                    UpgradeFrom = UpgradeFrom.None;
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailed, new object[] { LicenseServerInstallKey });
-                    return OperationResult.RegistryReadFailed;
+                    UpgradeFrom = UpgradeFrom.NONE;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailure, new object[] { LicenseServerInstallKey });
+                    return OperationResult.RegistryReadFailure;
                 }
 
                 string productversion = string.Empty;
                 //License Server product version will be available in the registry 11.8 onwards
                 if (!reghelper.GetValue("ProductVersion", out productversion))
                 {
-                    UpgradeFrom = UpgradeFrom.LicenseManagerConsole;
+                    UpgradeFrom = UpgradeFrom.LMC;
                     Log.TraceError("Upgradefrom {0} {1}", UpgradeFrom.ToString(), InstallationEnvironment.UpgradeFrom.ToString());
                     opResult = ReadandUpdatePortsFromLicenseFile();
                     return opResult;
@@ -234,10 +234,10 @@ namespace Licensing.Bootstrapper
                         // The default is LicenseServer, raised to InstrumentationManager if the
                         // SimpleLicenseService key opens or wsl_install_dir is set.
                         // ReadPortsFromConfig depends on this value being final before it runs.
-                        UpgradeFrom = UpgradeFrom.LicenseServer;
+                        UpgradeFrom = UpgradeFrom.LAC_WITHOUT_SLS;
                         if (reghelper1.OpenSubKey(SimpleLicenseServiceInstallKey, SimpleLicenseServiceInstallKeyWow64, false))
                         {
-                            UpgradeFrom = UpgradeFrom.InstrumentationManager;
+                            UpgradeFrom = UpgradeFrom.LAC_WITH_SLS;
                             opResult = OperationResult.Success;
                         }
                         else
@@ -245,7 +245,7 @@ namespace Licensing.Bootstrapper
                             string slsInstallDir = string.Empty;
                             if (reghelper.GetValue("wsl_install_dir", out slsInstallDir))
                             {
-                                UpgradeFrom = UpgradeFrom.InstrumentationManager;
+                                UpgradeFrom = UpgradeFrom.LAC_WITH_SLS;
                                 opResult = OperationResult.Success;
                             }
                             else
@@ -389,7 +389,7 @@ namespace Licensing.Bootstrapper
                         catch (Exception exc)
                         {
                             Log.TraceException(exc);
-                            return OperationResult.FileReadFailed;
+                            return OperationResult.CannotAccessFile;
                         }
 
                         XmlNode serverNode = serverXml.SelectSingleNode("configuration/webServer");
@@ -435,15 +435,15 @@ namespace Licensing.Bootstrapper
                     else
                     {
                         Log.TraceError("Unable to read registry {0} {1}", LicenseServerInstallKey, "ls_install_dir");
-                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailed, new object[] { LicenseServerInstallKey + @"\" + "ls_install_dir" });
-                        return OperationResult.RegistryReadFailed;
+                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailure, new object[] { LicenseServerInstallKey + @"\" + "ls_install_dir" });
+                        return OperationResult.RegistryReadFailure;
                     }
                 }
                 else
                 {
                     Log.TraceError("Unable to read registry {0}", LicenseServerInstallKey);
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailed, new object[] { LicenseServerInstallKey });
-                    return OperationResult.RegistryReadFailed;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailure, new object[] { LicenseServerInstallKey });
+                    return OperationResult.RegistryReadFailure;
                 }
             }
             return OperationResult.Success;
@@ -457,7 +457,7 @@ namespace Licensing.Bootstrapper
         {
             // Only if it is upgradefrom 11.8, the entries will be there in config file else use default
             // and enable dialog to enter ports
-            if (UpgradeFrom == UpgradeFrom.LicenseServer)
+            if (UpgradeFrom == UpgradeFrom.LAC_WITHOUT_SLS)
             {
                 return OperationResult.Success;
             }
@@ -469,8 +469,8 @@ namespace Licensing.Bootstrapper
                 {
                     if (!reghelper.GetValue("sls_Install_Dir", out slsInstallDir))
                     {
-                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailed, new object[] { LicenseServerInstallKey });
-                        return OperationResult.RegistryReadFailed;
+                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailure, new object[] { LicenseServerInstallKey });
+                        return OperationResult.RegistryReadFailure;
                     }
                 }
                 else
@@ -482,8 +482,8 @@ namespace Licensing.Bootstrapper
                     {
                         if (!reghelper.GetValue("wsl_install_dir", out slsInstallDir))
                         {
-                            InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailed, new object[] { LicenseServerInstallKey });
-                            return OperationResult.RegistryReadFailed;
+                            InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailure, new object[] { LicenseServerInstallKey });
+                            return OperationResult.RegistryReadFailure;
                         }
                     }
                 }
@@ -533,14 +533,14 @@ namespace Licensing.Bootstrapper
                 if (!regHelper.OpenSubKey(FlexNetLicenseKey, FlexNetLicenseKeyWow64, false))
                 {
                     Log.TraceError("Unable to open registry key {0} for ObrotroLicensing", FlexNetLicenseKey);
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailed, new object[] { FlexNetLicenseKey });
-                    return OperationResult.RegistryReadFailed;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailure, new object[] { FlexNetLicenseKey });
+                    return OperationResult.RegistryReadFailure;
                 }
                 if (!regHelper.GetValue("License", out licenseFileLocation))
                 {
                     Log.TraceError("Unable to read registry value {0}\\{1}", FlexNetLicenseKey, "License");
-                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailed, new object[] { FlexNetLicenseKey + @"\" + "License" });
-                    return OperationResult.RegistryReadFailed;
+                    InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailure, new object[] { FlexNetLicenseKey + @"\" + "License" });
+                    return OperationResult.RegistryReadFailure;
                 }
 
                 // Semicolons in the stored value become backslashes. The last character is then
@@ -553,7 +553,7 @@ namespace Licensing.Bootstrapper
 
             int result = 0;
             //Read ports only if we are NOT in NO UI Display mode
-            if (UserPrefs.DisplayMode != DisplayMode.NoUIDisplay)
+            if (UserPrefs.DisplayMode != DisplayMode.Quiet)
             {
                 int lsPort = 0;
                 int vdPort = 0;
@@ -598,8 +598,8 @@ namespace Licensing.Bootstrapper
                     {
                         // Both failure paths report LicenseServerInstallKey, even when the value
                         // read was under the SimpleLicenseService key.
-                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailed, new object[] { LicenseServerInstallKey });
-                        return OperationResult.RegistryReadFailed;
+                        InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailure, new object[] { LicenseServerInstallKey });
+                        return OperationResult.RegistryReadFailure;
                     }
                 }
                 else
@@ -610,8 +610,8 @@ namespace Licensing.Bootstrapper
                     {
                         if (!reghelper.GetValue("wsl_install_dir", out slsInstallDir))
                         {
-                            InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailed, new object[] { LicenseServerInstallKey });
-                            return OperationResult.RegistryReadFailed;
+                            InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailure, new object[] { LicenseServerInstallKey });
+                            return OperationResult.RegistryReadFailure;
                         }
                     }
                 }
@@ -653,7 +653,7 @@ namespace Licensing.Bootstrapper
             catch (Exception exc)
             {
                 Log.TraceException(exc);
-                return OperationResult.FileReadFailed;
+                return OperationResult.CannotAccessFile;
             }
             return OperationResult.Success;
         }

@@ -1,5 +1,5 @@
 using System.Xml.Serialization;
-using BootstrapperCore;
+using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Licensing.Common;
 using System.Windows;
 

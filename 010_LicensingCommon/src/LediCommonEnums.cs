@@ -28,7 +28,11 @@ namespace Licensing.Common
         /// <summary>
         /// Later version of the component is installed.
         /// </summary>
-        Superseded = 5
+        Superseded = 5,
+        /// <summary>
+        /// The component is installed on another node of the cluster but not on this one (installer).
+        /// </summary>
+        PartialClusterInstalled = 6
     }
 
     /// <summary>
