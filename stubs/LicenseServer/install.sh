@@ -21,8 +21,10 @@ tool=$(cd "$here/../.." && pwd)/011_LicensingConfiguration/bin/Debug
 csharp -e "var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@\"SOFTWARE\\Obrotro\\LicenseServer\\Install\"); key.SetValue(\"ls_install_dir\", @\"$dir\"); key.SetValue(\"wsl_install_dir\", @\"$dir/WebServices\"); key.SetValue(\"ProductVersion\", \"12.0\"); key.SetValue(\"Debug\", \"1\"); key.SetValue(\"PostConfigToolDir\", @\"$tool\"); key.Close(); key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@\"SOFTWARE\\FLEXlm license manager\\obrotro licensing\"); key.SetValue(\"License\", @\"$dir/licenses;\"); key.Close();"
 # Added for the installer (009): a second argument "sls" also records the web services as the earlier Simple License
 # Service does (HKLM\SOFTWARE\Obrotro\Licensing\SimpleLicenseService\Install, value sls_Install_Dir), the server an
-# upgrade reads its web services port and renewal option from.
-if [ "$2" = "sls" ]; then
+# upgrade reads its web services port and renewal option from; without it, that key is removed.
+if [ "${2:-}" = "sls" ]; then
     csharp -e "var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@\"SOFTWARE\\Obrotro\\Licensing\\SimpleLicenseService\\Install\"); key.SetValue(\"sls_Install_Dir\", @\"$dir/WebServices\"); key.Close();"
+else
+    csharp -e "Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@\"SOFTWARE\\Obrotro\\Licensing\\SimpleLicenseService\", false);"
 fi
 echo "License Server stand-in installed in $dir"

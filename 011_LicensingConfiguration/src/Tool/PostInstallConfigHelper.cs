@@ -9,7 +9,7 @@ namespace Licensing.Configuration.Tool
 {
     /// <summary>
     /// Does the configuration tool's work on an installed License Server. The install details are read
-    /// through InstalledLicenseServer (Licensing.Common); Configure then writes the ports, adds
+    /// with the installer's readers (PreInstallConfigHelper, Licensing.Common); Configure then writes the ports, adds
     /// the firewall exceptions, writes the analytics and renewal options, sets up and starts the services
     /// (or registers them with the cluster) and at last marks the server as configured.
     /// </summary>
@@ -21,7 +21,7 @@ namespace Licensing.Configuration.Tool
         /// </summary>
         private const string NotConfiguredValue = "Debug";
 
-        private ConfigDetector _configDetector;
+        private PreInstallConfigHelper _preInstallConfigHelper;
         private ServiceManagement _serviceManagement;
         private bool _installDetailsRead;
         private string _lsInstallDir;
@@ -29,7 +29,7 @@ namespace Licensing.Configuration.Tool
 
         public PostInstallConfigHelper()
         {
-            _configDetector = new ConfigDetector();
+            _preInstallConfigHelper = new PreInstallConfigHelper();
             _serviceManagement = new ServiceManagement();
             // The services take the last part of the progress.
             _serviceManagement.OperationProgress += (sender, e) => UpdateProgress(50 + e.OverallPercentage / 2);
@@ -45,7 +45,7 @@ namespace Licensing.Configuration.Tool
         /// </summary>
         public bool IsAlreadyConfigured
         {
-            get { return _configDetector.IsAlreadyConfigured; }
+            get { return _preInstallConfigHelper.IsAlreadyConfigured; }
         }
 
         private UserPreferences UserPrefs
@@ -65,22 +65,31 @@ namespace Licensing.Configuration.Tool
                 return OperationResult.Success;
             }
 
-            OperationResult result = InstalledLicenseServer.ReadSettings();
+            OperationResult result = _preInstallConfigHelper.ReadPortsFromServerXML();
             if (result != OperationResult.Success)
             {
-                Log.TraceError("Reading the install details failed with {0}", result.ToString());
+                Log.TraceError("Reading the ports from server.xml failed with {0}", result.ToString());
                 return result;
             }
 
-            _lsInstallDir = InstalledLicenseServer.InstallDir;
-            _wslInstallDir = InstalledLicenseServer.WebServicesDir;
-            if (_wslInstallDir == null)
+            // The installer reads the product it upgrades; here the new product is installed and has
+            // wsl_install_dir, so only the install key of an earlier Simple License Service marks an
+            // upgrade from LAC with SLS. The web services are in its folder, else in wsl_install_dir.
+            _lsInstallDir = GetValue(PreInstallConfigHelper.LicenseServerInstallKey, PreInstallConfigHelper.LicenseServerInstallKeyWow64, "ls_install_dir");
+            _wslInstallDir = GetValue(PreInstallConfigHelper.SimpleLicenseServiceInstallKey, PreInstallConfigHelper.SimpleLicenseServiceInstallKeyWow64, "sls_Install_Dir");
+            InstallationEnvironment.UpgradeFrom = _wslInstallDir != null ? UpgradeFrom.LAC_WITH_SLS : UpgradeFrom.NONE;
+            _wslInstallDir = _wslInstallDir ?? GetValue(PreInstallConfigHelper.LicenseServerInstallKey, PreInstallConfigHelper.LicenseServerInstallKeyWow64, "wsl_install_dir");
+
+            result = _preInstallConfigHelper.ReadPortsFromConfig();
+            if (result != OperationResult.Success)
             {
-                Log.TraceError("Unable to read registry {0} {1}", InstalledLicenseServer.InstallKey, "wsl_install_dir");
-                InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailure, InstalledLicenseServer.InstallKey + @"\wsl_install_dir");
-                return OperationResult.RegistryReadFailure;
+                Log.TraceError("Reading the web services port failed with {0}", result.ToString());
+                return result;
             }
 
+            // As in the installer, an unreadable renewal option only leaves SARenewalOptionConfigured unset.
+            _preInstallConfigHelper.CheckSARenewalOptionConfigured();
+            _preInstallConfigHelper.CheckCluster();
             Log.TraceInfo("License Server folder {0}, web services folder {1}, upgrade from {2}", _lsInstallDir, _wslInstallDir, InstallationEnvironment.UpgradeFrom.ToString());
             _installDetailsRead = true;
             return OperationResult.Success;
@@ -287,11 +296,11 @@ namespace Licensing.Configuration.Tool
         /// </summary>
         private OperationResult MarkConfigured()
         {
-            RegistryKey lsInstallKey = Registry.LocalMachine.OpenSubKey(InstalledLicenseServer.InstallKey, true) ??
-                                       Registry.LocalMachine.OpenSubKey(InstalledLicenseServer.InstallKeyWow64, true);
+            RegistryKey lsInstallKey = Registry.LocalMachine.OpenSubKey(PreInstallConfigHelper.LicenseServerInstallKey, true) ??
+                                       Registry.LocalMachine.OpenSubKey(PreInstallConfigHelper.LicenseServerInstallKeyWow64, true);
             if (lsInstallKey == null)
             {
-                InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailure, InstalledLicenseServer.InstallKey);
+                InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailure, PreInstallConfigHelper.LicenseServerInstallKey);
                 return OperationResult.RegistryReadFailure;
             }
 
@@ -302,6 +311,15 @@ namespace Licensing.Configuration.Tool
 
             Log.TraceInfo("License Server configured");
             return OperationResult.Success;
+        }
+
+        private static string GetValue(string key, string wow64Key, string name)
+        {
+            using (RegistryHelper regHelper = new RegistryHelper(Registry.LocalMachine))
+            {
+                string value;
+                return regHelper.OpenSubKey(key, wow64Key, false) && regHelper.GetValue(name, out value) ? value : null;
+            }
         }
     }
 }

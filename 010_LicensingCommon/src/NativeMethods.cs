@@ -1,9 +1,9 @@
-namespace Licensing.Bootstrapper
+namespace Licensing.Common
 {
     using System.Runtime.InteropServices;
 
     /// <summary>
-    /// Native functions this installer calls.
+    /// Native functions the installer's PreInstallConfigHelper calls.
     /// </summary>
     internal static class NativeMethods
     {

@@ -8,7 +8,7 @@ using System.Diagnostics;
 using System.Text.RegularExpressions;
 using Microsoft.Win32;
 
-namespace Licensing.Bootstrapper
+namespace Licensing.Common
 {
     /// <summary>
     /// This class decides the entire workflow creation
@@ -24,10 +24,10 @@ namespace Licensing.Bootstrapper
     /// </summary>
     public class PreInstallConfigHelper
     {
-        private const string LicenseServerInstallKey = @"SOFTWARE\Obrotro\LicenseServer\Install";
-        private const string LicenseServerInstallKeyWow64 = @"SOFTWARE\Wow6432Node\Obrotro\LicenseServer\Install";
-        private const string SimpleLicenseServiceInstallKey = @"SOFTWARE\Obrotro\Licensing\SimpleLicenseService\Install";
-        private const string SimpleLicenseServiceInstallKeyWow64 = @"SOFTWARE\Wow6432Node\Obrotro\Licensing\SimpleLicenseService\Install";
+        public const string LicenseServerInstallKey = @"SOFTWARE\Obrotro\LicenseServer\Install";
+        public const string LicenseServerInstallKeyWow64 = @"SOFTWARE\Wow6432Node\Obrotro\LicenseServer\Install";
+        public const string SimpleLicenseServiceInstallKey = @"SOFTWARE\Obrotro\Licensing\SimpleLicenseService\Install";
+        public const string SimpleLicenseServiceInstallKeyWow64 = @"SOFTWARE\Wow6432Node\Obrotro\Licensing\SimpleLicenseService\Install";
         private const string FlexNetLicenseKey = @"SOFTWARE\FLEXlm license manager\obrotro licensing";
         private const string FlexNetLicenseKeyWow64 = @"SOFTWARE\Wow6432Node\FLEXlm license manager\obrotro licensing";
 
@@ -366,7 +366,7 @@ namespace Licensing.Bootstrapper
             return false;
         }
 
-        private OperationResult ReadPortsFromServerXML()
+        public OperationResult ReadPortsFromServerXML()
         {
             using (RegistryHelper reghelper = new RegistryHelper(Registry.LocalMachine))
             {
@@ -453,7 +453,7 @@ namespace Licensing.Bootstrapper
         /// Reads the Apache Listen port into WSLPort for InstrumentationManager upgrades only. A
         /// missing httpd.conf throws, because the stream is opened outside any handler.
         /// </summary>
-        private OperationResult ReadPortsFromConfig()
+        public OperationResult ReadPortsFromConfig()
         {
             // Only if it is upgradefrom 11.8, the entries will be there in config file else use default
             // and enable dialog to enter ports
@@ -587,7 +587,7 @@ namespace Licensing.Bootstrapper
             return OperationResult.Success;
         }
 
-        private OperationResult CheckSARenewalOptionConfigured()
+        public OperationResult CheckSARenewalOptionConfigured()
         {
             string slsInstallDir = "";
             using (RegistryHelper reghelper = new RegistryHelper(Registry.LocalMachine))
