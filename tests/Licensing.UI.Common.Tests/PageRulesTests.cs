@@ -122,7 +122,7 @@ namespace Licensing.UI.Common.Tests
                 Console.SetError(original);
             }
 
-            Assert.Equal("Error: Application Name: Port in use", error.ToString());
+            Assert.Equal("Error: License Server: Port in use", error.ToString());
         }
     }
 }

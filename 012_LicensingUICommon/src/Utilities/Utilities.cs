@@ -57,7 +57,7 @@ namespace Licensing.UI.Common.Utilities
         /// </summary> 
         private static void ReportText(string errorText, messageType type)
         {
-            string applicationName = "Application Name";
+            string applicationName = LicenseServerApplication.ApplicationName;
 
             string messageTypeString = type.ToString();
             // Information and Warning go to the info trace; only Error goes to the error trace.
@@ -75,8 +75,8 @@ namespace Licensing.UI.Common.Utilities
             // Check for UI mode and Console mode, in Console mode, report error to Console
             if (InstallationEnvironment.UserPrefs.DisplayMode == DisplayMode.Quiet)
             {
-                // Written to standard error with no trailing newline, e.g. "Error: Application
-                // Name: Port in use".
+                // Written to standard error with no trailing newline, e.g. "Error: License
+                // Server: Port in use".
                 Console.Error.Write(messageTypeString + ": " + applicationName + ": " + errorText);
             }
 
