@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using Obrotro.Agent.Tools.AgentConfiguration.PInvoke;
-using Obrotro.Agent.Tools.AgentConfiguration.Utils;
 
 namespace Obrotro.Agent.Tools.AgentConfiguration
 {
@@ -11,16 +9,6 @@ namespace Obrotro.Agent.Tools.AgentConfiguration
     public interface IConfigurationProvider
     {
         bool IsBrokerAgentInstalled { get; }
-
-        List<MsiVersion> ListOfInstalledVdaVersions();
-
-        bool IsServerOs { get; }
-
-        bool IsWorkStationOs { get; }
-
-        OS OSVersion { get; }
-
-        string GetInstallLocation { get; }
 
         string TheListOfControllerNames(RegistryView registryView);
 
@@ -41,10 +29,6 @@ namespace Obrotro.Agent.Tools.AgentConfiguration
         void SetFarmGuid(string farmGuid);
 
         void UpdateAgentConfigFile(int wcfPort);
-
-        void HidePendingReboots();
-
-        void RestorePendingReboots();
 
         void EnableBrokerPorts(int wcfPort);
 

@@ -148,7 +148,7 @@ namespace Licensing.Bootstrapper
                 }
             }
             // The first package to give a prediction sets the mode. A later package that predicts
-            // a different mode makes it INVALID. NOT_SET predictions never override or conflict.
+            // a different mode makes it Unknown. None predictions never override or conflict.
             if (_predictedRunMode == LaunchMode.None)
             {
                 _predictedRunMode = componentPredictedRunMode;
@@ -289,7 +289,7 @@ namespace Licensing.Bootstrapper
         {
             Log.TraceInfo("Apply Complete with result {0} and status {1}", e.Result, e.Status);
             LicenseServerBootstrapper.LicenseServerBAModel.Result =e.Status;
-            // Once _result is set, for example to USER_CANCELLED by CancelOperation, the apply
+            // Once _result is set, for example to Cancel by CancelOperation, the apply
             // status no longer changes it. A cancel therefore survives a non-zero status.
             if (_result == OperationResult.None)
             {
@@ -315,7 +315,7 @@ namespace Licensing.Bootstrapper
             {
                 // Only the low 16 bits are compared, so a status that carries its code in the low
                 // word (an HRESULT-style value) maps to the same result as the bare code. Example:
-                // 0x80070652 & 0xFFFF is 1618, which maps to ERROR_ANOTHER_INSTALL_IN_PROGRESS.
+                // 0x80070652 & 0xFFFF is 1618, which maps to AnotherInstallationInProgess.
                 switch (status & 0x0000ffff)
                 {
                     case 2:
@@ -350,7 +350,7 @@ namespace Licensing.Bootstrapper
                     case InstallMessage.Error:
                         Log.TraceError("MSI message {0}", e.Message);
                         // A fatal or error MSI message also releases the waiting PerformOperation
-                        // before ApplyComplete runs, so _result may still be NOT_SET at that
+                        // before ApplyComplete runs, so _result may still be None at that
                         // point. The AutoResetEvent then stays set, so ApplyComplete's later Set
                         // is left pending for the next wait.
                         SignalActionCompletetion();
@@ -490,8 +490,8 @@ namespace Licensing.Bootstrapper
             // _predictedRunMode and _predictedBundleRunMode by the time it returns.
             _waitDetectCompleteEvent.WaitOne();
             Log.TraceInfo("Predicted Bundle Run Mode {0} and Package RunMode {1}", _predictedBundleRunMode, _predictedRunMode);
-            // A bundle-level upgrade is kept only when the packages also predict UPGRADE.
-            // Otherwise the mode is cleared. A bundle-level MODIFY always overrides the package
+            // A bundle-level upgrade is kept only when the packages also predict Upgrade.
+            // Otherwise the mode is cleared. A bundle-level Repair always overrides the package
             // prediction.
             if (_predictedBundleRunMode == LaunchMode.Upgrade && _predictedRunMode != LaunchMode.Upgrade)
             {

@@ -71,7 +71,7 @@ namespace Licensing.Common
                     using (RegistryHelper reghelper2 = new RegistryHelper(Registry.LocalMachine))
                     {
                         string wslInstallDir;
-                        // Either source is enough to recognise an InstrumentationManager install.
+                        // Either source is enough to recognise a LAC_WITH_SLS install.
                         // Permission repair is needed only when both are unreadable, and
                         // UpgradeInfoBeforeInstall checks the same pair in the same order.
                         if (!reghelper2.OpenSubKey(SimpleLicenseServiceInstallKey, SimpleLicenseServiceInstallKeyWow64, false) && 
@@ -167,7 +167,7 @@ namespace Licensing.Common
         /// <returns></returns>
         public OperationResult UpgradeInfoBeforeInstall()
         {
-            // Reset first, so that every early return leaves UpgradeFrom at None rather than a
+            // Reset first, so that every early return leaves UpgradeFrom at NONE rather than a
             // value from an earlier run.
             UpgradeFrom = UpgradeFrom.NONE;
 
@@ -220,8 +220,8 @@ namespace Licensing.Common
                 else
                 {
                     Log.TraceInfo("Current productversion {0}",productversion);
-                    // server.xml ports are read first, for both LicenseServer and
-                    // InstrumentationManager, and a failure stops the upgrade before the product
+                    // server.xml ports are read first, for both LAC_WITHOUT_SLS and
+                    // LAC_WITH_SLS, and a failure stops the upgrade before the product
                     // type is narrowed.
                     opResult = ReadPortsFromServerXML();
                     if (opResult != OperationResult.Success)
@@ -231,7 +231,7 @@ namespace Licensing.Common
                     
                     using (RegistryHelper reghelper1 = new RegistryHelper(Registry.LocalMachine))
                     {
-                        // The default is LicenseServer, raised to InstrumentationManager if the
+                        // The default is LAC_WITHOUT_SLS, raised to LAC_WITH_SLS if the
                         // SimpleLicenseService key opens or wsl_install_dir is set.
                         // ReadPortsFromConfig depends on this value being final before it runs.
                         UpgradeFrom = UpgradeFrom.LAC_WITHOUT_SLS;
@@ -251,7 +251,7 @@ namespace Licensing.Common
                             else
                             {
                                 // A missing wsl_install_dir is not an error; it only leaves
-                                // UpgradeFrom as LicenseServer.
+                                // UpgradeFrom as LAC_WITHOUT_SLS.
                                 Log.TraceError("Unable to get value for registry {0} {1}", "wsl_install_dir", slsInstallDir);
                             }
                         }
@@ -450,7 +450,7 @@ namespace Licensing.Common
         }
 
         /// <summary>
-        /// Reads the Apache Listen port into WSLPort for InstrumentationManager upgrades only. A
+        /// Reads the Apache Listen port into WSLPort, except for LAC_WITHOUT_SLS upgrades. A
         /// missing httpd.conf throws, because the stream is opened outside any handler.
         /// </summary>
         public OperationResult ReadPortsFromConfig()
@@ -637,7 +637,7 @@ namespace Licensing.Common
                     else
                     {
                         // The text must match an SARenewalOptIn member name or number exactly. Any
-                        // other text throws, and the handler below turns that into FileReadFailed,
+                        // other text throws, and the handler below turns that into CannotAccessFile,
                         // with SARenewalOptionConfigured left unset.
                         InstallationEnvironment.UserPrefs.SARenewalOptInPreference = (SARenewalOptIn)Enum.Parse(typeof(SARenewalOptIn), slsNode.InnerText);                        
                         InstallationEnvironment.SARenewalOptionConfigured = true;

@@ -61,7 +61,7 @@ namespace Licensing.Configuration
             if (!WindowsService.IsServiceRunning("ObrotroWebServicesForLicensing"))
             {
                 Log.TraceInfo("{0} not started. Starting service ", "ObrotroWebServicesForLicensing");
-                // A Timeout result is not an error here. The service is left to finish starting,
+                // A TimedOut result is not an error here. The service is left to finish starting,
                 // and the final checks from progress 90 onward decide whether the run succeeds.
                 WindowsServiceStatus status = wsWebServices.Start(timeout);
                 switch (status)
@@ -130,7 +130,7 @@ namespace Licensing.Configuration
                 {
                     Log.TraceError("{0} is failed to stop", "Obrotro Licensing");
                     // A stop failure during the restart returns ServiceStopError directly, while
-                    // start failures report IctsStartingServiceError.
+                    // start failures report LicensingServiceStartFailure.
                     return OperationResult.ServiceStopError;
                 }
 
@@ -152,7 +152,7 @@ namespace Licensing.Configuration
 
                 // now start the service.
                 status = wsLicensingService.Start(timeout);
-                // After a restart, Timeout is again tolerated; the 2 s wait at the end makes the
+                // After a restart, TimedOut is again tolerated; the 2 s wait at the end makes the
                 // final decision.
                 switch (status)
                 {
@@ -217,7 +217,7 @@ namespace Licensing.Configuration
                 wsLicensingService = new WindowsService("Obrotro Licensing");
                 WindowsServiceStatus status = wsLicensingService.WaitFor(WaitForService.ToStart, timeout);
 
-                // Anything other than Running counts as failure here, including a second Timeout.
+                // Anything other than Successful counts as failure here, including a second TimedOut.
                 // This is the point where a slow start finally becomes an error.
                 if (status != WindowsServiceStatus.Successful)
                 {
@@ -323,7 +323,7 @@ namespace Licensing.Configuration
             // check that all services are stopped
             UpdateProgress(99);
             // This verifies the end state independently of the Stop return values. A Stop that
-            // returned Timeout, or a service that was not running, still makes the result fail
+            // returned TimedOut, or a service that was not running, still makes the result fail
             // here if the service is not reported as stopped.
             if (!WindowsService.IsServiceStopped("ObrotroWebServicesForLicensing"))
             {
@@ -355,7 +355,7 @@ namespace Licensing.Configuration
             {
                 ProcessStartInfo strProcessStartInfo = new ProcessStartInfo();
                 // "sc" is resolved through the PATH. If it cannot be started, Process.Start throws
-                // and the catch below maps that to IctsStartingServiceError.
+                // and the catch below maps that to LicensingServiceStartFailure.
                 strProcessStartInfo.FileName = "sc";
                 // UseShellExecute must be false for CreateNoWindow to take effect, so no console
                 // window appears during setup.
@@ -520,7 +520,7 @@ namespace Licensing.Configuration
             {
                 InstallationEnvironment.ResultHandler.SetResult(OperationResult.ClusterConfigurationFailure);
                 // The caller receives the cluster call's own result, while ResultHandler always
-                // records ConfigureClusterError.
+                // records ClusterConfigurationFailure.
                 return result;
             }
 

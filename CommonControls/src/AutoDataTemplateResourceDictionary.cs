@@ -27,15 +27,11 @@ namespace Obrotro.Console.CommonControls
         }
 
         /// <summary>
-        /// Adds the data templates of the assembly's views to the application's resources. Without a running
-        /// application there is nothing to add them to.
+        /// Adds the data templates of the assembly's views to the running application's resources.
         /// </summary>
         public static void LoadAutoDataTemplates(Assembly assembly)
         {
-            if (Application.Current != null)
-            {
-                Application.Current.Resources.MergedDictionaries.Add(new AutoDataTemplateResourceDictionary(assembly));
-            }
+            Application.Current.Resources.MergedDictionaries.Add(new AutoDataTemplateResourceDictionary(assembly));
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using System.Windows.Input;
 using System.Windows.Threading;
 
 namespace Obrotro.Console.CommonControls
@@ -16,11 +15,7 @@ namespace Obrotro.Console.CommonControls
         /// </summary>
         public static void Focus(UIElement element)
         {
-            element.Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() =>
-            {
-                element.Focus();
-                Keyboard.Focus(element);
-            }));
+            element.Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() => element.Focus()));
         }
     }
 }

@@ -32,32 +32,15 @@ namespace LibraryExample
             File.WriteAllText(exePath, string.Empty);
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BrokerAgent.exe.config"), exePath + ".config", true);
             var editor = new ConfigFileEditor(exePath);
-            foreach (string service in new[] { "LaunchManager", "QueryManagerCBPv1", "QueryManagerCBPv1_5", "ConfigurationManagerService", "SessionManager" })
-            {
-                editor.UpdateServiceEndpointAddressPortNumber("Obrotro.Cds.BrokerAgent." + service, read.WcfPort);
-            }
+            editor.UpdateServiceEndpointAddressPortNumber("Obrotro.Cds.BrokerAgent.LaunchManager", read.WcfPort);
             editor.Save();
-            Console.WriteLine("Endpoints in {0} after setting port {1}:", exePath + ".config", read.WcfPort);
-            foreach (XElement endpoint in XDocument.Load(exePath + ".config").Descendants("endpoint"))
-            {
-                Console.WriteLine("  {0}", endpoint.Attribute("address").Value);
-            }
-            try
-            {
-                editor.UpdateServiceEndpointAddressPortNumber("Obrotro.Cds.BrokerAgent.Missing", 9090);
-            }
-            catch (ConfigFileServiceMissingException e)
-            {
-                Console.WriteLine("A service the file does not hold is refused: {0} ({1})", e.GetType().Name, e.ServiceName);
-            }
+            Console.WriteLine("Endpoint in {0} after setting port {1}: {2}", exePath + ".config", read.WcfPort,
+                XDocument.Load(exePath + ".config").Descendants("endpoint").Single().Attribute("address").Value);
 
             // Installed agent versions are told apart by comparing MSI versions.
             MsiVersion installed = MsiVersion.FromString("5.5.100");
-            foreach (string other in new[] { "5.5.0", "5.5.100.7", "7.0" })
-            {
-                MsiVersion version = MsiVersion.FromString(other);
-                Console.WriteLine("MsiVersion {0} vs {1}: newer {2}, equal {3}, older {4}", installed, version, installed > version, installed.Equals(version), installed < version);
-            }
+            MsiVersion other = MsiVersion.FromString("7.0");
+            Console.WriteLine("MsiVersion {0} older than {1}: {2}", installed, other, installed < other);
         }
     }
 }

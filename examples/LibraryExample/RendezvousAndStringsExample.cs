@@ -15,7 +15,7 @@ namespace LibraryExample
         {
             // A .pac URL is evaluated through winhttp.dll, which Mono does not have; only
             // host:port forms are given here.
-            foreach (string proxy in new[] { "proxy.example.com:8080", "http://proxy.example.com:3128", "proxy.example.com:80:80", "socks5://proxy.example.com:1080" })
+            foreach (string proxy in new[] { "proxy.example.com:8080", "proxy.example.com:80:80" })
             {
                 Console.WriteLine("ValidateProxy({0}): {1}", proxy, ProxyValidation.ValidateProxy(proxy, "http://www.example.com/"));
             }
@@ -40,8 +40,6 @@ namespace LibraryExample
                 StringSignUtilities.VerifySignature(primary, secondary, payload + "x", signature));
 
             Console.WriteLine("WildcardMatch(\"Report-2024.TXT\", \"report-*.txt\", case-insensitive): {0}", StringUtilities.WildcardMatch("Report-2024.TXT", "report-*.txt", false));
-            Console.WriteLine("WildcardMatch(\"Report-2024.TXT\", \"report-*.txt\", case-sensitive): {0}", StringUtilities.WildcardMatch("Report-2024.TXT", "report-*.txt", true));
-            Console.WriteLine("GitWildcardMatch(\"src/bin/a.dll\", [\"bin/\", \"!*.pdb\"]): {0}", StringUtilities.GitWildcardMatch("src/bin/a.dll", new[] { "bin/", "!*.pdb" }));
         }
     }
 }

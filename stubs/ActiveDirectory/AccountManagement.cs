@@ -10,9 +10,7 @@ namespace System.DirectoryServices.AccountManagement
 {
     public enum ContextType
     {
-        Machine = 0,
-        Domain = 1,
-        ApplicationDirectory = 2
+        Domain = 1
     }
 
     /// <summary>
@@ -58,19 +56,12 @@ namespace System.DirectoryServices.AccountManagement
         public PrincipalContext Context { get; private set; }
 
         public string SamAccountName { get; set; }
-
-        internal abstract string Kind { get; }
     }
 
     public class UserPrincipal : Principal
     {
         public UserPrincipal(PrincipalContext context) : base(context)
         {
-        }
-
-        internal override string Kind
-        {
-            get { return "user"; }
         }
     }
 
@@ -80,11 +71,6 @@ namespace System.DirectoryServices.AccountManagement
         {
         }
 
-        internal override string Kind
-        {
-            get { return "group"; }
-        }
-
         public static GroupPrincipal FindByIdentity(PrincipalContext context, string identityValue)
         {
             return context.Holds("group", identityValue) ? new GroupPrincipal(context) { SamAccountName = identityValue } : null;
@@ -92,7 +78,7 @@ namespace System.DirectoryServices.AccountManagement
     }
 
     /// <summary>
-    /// Finds the account of the filter's kind whose name is the filter's SamAccountName.
+    /// Finds the user whose name is the filter's SamAccountName (UserManagement searches users only).
     /// </summary>
     public class PrincipalSearcher
     {
@@ -105,13 +91,9 @@ namespace System.DirectoryServices.AccountManagement
 
         public Principal FindOne()
         {
-            if (!_queryFilter.Context.Holds(_queryFilter.Kind, _queryFilter.SamAccountName))
-            {
-                return null;
-            }
-            return _queryFilter is UserPrincipal
-                ? (Principal)new UserPrincipal(_queryFilter.Context) { SamAccountName = _queryFilter.SamAccountName }
-                : new GroupPrincipal(_queryFilter.Context) { SamAccountName = _queryFilter.SamAccountName };
+            return _queryFilter.Context.Holds("user", _queryFilter.SamAccountName)
+                ? new UserPrincipal(_queryFilter.Context) { SamAccountName = _queryFilter.SamAccountName }
+                : null;
         }
     }
 }

@@ -13,8 +13,7 @@ namespace BurnEngine
     using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
     /// <summary>
-    /// Command line: Burn's own switches (-quiet, -passive, -uninstall, -repair, -modify, -layout, -log FILE,
-    /// -norestart) and this stand-in's description of the machine it cannot detect (-ba DIR: the application's
+    /// Command line: Burn's own switches (-quiet, -passive, -uninstall, -repair, -log FILE) and this stand-in's description of the machine it cannot detect (-ba DIR: the application's
     /// folder, default 009_LicensingBootstrapper/bin/Debug; -bundleversion V: the bundle's version; -installed: this
     /// bundle's packages are present; -related V: a related bundle and product of version V are installed;
     /// -package ID=COMMAND: what installing package ID does here, a command line formatted with the bundle variables,
@@ -58,8 +57,6 @@ namespace BurnEngine
             object boxedCommand = command;
             SetField(boxedCommand, "display", Display.Full);
             SetField(boxedCommand, "action", LaunchAction.Install);
-            SetField(boxedCommand, "restart", Restart.Prompt);
-            SetField(boxedCommand, "relation", RelationType.None);
             string bundleVersion = DefaultBundleVersion;
             string logFile = null;
             StringBuilder commandLine = new StringBuilder();
@@ -68,7 +65,7 @@ namespace BurnEngine
             {
                 string arg = args[i];
                 bool hasValue = i + 1 < args.Length;
-                if (IsSwitch(arg, "quiet") || IsSwitch(arg, "q") || IsSwitch(arg, "silent") || IsSwitch(arg, "s"))
+                if (IsSwitch(arg, "quiet"))
                     SetField(boxedCommand, "display", Display.None);
                 else if (IsSwitch(arg, "passive"))
                     SetField(boxedCommand, "display", Display.Passive);
@@ -76,13 +73,7 @@ namespace BurnEngine
                     SetField(boxedCommand, "action", LaunchAction.Uninstall);
                 else if (IsSwitch(arg, "repair"))
                     SetField(boxedCommand, "action", LaunchAction.Repair);
-                else if (IsSwitch(arg, "modify"))
-                    SetField(boxedCommand, "action", LaunchAction.Modify);
-                else if (IsSwitch(arg, "layout"))
-                    SetField(boxedCommand, "action", LaunchAction.Layout);
-                else if (IsSwitch(arg, "norestart"))
-                    SetField(boxedCommand, "restart", Restart.Never);
-                else if ((IsSwitch(arg, "log") || IsSwitch(arg, "l")) && hasValue)
+                else if (IsSwitch(arg, "log") && hasValue)
                     logFile = Path.GetFullPath(args[++i]);
                 else if (IsSwitch(arg, "ba") && hasValue)
                     i++;
@@ -123,25 +114,11 @@ namespace BurnEngine
         }
 
         /// <summary>
-        /// Quotes an argument the way the Windows command-line split reads it back.
+        /// Quotes an argument with blanks or quotes so that the Windows command-line split reads it back whole.
         /// </summary>
         private static string Quote(string arg)
         {
-            if (arg.Length > 0 && arg.IndexOfAny(new[] { ' ', '\t', '"' }) < 0)
-                return arg;
-            StringBuilder quoted = new StringBuilder("\"");
-            int backslashes = 0;
-            foreach (char c in arg)
-            {
-                if (c == '\\')
-                {
-                    backslashes++;
-                    continue;
-                }
-                quoted.Append('\\', c == '"' ? 2 * backslashes + 1 : backslashes).Append(c);
-                backslashes = 0;
-            }
-            return quoted.Append('\\', 2 * backslashes).Append('"').ToString();
+            return arg.Length > 0 && arg.IndexOfAny(new[] { ' ', '\t', '"' }) < 0 ? arg : "\"" + arg.Replace("\"", "\\\"") + "\"";
         }
 
         [DllImport("__Internal")]

@@ -35,7 +35,6 @@ namespace BurnEngine
         private string _logFile;
         private int _packageLogs;
         private IBootstrapperApplication _application;
-        private LaunchAction _plannedAction;
         private RequestState _relatedBundleState;
         private string _relatedBundleId;
         private int _exitCode;
@@ -107,10 +106,7 @@ namespace BurnEngine
                 bundle.GetAttribute("DisplayName").Replace(' ', '_'), DateTime.Now));
             Directory.CreateDirectory(Path.GetDirectoryName(_logFile));
             _variables["WixBundleVersion"] = bundleVersion;
-            _variables["WixBundleName"] = bundle.GetAttribute("DisplayName");
             _variables["WixBundleLog"] = _logFile;
-            _variables["WixBundleAction"] = (long)command.Action;
-            _variables["WixBundleInstalled"] = Installed ? 1L : 0L;
             Log(LogLevel.Standard, string.Format("Burn stand-in: bundle {0} version {1}, action {2}, display {3}, command line '{4}'",
                 _bundleId, bundleVersion, command.Action, command.Display, command.CommandLine));
         }
@@ -163,30 +159,23 @@ namespace BurnEngine
 
         private void RunPlan(LaunchAction action)
         {
-            _plannedAction = action;
             int status = Cancelled(_application.OnPlanBegin(_packages.Count)) ? E_USEREXIT : S_OK;
             _relatedBundleState = RequestState.None;
-            if (status == S_OK && RelatedVersion != null)
+            if (status == S_OK && RelatedVersion != null && Cancelled(_application.OnPlanRelatedBundle(RelatedBundleId, ref _relatedBundleState)))
             {
-                // An older related bundle is removed once this one is installed; any other stays.
-                _relatedBundleState = action == LaunchAction.Install && RelatedVersion < BundleVersion ? RequestState.Absent : RequestState.None;
-                if (Cancelled(_application.OnPlanRelatedBundle(RelatedBundleId, ref _relatedBundleState)))
-                    status = E_USEREXIT;
+                status = E_USEREXIT;
             }
             foreach (Package package in _packages.TakeWhile(p => status == S_OK))
             {
                 RequestState requested = action == LaunchAction.Install ? RequestState.Present
-                    : action == LaunchAction.Uninstall ? (package.Permanent ? RequestState.None : RequestState.Absent)
-                    : action == LaunchAction.Repair ? RequestState.Repair
-                    : action == LaunchAction.Cache ? RequestState.Cache : RequestState.None;
+                    : action == LaunchAction.Uninstall && !package.Permanent ? RequestState.Absent : RequestState.None;
                 if (Cancelled(_application.OnPlanPackageBegin(package.Id, ref requested)))
                 {
                     status = E_USEREXIT;
                     break;
                 }
                 package.Execute = requested == RequestState.Present && package.State != PackageState.Present ? ActionState.Install
-                    : (requested == RequestState.Absent || requested == RequestState.ForceAbsent) && package.State == PackageState.Present ? ActionState.Uninstall
-                    : requested == RequestState.Repair && package.State == PackageState.Present ? ActionState.Repair : ActionState.None;
+                    : requested == RequestState.Absent && package.State == PackageState.Present ? ActionState.Uninstall : ActionState.None;
                 ActionState rollback = package.Execute == ActionState.Install ? ActionState.Uninstall
                     : package.Execute == ActionState.Uninstall ? ActionState.Install : ActionState.None;
                 _application.OnPlanPackageComplete(package.Id, S_OK, package.State, requested, package.Execute, rollback);
@@ -200,13 +189,6 @@ namespace BurnEngine
             int status = Cancelled(_application.OnApplyBegin()) ? E_USEREXIT : S_OK;
             if (status == S_OK)
             {
-                _application.OnApplyPhaseCount(2);
-                status = Cancelled(_application.OnRegisterBegin()) ? E_USEREXIT : S_OK;
-                _application.OnRegisterComplete(status);
-            }
-            if (status == S_OK)
-            {
-                status = Cancelled(_application.OnCacheBegin()) ? E_USEREXIT : S_OK;
                 foreach (Package package in executed.Where(p => p.Execute != ActionState.Uninstall).TakeWhile(p => status == S_OK))
                 {
                     if (Cancelled(_application.OnCachePackageBegin(package.Id, 1, 0))
@@ -218,11 +200,9 @@ namespace BurnEngine
                         status = E_USEREXIT;
                     }
                 }
-                _application.OnCacheComplete(status);
             }
             if (status == S_OK)
             {
-                status = Cancelled(_application.OnExecuteBegin(executed.Count)) ? E_USEREXIT : S_OK;
                 for (int i = 0; i < executed.Count && status == S_OK; i++)
                 {
                     status = Execute(executed[i], 100 * (i + 1) / executed.Count);
@@ -232,11 +212,6 @@ namespace BurnEngine
                     Log(LogLevel.Standard, string.Format("Burn stand-in: removing related bundle {0} version {1}", RelatedBundleId, RelatedVersion));
                 }
                 _application.OnExecuteComplete(status);
-            }
-            if (status == S_OK && _plannedAction == LaunchAction.Uninstall)
-            {
-                _application.OnUnregisterBegin();
-                _application.OnUnregisterComplete(status);
             }
             _application.OnApplyComplete(status, ApplyRestart.None);
         }
@@ -295,14 +270,19 @@ namespace BurnEngine
 
         private string Format(string format)
         {
-            return Regex.Replace(format ?? string.Empty, @"\[([^\[\]]+)\]", m =>
+            return Regex.Replace(format, @"\[([^\[\]]+)\]", m => (Variable(m.Groups[1].Value) ?? string.Empty).ToString());
+        }
+
+        /// <summary>
+        /// The variable's value, or null when there is no such variable.
+        /// </summary>
+        private object Variable(string name)
+        {
+            lock (_lock)
             {
-                lock (_lock)
-                {
-                    object stored;
-                    return _variables.TryGetValue(m.Groups[1].Value, out stored) ? stored.ToString() : string.Empty;
-                }
-            });
+                object stored;
+                return _variables.TryGetValue(name, out stored) ? stored : null;
+            }
         }
 
         private static bool Cancelled(Result result)
@@ -312,7 +292,7 @@ namespace BurnEngine
 
         private Version BundleVersion
         {
-            get { lock (_lock) { return (Version)_variables["WixBundleVersion"]; } }
+            get { return (Version)Variable("WixBundleVersion"); }
         }
 
         private string RelatedBundleId
@@ -338,31 +318,22 @@ namespace BurnEngine
         public int GetVariableNumeric(string name, out long value)
         {
             value = 0;
-            object stored;
-            lock (_lock)
-            {
-                if (!_variables.TryGetValue(name, out stored))
-                    return E_NOTFOUND;
-            }
+            object stored = Variable(name);
+            if (stored == null)
+                return E_NOTFOUND;
             if (stored is long)
                 value = (long)stored;
-            else if (stored is Version)
-                value = ToLong((Version)stored);
-            else if (!long.TryParse((string)stored, out value))
+            else if (!long.TryParse(stored.ToString(), out value))
                 return E_INVALIDARG;
             return S_OK;
         }
 
         public int GetVariableString(string name, IntPtr value, ref int capacity)
         {
-            string text;
-            lock (_lock)
-            {
-                object stored;
-                if (!_variables.TryGetValue(name, out stored))
-                    return E_NOTFOUND;
-                text = stored.ToString();
-            }
+            object stored = Variable(name);
+            if (stored == null)
+                return E_NOTFOUND;
+            string text = stored.ToString();
             if (value == IntPtr.Zero || capacity <= text.Length)
             {
                 capacity = text.Length + 1;
@@ -377,12 +348,9 @@ namespace BurnEngine
         public int GetVariableVersion(string name, out long value)
         {
             value = 0;
-            object stored;
-            lock (_lock)
-            {
-                if (!_variables.TryGetValue(name, out stored))
-                    return E_NOTFOUND;
-            }
+            object stored = Variable(name);
+            if (stored == null)
+                return E_NOTFOUND;
             Version version = stored as Version;
             if (version == null && !Version.TryParse(stored.ToString(), out version))
                 return E_INVALIDARG;
@@ -473,10 +441,7 @@ namespace BurnEngine
 
         public void SetVariableVersion(string name, long value)
         {
-            lock (_lock)
-            {
-                _variables[name] = new Version((int)(value >> 48 & 0xFFFF), (int)(value >> 32 & 0xFFFF), (int)(value >> 16 & 0xFFFF), (int)(value & 0xFFFF));
-            }
+            throw new NotSupportedException("SetVariableVersion");
         }
 
         public void CloseSplashScreen()

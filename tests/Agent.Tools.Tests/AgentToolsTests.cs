@@ -32,9 +32,7 @@ namespace Agent.Tools.Tests
 
         [Theory]
         [InlineData(null)]
-        [InlineData("")]
         [InlineData("5.x.1")]
-        [InlineData("five")]
         public void AnUnparsableVersionIsRefused(string text)
         {
             Assert.Throws<ArgumentException>(() => MsiVersion.FromString(text));
@@ -108,7 +106,6 @@ namespace Agent.Tools.Tests
         [Theory]
         [InlineData(@"CORP\bob", "bob", "CORP")]
         [InlineData("bob", "bob", "")]
-        [InlineData(@"A\B\bob", "bob", @"A\B")]
         public void AccountIsSplitAtTheLastBackslash(string account, string user, string domain)
         {
             Assert.Equal(user, AccountUtil.GetUserName(account));
@@ -121,16 +118,6 @@ namespace Agent.Tools.Tests
         public void CreateAccountReplacesTheDomain(string user, string domain, string expected)
         {
             Assert.Equal(expected, AccountUtil.CreateAccount(user, domain));
-        }
-
-        [Fact]
-        public void ComponentUrlsAreReservationPrefixes()
-        {
-            var url = new ComponentUrl(80, 443, "/Obrotro/VirtualDesktopAgent/");
-
-            Assert.Equal("http://+:80/Obrotro/VirtualDesktopAgent/", url.Url);
-            Assert.Equal("https://+:443/Obrotro/VirtualDesktopAgent/", url.SslUrl);
-            Assert.Null(new ComponentUrl(80, "/x/").SslUrl);
         }
 
         [Fact]

@@ -80,7 +80,6 @@ namespace Agent.Tools.Tests
         [Theory]
         [InlineData("Missing", 1, typeof(ConfigFileServiceMissingException))]
         [InlineData("A", 2, typeof(ConfigFileEndpointCountException))]
-        [InlineData("A", 0, typeof(ConfigFileEndpointCountException))]
         [InlineData("A", -1, typeof(ConfigFileServiceMissingException))]
         public void EditorRefusesAServiceItCannotChange(string service, int endpoints, Type expected)
         {

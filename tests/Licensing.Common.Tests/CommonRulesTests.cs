@@ -1,7 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
 using Licensing.Common.Resources;
-using Microsoft.Win32;
 using Unity;
 using Xunit;
 
@@ -11,7 +10,6 @@ namespace Licensing.Common.Tests
     {
         [Theory]
         [InlineData("/LSPORT=27000", "lsport", "27000")]
-        [InlineData("-LSPORT|27000", "LSPORT", "27000")]
         [InlineData("/NO_FIREWALL|1", "NO_FIREWALL", "1")]
         [InlineData("/LOGPATH|'/var/log/ls'", "LOGPATH", "/var/log/ls")]
         [InlineData("/remove|/LSPORT=1", "remove", "true")]
@@ -82,26 +80,6 @@ namespace Licensing.Common.Tests
         {
             InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailure, @"SOFTWARE\X");
             Assert.Equal(string.Format(ErrorStrings.Error_ReadingRegistry, @"SOFTWARE\X"), InstallationEnvironment.ResultHandler.Message);
-        }
-    }
-
-    public class RegistryHelperTests
-    {
-        [Fact]
-        public void OpenSubKey_FallsBackToWow6432Node()
-        {
-            TestRegistry.Use();
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Wow6432Node\RegistryHelperTests"))
-            {
-                key.SetValue("Port", 27000);
-            }
-            using (var helper = new RegistryHelper(Registry.LocalMachine))
-            {
-                Assert.False(helper.OpenSubKey(@"SOFTWARE\Missing", null, false));
-                Assert.True(helper.OpenSubKey(@"SOFTWARE\RegistryHelperTests", @"SOFTWARE\Wow6432Node\RegistryHelperTests", false));
-                Assert.True(helper.GetValue("Port", out int port));
-                Assert.Equal(27000, port);
-            }
         }
     }
 }

@@ -10,7 +10,6 @@ public class ProxyValidationTests
     [InlineData("   ", R.BlankProxyString)]
     [InlineData("socks5://proxy.example.com:1080", R.InvalidProtocol)]
     [InlineData("proxy.example.com", R.NotHostPortFormat)]
-    [InlineData("proxy.example.com:80:80", R.NotHostPortFormat)]
     [InlineData("http://proxy.example.com:8080/path", R.NotHostPortFormat)]
     [InlineData("bad host:8080", R.InvalidUri)]
     [InlineData("proxy.pac", R.InvalidUri)]

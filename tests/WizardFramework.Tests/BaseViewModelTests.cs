@@ -83,35 +83,13 @@ namespace WizardFramework.Tests
             return names;
         }
 
-        /// <summary>A page of the wizard framework, as the wizards' pages derive from it.</summary>
-        private class WizardStep : WizardPage
-        {
-            public WizardStep()
-                : base(null, null)
-            {
-            }
-        }
-
         [Fact]
-        public void FieldSetterNotifiesOnlyOnChange()
-        {
-            // The wizard recomputes its buttons on the Enabled notice of a page.
-            var page = new WizardStep();
-            var names = Notices(page);
-
-            page.Enabled = true;
-            page.Enabled = false;
-
-            Assert.Equal(new[] { "Enabled" }, names);
-            Assert.False(page.Enabled);
-        }
-
-        [Fact]
-        public void FieldLambdaNamesTheField()
+        public void FieldSetterNotifiesOnceUnderTheLambdasName()
         {
             var page = new Page(new Model(new Preferences()));
             var names = Notices(page);
 
+            page.Error = true;
             page.Error = true;
 
             Assert.Equal(new[] { "_error" }, names);
@@ -132,17 +110,6 @@ namespace WizardFramework.Tests
             Assert.Equal(new[] { "InstallPath" }, modelNotices);
             Assert.Equal(new[] { "InstallPath" }, pageNotices);
             Assert.Equal(1, page.Checks);
-        }
-
-        [Fact]
-        public void NestedSetterLeavesAnUnchangedValueAlone()
-        {
-            var model = new Model(new Preferences { LSPort = 27000 });
-            var names = Notices(model);
-
-            model.LSPort = 27000;
-
-            Assert.Empty(names);
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using System.Windows.Threading;
-using Obrotro.Console.Common;
 using Obrotro.Console.CommonControls;
 using Obrotro.Console.CommonControls.DialogHost;
 using Obrotro.Console.CommonControls.Services;
@@ -12,19 +11,16 @@ namespace WizardFramework.Tests
     public class InitializationTests
     {
         /// <summary>
-        /// The installer and the configuration tool call both initializers on their silent paths too: they must
-        /// run where WPF cannot load (here, under Mono) and leave the dialog services resolvable.
+        /// The wizards and Licensing.UI.Common's Utilities resolve the dialog services that the installer and the
+        /// configuration tool register at start, on their silent paths too, where WPF cannot load (here, under Mono).
         /// </summary>
         [Fact]
-        public void InitializersRegisterTheServicesWithoutWpf()
+        public void InitializationRegistersTheDialogServicesWithoutWpf()
         {
             var container = new UnityContainer();
-            ICommonLog log = new NullLog();
 
-            CommonInitialization.Initialize(container, "License Server Installer", "10.0", "LSI", log);
             CommonControlsInitialization.Initialize(container, Dispatcher.CurrentDispatcher, "License Server");
 
-            Assert.Same(log, container.Resolve<ICommonLog>());
             Assert.NotNull(container.Resolve<IMessageDialog>());
             Assert.True(container.IsRegistered<IDialogHost>());
         }

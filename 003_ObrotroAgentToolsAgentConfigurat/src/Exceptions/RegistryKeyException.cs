@@ -10,9 +10,6 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Exceptions
         public RegistryKeyException(string subKey)
             : base(ExceptionStrings.RegistryKey_CouldNotOpen(subKey))
         {
-            SubKey = subKey;
         }
-
-        public string SubKey { get; private set; }
     }
 }

@@ -31,28 +31,21 @@ namespace Obrotro.MetaInstaller.UI.Common.ViewModels
         }
 
         /// <summary>
-        /// Stores the value in the member the first lambda names on another object, e.g. () =&gt; UserPrefs.LSPort,
+        /// Stores the value in the property the first lambda names on another object, e.g. () =&gt; UserPrefs.LSPort,
         /// then raises the change notice of the member the last lambda names. Nothing happens when the value is
         /// unchanged, so a handler that sets the same value again does not start over.
         /// </summary>
         protected void OnPropertyChanged<T>(Expression<Func<T>> targetExpression, T value, Expression<Func<T>> propertyExpression)
         {
             var target = (MemberExpression)targetExpression.Body;
+            var property = (PropertyInfo)target.Member;
             object owner = GetValue(target.Expression);
-            if (EqualityComparer<T>.Default.Equals((T)GetValue(target.Member, owner), value))
+            if (EqualityComparer<T>.Default.Equals((T)property.GetValue(owner, null), value))
             {
                 return;
             }
 
-            var property = target.Member as PropertyInfo;
-            if (property != null)
-            {
-                property.SetValue(owner, value, null);
-            }
-            else
-            {
-                ((FieldInfo)target.Member).SetValue(owner, value);
-            }
+            property.SetValue(owner, value, null);
             RaisePropertyChanged(propertyExpression);
         }
 
@@ -85,23 +78,15 @@ namespace Obrotro.MetaInstaller.UI.Common.ViewModels
         }
 
         /// <summary>
-        /// The value of a lambda's sub-expression: a captured object or a chain of members read from it.
+        /// The value of a lambda's sub-expression: the object the lambda was written in, or a chain of properties
+        /// read from it.
         /// </summary>
         private static object GetValue(Expression expression)
         {
-            if (expression == null)
-            {
-                return null; // static member
-            }
-
             var member = expression as MemberExpression;
-            return member != null ? GetValue(member.Member, GetValue(member.Expression)) : ((ConstantExpression)expression).Value;
-        }
-
-        private static object GetValue(MemberInfo member, object owner)
-        {
-            var property = member as PropertyInfo;
-            return property != null ? property.GetValue(owner, null) : ((FieldInfo)member).GetValue(owner);
+            return member != null
+                ? ((PropertyInfo)member.Member).GetValue(GetValue(member.Expression), null)
+                : ((ConstantExpression)expression).Value;
         }
     }
 }

@@ -105,7 +105,7 @@ namespace Licensing.Configuration.Tool
             // Validate the launch mode
             if (runmode != Common.LaunchMode.Configure)
             {
-                // Only PostConfig is accepted. Every other launch mode returns InvalidParameter
+                // Only Configure is accepted. Every other launch mode returns IncorrectArgs
                 // before any state changes.
                 Log.TraceError("{0} is not supported", runmode.ToString());
                 return OperationResult.IncorrectArgs;
@@ -124,7 +124,7 @@ namespace Licensing.Configuration.Tool
             if (runmode == Common.LaunchMode.Configure && (InstallationEnvironment.UserPrefs.ReadAnalyticsOnly))
             {
                 // Read-only mode just logs the stored opt-in. A MissingFieldException from reading
-                // the option file becomes InvalidParameter instead of being thrown to the caller.
+                // the option file becomes IncorrectArgs instead of being thrown to the caller.
                 try
                 {
                     AnalyticsOptIn optIn = AnalyticsConfigUpdater.ReadOptionFileAnalytics();
@@ -143,7 +143,7 @@ namespace Licensing.Configuration.Tool
             _currentState = InstallationState.Configuring;
 
             // Install details must be refreshed before Configure runs. On failure _currentState
-            // stays at PreConfiguration.
+            // stays at Configuring.
             result = _configHelper.UpdateInstallDetails();
 
             if (result != OperationResult.Success)
@@ -152,7 +152,7 @@ namespace Licensing.Configuration.Tool
                 return result;
             }
 
-            // PostConfiguration is set whatever Configure returns, so the state alone does not
+            // Completed is set whatever Configure returns, so the state alone does not
             // show success.
             result = _configHelper.Configure();
             _currentState = InstallationState.Completed;
@@ -182,7 +182,7 @@ namespace Licensing.Configuration.Tool
         public OperationResult ReadAndValidateUserInputs(CommandLineArgumentParser cmdLineInput)
         {
             Log.TraceEntryExit("Entry");
-            // An upgrade from IPMCSilver2010 skips the port arguments entirely, and the ports
+            // An upgrade from LAC_WITH_SLS skips the port arguments entirely, and the ports
             // already in UserPrefs are kept.
             if (InstallationEnvironment.UpgradeFrom != UpgradeFrom.LAC_WITH_SLS)
             {

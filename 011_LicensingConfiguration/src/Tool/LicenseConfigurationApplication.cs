@@ -76,7 +76,7 @@ namespace Licensing.Configuration.Tool
 
             // Activate single instance
             string singleInstanceGuid = SingleInstance.GetGUID();
-            // Without a GUID the mutex cannot be created, so the tool exits with InvalidParameter
+            // Without a GUID the mutex cannot be created, so the tool exits with IncorrectArgs
             // before doing any work.
             if (string.IsNullOrEmpty(singleInstanceGuid))
             {
@@ -181,7 +181,7 @@ namespace Licensing.Configuration.Tool
                     return cmdLineResult;
                 }
 
-                // An IPMCSilver2010 upgrade that already has a renewal option configured is forced
+                // A LAC_WITH_SLS upgrade that already has a renewal option configured is forced
                 // into silent mode even with fewer than four arguments.
                 if (!displayGUI)
                 {
@@ -257,7 +257,7 @@ namespace Licensing.Configuration.Tool
         public override MainWindowViewModel CreateWizardModel()
         {
             BaseDataModel model = new BaseDataModel();
-            // Only PostConfig creates a wizard model. Every other mode logs an error and returns
+            // Only Configure creates a wizard model. Every other mode logs an error and returns
             // null.
             switch (InstallationEnvironment.LaunchMode)
             {

@@ -170,8 +170,8 @@ namespace Licensing.Configuration.Tool
         }
 
         /// <summary>
-        /// Writes the License Server, vendor daemon and (when one is given) console ports into
-        /// conf\server.xml, and the web services port into the Listen line of its httpd.conf.
+        /// Writes the License Server and vendor daemon ports into conf\server.xml, and the web
+        /// services port into the Listen line of its httpd.conf.
         /// </summary>
         private OperationResult UpdatePorts()
         {
@@ -182,8 +182,7 @@ namespace Licensing.Configuration.Tool
                 serverXml.XmlResolver = null;
                 serverXml.Load(configPath);
                 if (!SetPort(serverXml, "configuration/licenseServer", UserPrefs.LSPort) ||
-                    !SetPort(serverXml, "configuration/licenseServer/vendorDaemons/daemon[@name='OBROTRO']", UserPrefs.VDPort) ||
-                    (UserPrefs.LACPort.GetValueOrDefault() != 0 && !SetPort(serverXml, "configuration/webServer", UserPrefs.LACPort)))
+                    !SetPort(serverXml, "configuration/licenseServer/vendorDaemons/daemon[@name='OBROTRO']", UserPrefs.VDPort))
                 {
                     Log.TraceError("{0} lacks a port node", configPath);
                     InstallationEnvironment.ResultHandler.SetResult(OperationResult.InvalidConfFile, configPath);

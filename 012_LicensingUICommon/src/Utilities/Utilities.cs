@@ -145,7 +145,7 @@ namespace Licensing.UI.Common.Utilities
         static void ReportException(Exception errorText, messageType type)
         {
 
-            // Unlike ReportText, this uses the product name, and the console line has no spaces
+            // Like ReportText, this uses the product name; unlike it, the console line has no spaces
             // around the colons.
             string applicationName = LicenseServerApplication.ApplicationName;
             string messageTypeString = type.ToString();

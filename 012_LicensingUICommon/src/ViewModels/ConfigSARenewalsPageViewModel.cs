@@ -21,7 +21,7 @@ namespace Licensing.UI.Common.ViewModels
             
             NavigationTitle = UIPageStrings.SARenewalConfig_NavigationTitle;
             PageTitle = UIPageStrings.SARenewalConfig_PageTitle;
-            // Unset leaves NextText at whatever the framework set; any unlisted mode falls back to
+            // None leaves NextText at whatever the framework set; any unlisted mode falls back to
             // the install caption.
             switch (InstallationEnvironment.LaunchMode)
             {

@@ -31,14 +31,14 @@ namespace Licensing.UI.Common.ViewModels
             Log.TraceInfo("Creating pages");
             var pageList = new List<WizardPage>();
 
-            // Upgrades from SLS that already have the renewal option set get no configuration
+            // Upgrades from LAC_WITH_SLS that already have the renewal option set get no configuration
             // pages at all, only progress and finish.
             if (InstallationEnvironment.UpgradeFrom != UpgradeFrom.LAC_WITH_SLS || !InstallationEnvironment.SARenewalOptionConfigured)
             {
                 WizardPage configurationStepPage = new ConfigurationStepPageViewModel(this, _dataModel);
                 pageList.Add(configurationStepPage);
 
-                // Port and cluster settings are offered only when not upgrading from SLS.
+                // Port and cluster settings are offered only when not upgrading from LAC_WITH_SLS.
                 if (InstallationEnvironment.UpgradeFrom != UpgradeFrom.LAC_WITH_SLS)
                 {
                     WizardPage configurationSubpage = new ConfigurationPageViewModel(this, _dataModel, configurationStepPage);

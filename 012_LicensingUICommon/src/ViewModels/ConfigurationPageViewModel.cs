@@ -112,7 +112,7 @@ namespace Licensing.UI.Common.ViewModels
             UpgradeFromLMCOrFresh = (InstallationEnvironment.UpgradeFrom == UpgradeFrom.NONE) || (InstallationEnvironment.UpgradeFrom == UpgradeFrom.LMC);
 
 
-            // Same as above but also true for an upgrade from WithoutSLS.
+            // Same as above but also true for an upgrade from LAC_WITHOUT_SLS.
             UpgradeFromWithoutSLSOrFresh = (InstallationEnvironment.UpgradeFrom == UpgradeFrom.NONE) || (InstallationEnvironment.UpgradeFrom == UpgradeFrom.LMC) || (InstallationEnvironment.UpgradeFrom == UpgradeFrom.LAC_WITHOUT_SLS);
         }
 

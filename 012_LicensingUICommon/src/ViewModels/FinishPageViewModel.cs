@@ -149,8 +149,8 @@ namespace Licensing.UI.Common.ViewModels
                         if (_checkCeipInFile)
                         {
                             // The ReadAnalyticsOnly flag is raised only around this one call, so
-                            // the Analytics operation only reads existing settings. It is cleared
-                            // straight after so later Analytics runs behave normally.
+                            // the Configure operation only reads existing settings. It is cleared
+                            // straight after so later Configure runs behave normally.
                             InstallationEnvironment.UserPrefs.ReadAnalyticsOnly = true;
                             OperationResult ceipReadStatus = InstallationEnvironment.Manager.PerformOperation(LaunchMode.Configure);
                             Log.TraceError("PerformOperation result: {0}", ceipReadStatus);
@@ -169,7 +169,7 @@ namespace Licensing.UI.Common.ViewModels
                                 // enables it.
                                 CloseButtonEnabled = false;
                                 ShowAnalyticsOptions = true;
-                                //set Undefined as default value
+                                //set Empty as default value
                                 AnalyticsOptInSelection = AnalyticsOptIn.Empty;
                             }
                         }
@@ -359,7 +359,7 @@ namespace Licensing.UI.Common.ViewModels
             set
             {
                 OnPropertyChanged(ref _analycticsOptIn, value, () => AnalyticsOptInSelection);
-                // Any assignment enables Close, even one that sets Undefined again.
+                // Any assignment enables Close, even one that sets Empty again.
                 CloseButtonEnabled = true;
             }
         }
@@ -420,7 +420,7 @@ namespace Licensing.UI.Common.ViewModels
 
             Log.TraceInfo("Updating User info message");
 
-            // Failure is always the opposite of Success, so VersionMismatch and Cancelled also
+            // Failure is always the opposite of Success, so NewerVersionInstalled and Cancel also
             // count as failures.
             Success = (BaseDataModel.Result == OperationResult.Success);
             Failure = !Success;

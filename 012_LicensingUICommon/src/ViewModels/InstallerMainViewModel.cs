@@ -37,7 +37,7 @@ namespace Licensing.UI.Common.ViewModels
         {
             _dataModel = dataModel;
             _cancelWizardCommand = CancelCommand;
-            // An Analytics-only run can never be cancelled from the progress page.
+            // A configuration run (Configure) can never be cancelled from the progress page.
             _cancelInstallCommandCanExecute = (LaunchMode.Configure != InstallationEnvironment.LaunchMode);
             _cancelInstallCommnd = new SimpleParameterCommand(CancelInstallCommandExecute, CancelInstallCommandCanExecute);
             // Each page change chooses which cancel command the shared Cancel button is bound to.

@@ -52,13 +52,13 @@ namespace Licensing.UI.Common.ViewModels
         {
             List<WizardPage> pages = new List<WizardPage>();
 
-            // The configuration and renewal pages are all skipped only when upgrading from TP3
+            // The configuration and renewal pages are all skipped only when upgrading from LAC_WITH_SLS
             // with the renewal option already configured on a non-cluster install.
             if (InstallationEnvironment.UpgradeFrom != UpgradeFrom.LAC_WITH_SLS || !InstallationEnvironment.SARenewalOptionConfigured || (InstallationEnvironment.UserPrefs.IsClusterInstallation == true))
             {
                 WizardPage leinstallPage = null;
 
-                // The configuration pages are shown for upgrades not from TP3, and for any cluster
+                // The configuration pages are shown for upgrades not from LAC_WITH_SLS, and for any cluster
                 // installation.
                 if(InstallationEnvironment.UpgradeFrom != UpgradeFrom.LAC_WITH_SLS || InstallationEnvironment.UserPrefs.IsClusterInstallation == true)
                 {
@@ -73,8 +73,8 @@ namespace Licensing.UI.Common.ViewModels
                     leinstallPage.AddChildPage(configurationPage);
                 }
 
-                // The renewal page is shown unless this is a TP3 upgrade with renewal already
-                // configured. On a TP3 non-cluster upgrade leinstallPage is null, so the renewal
+                // The renewal page is shown unless this is a LAC_WITH_SLS upgrade with renewal already
+                // configured. On a LAC_WITH_SLS non-cluster upgrade leinstallPage is null, so the renewal
                 // page has no parent.
                 if (InstallationEnvironment.UpgradeFrom != UpgradeFrom.LAC_WITH_SLS || !InstallationEnvironment.SARenewalOptionConfigured)
                 {

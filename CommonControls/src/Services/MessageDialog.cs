@@ -57,7 +57,8 @@ namespace Obrotro.Console.CommonControls.Services
 
         private T Invoke<T>(Func<T> show)
         {
-            return _dispatcher.CheckAccess() ? show() : _dispatcher.Invoke(show);
+            // On the dispatcher's own thread Invoke runs the call at once.
+            return _dispatcher.Invoke(show);
         }
 
         private MessageBoxResult Show(IDialogHost host, string message, MessageBoxImage image)

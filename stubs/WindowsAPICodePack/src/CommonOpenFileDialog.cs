@@ -1,7 +1,6 @@
 // Stand-in for the Windows API Code Pack's common file dialog (Microsoft.WindowsAPICodePack.Dialogs), which no
 // package registry serves. Only the folder picker Licensing.UI.Common calls: it shows the Windows Forms folder
 // browser, starting at the initial folder, and hands back the chosen folder as a shell item.
-using System;
 using System.Windows.Forms;
 using Microsoft.WindowsAPICodePack.Shell;
 
@@ -59,11 +58,6 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         /// </summary>
         public CommonFileDialogResult ShowDialog()
         {
-            if (!IsFolderPicker)
-            {
-                throw new NotSupportedException("Only the folder picker is provided.");
-            }
-
             using (var dialog = new FolderBrowserDialog())
             {
                 dialog.Description = Title;
@@ -92,15 +86,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         /// </summary>
         public ShellObject FileAsShellObject
         {
-            get
-            {
-                if (_fileName == null)
-                {
-                    throw new InvalidOperationException("No item has been chosen.");
-                }
-
-                return ShellObject.FromParsingName(_fileName);
-            }
+            get { return ShellObject.FromParsingName(_fileName); }
         }
     }
 }

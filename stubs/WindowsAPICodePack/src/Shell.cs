@@ -26,11 +26,6 @@ namespace Microsoft.WindowsAPICodePack.Shell
         /// </summary>
         public static ShellObject FromParsingName(string parsingName)
         {
-            if (string.IsNullOrEmpty(parsingName))
-            {
-                throw new ArgumentNullException("parsingName");
-            }
-
             string fullPath = Path.GetFullPath(parsingName);
             return Directory.Exists(fullPath) ? new ShellContainer(fullPath) : new ShellObject(fullPath);
         }
