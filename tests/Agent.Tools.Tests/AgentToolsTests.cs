@@ -4,6 +4,8 @@ using System.Linq.Expressions;
 using Obrotro.Agent.Tools;
 using Obrotro.Agent.Tools.AgentConfiguration;
 using Obrotro.Agent.Tools.AgentConfiguration.Utils;
+using Obrotro.Agent.Tools.PresentationModel;
+using Unity;
 using Xunit;
 
 namespace Agent.Tools.Tests
@@ -98,6 +100,19 @@ namespace Agent.Tools.Tests
             action.Text = "other";
 
             Assert.Equal(new[] { "Text" }, changes);
+        }
+    }
+
+    public class PresentationModelTests
+    {
+        [Fact]
+        public void TryResolveFindsTheUnnamedRegistration()
+        {
+            var container = new UnityContainer();
+            var version = new Version(1, 0);
+            container.RegisterInstance<IComparable>(version);
+
+            Assert.Same(version, container.TryResolve<IComparable>());
         }
     }
 

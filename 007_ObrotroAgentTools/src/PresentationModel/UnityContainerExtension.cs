@@ -26,11 +26,14 @@ namespace Obrotro.Agent.Tools.PresentationModel
             return TryResolve<T>(container, String.Empty);
         }
 
+        /// <summary>
+        /// An empty name, like null, picks the unnamed registration.
+        /// </summary>
         public static T TryResolve<T>(this IUnityContainer container, string name)
         {
             try
             {
-                return container.Resolve<T>(name);
+                return container.Resolve<T>(String.IsNullOrEmpty(name) ? null : name);
             }
             catch (ResolutionFailedException)
             {

@@ -46,7 +46,10 @@ namespace Obrotro.Agent.Tools.PresentationModel.View
             // DataContext, for example one set in XAML.
             if (Container != null && _viewModelTypeInfo.ViewModelType != null && _owner.DataContext == null)
             {                
-                _owner.DataContext = Container.Resolve(_viewModelTypeInfo.ViewModelType, _viewModelTypeInfo.ViewModelUnityName);
+                // Unity takes an empty name as a name of its own, so the empty default becomes null,
+                // the unnamed registration.
+                string name = _viewModelTypeInfo.ViewModelUnityName;
+                _owner.DataContext = Container.Resolve(_viewModelTypeInfo.ViewModelType, string.IsNullOrEmpty(name) ? null : name);
             }
         }
 
