@@ -414,6 +414,7 @@ namespace Licensing.Common
                         if (serverNode != null)
                         {
                             UserPrefs.LSPort = long.Parse(serverNode.Attributes["port"].Value);
+                            UserPrefs.InstalledPorts.Add(UserPrefs.LSPort.Value);
                         }
 
                         // If the daemon node or its port attribute is missing, VDPort keeps its
@@ -431,6 +432,7 @@ namespace Licensing.Common
                         }
 
                         UserPrefs.VDPort = long.Parse(serverAttribute.Value);
+                        UserPrefs.InstalledPorts.Add(UserPrefs.VDPort.Value);
                     }
                     else
                     {
@@ -505,6 +507,7 @@ namespace Licensing.Common
                     if (p.Success)
                     {
                         UserPrefs.WSLPort = long.Parse(p.Value.Trim(' '));
+                        UserPrefs.InstalledPorts.Add(UserPrefs.WSLPort.Value);
                         Log.TraceInfo("WSL port read from httpd.conf is : {0}", UserPrefs.WSLPort.ToString());
                     }
                     else
@@ -574,10 +577,12 @@ namespace Licensing.Common
                     if (lsPort > 0)
                     {
                         UserPrefs.LSPort = lsPort;
+                        UserPrefs.InstalledPorts.Add(lsPort);
                     }
                     if (vdPort > 0)
                     {
                         UserPrefs.VDPort = vdPort;
+                        UserPrefs.InstalledPorts.Add(vdPort);
                     }
                 }
             }

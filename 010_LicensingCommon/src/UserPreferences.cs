@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 
 namespace Licensing.Common
@@ -30,6 +31,11 @@ namespace Licensing.Common
         /// License Administration Console port; not validated, 0 means the default.
         /// </summary>
         public long? LACPort { get; set; }
+
+        /// <summary>
+        /// The ports read from the installed server; on an upgrade its running services hold them.
+        /// </summary>
+        public HashSet<long> InstalledPorts { get; } = new HashSet<long>();
 
         public bool ConfigureFirewall { get; set; } = true;
 

@@ -14,7 +14,7 @@ namespace Licensing.Common
     {
         /// <summary>
         /// Checks the license server, vendor daemon and web services ports: each in 1..65535,
-        /// no two the same, and none in use on this machine.
+        /// no two the same, and none in use on this machine but by the installed server being upgraded.
         /// </summary>
         public static OperationResult ValidateUserInputs()
         {
@@ -41,7 +41,9 @@ namespace Licensing.Common
 
             foreach (var port in ports)
             {
-                if (IsPortInUse((int)port.Port.Value))
+                // The installed server that an upgrade replaces holds its own ports until then.
+                bool heldByUpgradedServer = InstallationEnvironment.LaunchMode == LaunchMode.Upgrade && prefs.InstalledPorts.Contains(port.Port.Value);
+                if (!heldByUpgradedServer && IsPortInUse((int)port.Port.Value))
                 {
                     return Fail(port.InUse, port.Port);
                 }

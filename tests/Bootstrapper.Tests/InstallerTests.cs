@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Serialization;
 using Licensing.Bootstrapper;
@@ -47,7 +49,17 @@ namespace Bootstrapper.Tests
                 machine.Write("ls/conf/server.xml", "port=\"27000\"", "port=\"27020\"");
                 machine.Write("ls/conf/server.xml", "port=\"27001\"", "port=\"27021\"");
                 machine.Write("ls/WebServices/Apache/conf/httpd.conf", "Listen 8083", "Listen 8093");
-                machine.Installer("-quiet", "-related 12.0.0.0", "LSPORT=27010");
+                // The installed server's License Server holds its own port while it is upgraded.
+                TcpListener licenseServer = new TcpListener(IPAddress.Any, 27020);
+                licenseServer.Start();
+                try
+                {
+                    machine.Installer("-quiet", "-related 12.0.0.0", "LSPORT=27010");
+                }
+                finally
+                {
+                    licenseServer.Stop();
+                }
                 Assert.Contains("Licensing.Configuration.Tool.exe /LSPORT=27020 /VDPORT=27021 /MCPORT=0 /WSLPORT=8093 ", machine.Read("bundle/bundle.log"));
                 Assert.Contains("Install of package LicenseServer", machine.Read(PackageLog));
             }
