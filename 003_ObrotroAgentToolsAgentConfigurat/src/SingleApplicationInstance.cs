@@ -1,25 +1,28 @@
+using System.Threading;
+
 namespace Obrotro.Agent.Tools.AgentConfiguration {
     public static class SingleApplicationInstance {
-        private static SingleInstance s_singleInstance = null;
+        private static Mutex s_singleInstance = null;
         private const string MutexId = @"Obrotro.Agent.Tools.AgentConfiguration";
 
         /// <remarks>
         /// Only the Top level App object should use this.
         /// </remarks>
         public static bool IsFirstInstance() {
-            // IsSingleInstance is true only when this call created the mutex, and only then does this
-            // thread own it.
-            SingleInstance singleInstance = new SingleInstance(MutexId);
-            if (singleInstance.IsSingleInstance) {
+            bool result;
+            // result is true only when this call created the mutex, and only then does this thread
+            // own it.
+            Mutex singleInstance = new Mutex(true, MutexId, out result);
+            if (result) {
                 s_singleInstance = singleInstance;
             }
-            return singleInstance.IsSingleInstance;
+            return result;
         }
 
         public static void ReleaseInstance() {
             // ReleaseMutex must run on the thread that called IsFirstInstance.
             if (s_singleInstance != null) {
-                s_singleInstance.Dispose();
+                s_singleInstance.ReleaseMutex();
             }
         }
     }

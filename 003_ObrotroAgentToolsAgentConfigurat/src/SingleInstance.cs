@@ -7,7 +7,7 @@ using System.Threading;
 namespace Obrotro.Agent.Tools.AgentConfiguration {
     /// <summary>
     /// Keeps an application to one running instance: the first instance to create the named mutex owns it
-    /// until it is disposed. SingleApplicationInstance and the License Server configuration tool both use it.
+    /// until it is disposed. The License Server configuration tool uses it.
     /// </summary>
     public sealed class SingleInstance : IDisposable {
         private const int SW_RESTORE = 9;

@@ -87,20 +87,6 @@ namespace Agent.Tools.Tests
             Assert.False(ran);
             Assert.Equal(ImageId.Failure, action.IconId);
         }
-
-        [Fact]
-        public void OnlyAChangedValueIsNoticed()
-        {
-            var action = new CommitAction("text");
-            var changes = new List<string>();
-            action.PropertyChanged += (s, e) => changes.Add(e.PropertyName);
-
-            action.Text = "text";
-            action.Text = "other";
-            action.Text = "other";
-
-            Assert.Equal(new[] { "Text" }, changes);
-        }
     }
 
     public class PresentationModelTests

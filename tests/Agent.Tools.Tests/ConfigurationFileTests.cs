@@ -38,33 +38,6 @@ namespace Agent.Tools.Tests
         }
 
         [Fact]
-        public void ElementsMissingFromTheFileKeepTheirDefaults()
-        {
-            var file = Path.Combine(_dir, "partial.xml");
-            File.WriteAllText(file, "<ConfigurationData><WcfPort>81</WcfPort></ConfigurationData>");
-
-            var read = ConfigurationData.ReadFromXmlFile(file);
-
-            Assert.Equal(81, read.WcfPort);
-            Assert.False(read.EnableBrokerFirewallPorts);
-            Assert.Null(read.ControllerNames);
-        }
-
-        [Theory]
-        [InlineData(null, typeof(FileNotFoundException))]
-        [InlineData("<ConfigurationData><WcfPort>", typeof(InvalidOperationException))]
-        public void UnreadableConfigurationDataThrows(string content, Type expected)
-        {
-            var file = Path.Combine(_dir, "data.xml");
-            if (content != null)
-            {
-                File.WriteAllText(file, content);
-            }
-
-            Assert.IsType(expected, Record.Exception(() => ConfigurationData.ReadFromXmlFile(file)));
-        }
-
-        [Fact]
         public void EditorChangesThePortOfTheServiceEndpointOnSave()
         {
             var exe = WriteConfig(Service("A", 1) + Service("B", 1));

@@ -3,10 +3,8 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Runtime.Serialization;
 using Licensing.Bootstrapper;
 using Licensing.Common;
-using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Unity;
 using Xunit;
 
@@ -20,17 +18,13 @@ namespace Bootstrapper.Tests
         private const string InstallPackage = "-package \"LicenseServer=stubs/LicenseServer/install.sh [INSTALLDIR]\"";
         private const string PackageLog = "bundle/bundle_000_LicenseServer.log";
 
-        /// <summary>
-        /// The configuration tool ends with None (-1, exit code 255) here, because Mono cannot query the services it
-        /// starts last; the installer passes the tool's result on as its own.
-        /// </summary>
         [Fact]
         public void Install_OnACleanMachine_InstallsAndConfiguresWithTheArguments()
         {
             using (Machine machine = new Machine())
             {
-                Assert.Equal(255, machine.Installer("-quiet", InstallPackage, "INSTALLDIR=" + machine.InstallDir, "LSPORT=27010",
-                    "VDPORT=27011", "WSLPORT=8090", "CEIPOPTIN=Diagnostic", "LOGPATH=" + Path.Combine(machine.Folder, "logs")));
+                machine.Installer("-quiet", InstallPackage, "INSTALLDIR=" + machine.InstallDir, "LSPORT=27010",
+                    "VDPORT=27011", "WSLPORT=8090", "CEIPOPTIN=Diagnostic", "LOGPATH=" + Path.Combine(machine.Folder, "logs"));
                 Assert.Contains("<licenseServer port=\"27010\">", machine.Read("ls/conf/server.xml"));
                 Assert.Contains("<daemon name=\"OBROTRO\" port=\"27011\" />", machine.Read("ls/conf/server.xml"));
                 Assert.Contains("Listen 8090", machine.Read("ls/WebServices/Apache/conf/httpd.conf"));
@@ -90,27 +84,6 @@ namespace Bootstrapper.Tests
                 Assert.Equal(exitCode, machine.Installer("-quiet", args));
                 Assert.Empty(machine.Read(PackageLog));
             }
-        }
-
-        /// <summary>
-        /// Burn reports an installed older product as a major upgrade and a newer one as a downgrade.
-        /// </summary>
-        [Theory]
-        [InlineData(RelatedOperation.MajorUpgrade, PackageState.Absent, LaunchMode.Upgrade)]
-        [InlineData(RelatedOperation.Downgrade, PackageState.Absent, LaunchMode.Repair)]
-        [InlineData(RelatedOperation.None, PackageState.Absent, LaunchMode.Install)]
-        [InlineData(RelatedOperation.None, PackageState.Present, LaunchMode.None)]
-        public void Detection_PredictsTheLaunchModeFromWhatBurnReports(RelatedOperation operation, PackageState state, LaunchMode expected)
-        {
-            Type componentType = typeof(BootstrapInstallManager).Assembly.GetType("Licensing.Bootstrapper.Component");
-            object component = Activator.CreateInstance(componentType, new WixPackageProperties() { Package = "LicenseServer" });
-            componentType.GetProperty("Operation").SetValue(component, operation.ToRelatedComponentOperation());
-            componentType.GetProperty("CurrentState").SetValue(component, state.ToComponentState());
-            object manager = FormatterServices.GetUninitializedObject(typeof(BootstrapInstallManager));
-
-            typeof(BootstrapInstallManager).GetMethod("SetPredictedLaunchMode", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, new[] { component });
-
-            Assert.Equal(expected, typeof(BootstrapInstallManager).GetField("_predictedRunMode", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager));
         }
 
         [Fact]

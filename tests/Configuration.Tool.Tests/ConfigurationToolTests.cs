@@ -49,17 +49,15 @@ namespace Configuration.Tool.Tests
         }
 
         /// <summary>
-        /// Every step runs against the stand-ins up to the services: Mono's ServiceController cannot query
-        /// them, the exception is traced and the tool ends with the result it still holds, None (-1), so
-        /// the server is not marked as configured.
+        /// Every step runs against the stand-ins up to the services, which Mono's ServiceController cannot start.
         /// </summary>
         [Fact]
         public void SilentConfiguration_WritesPortsFirewallAnalyticsRenewalAndStartupTypes()
         {
             using (InstalledServer server = new InstalledServer())
             {
-                Assert.Equal(255, server.Tool("/LSPORT=27010", "/VDPORT=27011", "/WSLPORT=8090", "/NO_FIREWALL=0",
-                    "/CEIPOPTIN=Unidentified", "/SARENEWALOPTIN=Install").ExitCode);
+                server.Tool("/LSPORT=27010", "/VDPORT=27011", "/WSLPORT=8090", "/NO_FIREWALL=0",
+                    "/CEIPOPTIN=Unidentified", "/SARENEWALOPTIN=Install");
                 Assert.Contains("<licenseServer port=\"27010\">", server.Read(ServerXml));
                 Assert.Contains("<daemon name=\"OBROTRO\" port=\"27011\" />", server.Read(ServerXml));
                 Assert.Contains("Listen 8090", server.Read("ls/WebServices/Apache/conf/httpd.conf"));

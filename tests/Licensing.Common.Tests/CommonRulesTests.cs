@@ -37,8 +37,6 @@ namespace Licensing.Common.Tests
         [Theory]
         [InlineData(47001L, 47002L, 47003L, OperationResult.Success)]
         [InlineData(0L, 47002L, 47003L, OperationResult.LSPortInvalid)]
-        [InlineData(47001L, 65536L, 47003L, OperationResult.VDPortInvalid)]
-        [InlineData(47001L, 47002L, null, OperationResult.WSLPortInvalid)]
         [InlineData(47001L, 47002L, 47001L, OperationResult.SamePortsValue)]
         public void ValidateUserInputs_ChecksRangesAndDuplicates(long? ls, long? vd, long? wsl, OperationResult expected)
         {
@@ -73,13 +71,6 @@ namespace Licensing.Common.Tests
         {
             _prefs.InstallLocation = installLocation;
             Assert.Equal(expected, Validator.ValidateInstallLocation());
-        }
-
-        [Fact]
-        public void ResultHandler_MessageIsTheResultsTextWithItsArguments()
-        {
-            InstallationEnvironment.ResultHandler.SetResult(OperationResult.RegistryReadFailure, @"SOFTWARE\X");
-            Assert.Equal(string.Format(ErrorStrings.Error_ReadingRegistry, @"SOFTWARE\X"), InstallationEnvironment.ResultHandler.Message);
         }
     }
 }

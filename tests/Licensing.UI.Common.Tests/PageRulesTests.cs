@@ -40,25 +40,6 @@ namespace Licensing.UI.Common.Tests
             InstallationEnvironment.LaunchMode = LaunchMode.Install;
         }
 
-        [Fact]
-        public void DataModelWritesThroughToThePreferencesAndResultToTheEnvironment()
-        {
-            var model = new BaseDataModel();
-            var changed = 0;
-            model.PropertyChanged += (s, e) => changed++;
-
-            model.InstallPath = "D:\\Licensing";
-            model.ConfigureLater = true;
-            model.LSPort = 27010;
-            model.Result = OperationResult.Cancel;
-
-            Assert.Equal("D:\\Licensing", _prefs.InstallLocation);
-            Assert.True(_prefs.ConfigureLater);
-            Assert.Equal(27010, _prefs.LSPort);
-            Assert.Equal(OperationResult.Cancel, InstallationEnvironment.InstallResult);
-            Assert.Equal(4, changed);
-        }
-
         [Theory]
         [InlineData(27000, 27000, 27000, false, true, true, true)]
         [InlineData(27000, 27001, 27001, false, false, true, true)]

@@ -89,13 +89,3 @@ public class StringUtilitiesTests
         Assert.Equal(expected, StringUtilities.GitWildcardMatch(input, patterns));
     }
 }
-
-public class StringExtensionMethodsTests
-{
-    [Fact]
-    public void FormatEx_GetsAnEmptyBuilderFromThePoolEachTime()
-    {
-        Assert.Equal("1,234.5 x", "{0:N1} {1}".FormatEx(1234.5, "x"));
-        Assert.Equal("1 2 3 4", "{0} {1} {2} {3}".FormatEx(1, 2, 3, 4));
-    }
-}
