@@ -30,13 +30,13 @@ namespace DotNetEnabler
             }
 
         }
-        static void Main(string[] args)
+        static int Main(string[] args)
         {
 
 
-            // The return value is discarded, so the process exit code stays zero whatever dism
-            // reports.
-            EnableDotNet();
+            // The process exits with dism's exit code, or -1 when dism could not be run, so the
+            // caller sees a failure.
+            return EnableDotNet();
         }
     }
 }

@@ -9,9 +9,9 @@ using Xunit;
 public class DotNetEnablerTests
 {
     /// <summary>
-    /// Runs the program's EnableDotNet with PATH set to the given folder only.
+    /// Runs the program's EnableDotNet, or its Main, with PATH set to the given folder only.
     /// </summary>
-    private static int EnableDotNet(string searchPath, string exitCode, string log)
+    private static int EnableDotNet(string searchPath, string exitCode, string log, bool main = false)
     {
         string path = Environment.GetEnvironmentVariable("PATH");
         Environment.SetEnvironmentVariable("PATH", searchPath);
@@ -19,8 +19,9 @@ public class DotNetEnablerTests
         Environment.SetEnvironmentVariable("DISM_STUB_LOG", log);
         try
         {
-            MethodInfo enable = Assembly.Load("DotNetEnabler").GetType("DotNetEnabler.Program").GetMethod("EnableDotNet");
-            return (int)enable.Invoke(null, null);
+            Type program = Assembly.Load("DotNetEnabler").GetType("DotNetEnabler.Program");
+            MethodInfo enable = main ? program.GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic) : program.GetMethod("EnableDotNet");
+            return (int)enable.Invoke(null, main ? new object[] { new string[0] } : null);
         }
         finally
         {
@@ -45,6 +46,12 @@ public class DotNetEnablerTests
         string log = Path.GetTempFileName();
         Assert.Equal(3, EnableDotNet(StubFolder(), "3", log));
         Assert.Equal("/online /enable-feature /norestart /featurename:NetFx3", File.ReadAllText(log).Trim());
+    }
+
+    [Fact]
+    public void Main_ExitsWithDismsExitCode()
+    {
+        Assert.Equal(3, EnableDotNet(StubFolder(), "3", Path.GetTempFileName(), true));
     }
 
     [Fact]
