@@ -356,10 +356,10 @@ namespace Obrotro.Xaxd.Utils.Strings
                 regexOptions = RegexOptions.CultureInvariant | RegexOptions.IgnoreCase;
             }
 
-            // search is escaped to match literally, but replace is not: "$1" or "$$" in it is read
-            // as a substitution, and a null replace throws. An empty search matches between every
+            // search is escaped to match literally, and each "$" in replace is doubled so it is
+            // inserted as written; a null replace throws. An empty search matches between every
             // character, so "ab" with "-" becomes "-a-b-".
-            return Regex.Replace(text, Regex.Escape(search), replace, regexOptions);
+            return Regex.Replace(text, Regex.Escape(search), replace.Replace("$", "$$"), regexOptions);
         }
 
         /// <summary>
@@ -578,7 +578,7 @@ namespace Obrotro.Xaxd.Utils.Strings
             string[] words = value.Split(new[] { '.', ' ', '_' }, StringSplitOptions.RemoveEmptyEntries);
 
             StringBuilder result = new StringBuilder(value.Length);
-            result.Append(words[0].ToLowerInvariant());
+            result.Append(words.Length > 0 ? words[0].ToLowerInvariant() : string.Empty);
             for (int i = 1; i < words.Length; i++)
             {
                 result.Append(words[i].Substring(0, 1).ToUpperInvariant());

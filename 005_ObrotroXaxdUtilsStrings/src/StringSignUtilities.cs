@@ -97,16 +97,17 @@ namespace Obrotro.Xaxd.Utils.Strings
 
             // The primary key is tried first and the secondary only on mismatch, so either one
             // verifies. A null key is skipped, both null gives false, and a key under 64 bytes
-            // throws from Sign instead of returning false. Hex case is ignored.
+            // throws from Sign instead of returning false. Hex case is ignored, and the comparison
+            // takes the same time wherever the signatures differ.
             bool sameSignature = false;
             if (primaryKey != null)
             {
-                sameSignature = signature.Equals(Sign(primaryKey, payload), StringComparison.OrdinalIgnoreCase);
+                sameSignature = SameSignature(signature, Sign(primaryKey, payload));
             }
 
             if (!sameSignature && secondaryKey != null)
             {
-                sameSignature = signature.Equals(Sign(secondaryKey, payload), StringComparison.OrdinalIgnoreCase);
+                sameSignature = SameSignature(signature, Sign(secondaryKey, payload));
             }
 
             return sameSignature;
@@ -137,15 +138,31 @@ namespace Obrotro.Xaxd.Utils.Strings
             bool sameSignature = false;
             if (primaryKey != null)
             {
-                sameSignature = signature.Equals(SignSwapped(primaryKey, payload), StringComparison.OrdinalIgnoreCase);
+                sameSignature = SameSignature(signature, SignSwapped(primaryKey, payload));
             }
 
             if (!sameSignature && secondaryKey != null)
             {
-                sameSignature = signature.Equals(SignSwapped(secondaryKey, payload), StringComparison.OrdinalIgnoreCase);
+                sameSignature = SameSignature(signature, SignSwapped(secondaryKey, payload));
             }
 
             return sameSignature;
+        }
+
+        /// <summary>
+        /// Compares two hex signatures, ignoring case, in a time that does not depend on where they differ.
+        /// </summary>
+        private static bool SameSignature(string signature, string expected)
+        {
+            signature = signature.ToUpperInvariant();
+            expected = expected.ToUpperInvariant();
+            int difference = signature.Length ^ expected.Length;
+            for (int i = 0; i < expected.Length; i++)
+            {
+                difference |= (i < signature.Length ? signature[i] : 0) ^ expected[i];
+            }
+
+            return difference == 0;
         }
     }
 }

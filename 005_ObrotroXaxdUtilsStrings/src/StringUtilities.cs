@@ -178,7 +178,7 @@ namespace Obrotro.Xaxd.Utils.Strings
                             }
                             else
                             {
-                                patternCopy += "(?:/[^/]+)*/?";
+                                patternCopy += "(?:/[^/]+)*/";
                             }
 
                             previousWasDoubleStar = true;

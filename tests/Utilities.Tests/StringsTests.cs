@@ -80,6 +80,7 @@ public class StringUtilitiesTests
     [InlineData("build", new[] { "build/" }, false)]
     [InlineData("src/build/x", new[] { "build/" }, true)]
     [InlineData("a/b/c.cs", new[] { "a/**/*.cs" }, true)]
+    [InlineData("a/xb", new[] { "a/**/b" }, false)]
     [InlineData("c++/x", new[] { "c++/" }, true)]
     [InlineData("a.txt", new[] { "*.txt", "!a.txt" }, false)]
     [InlineData("a.txt", new[] { "# *.txt", "/" }, false)]
