@@ -46,7 +46,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration
             try
             {
                 var directory = Path.GetDirectoryName(filePath);
-                if (directory != null && !Directory.Exists(directory))
+                if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
                 {
                     Directory.CreateDirectory(directory);
                 }

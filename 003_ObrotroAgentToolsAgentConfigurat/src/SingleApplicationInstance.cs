@@ -15,6 +15,8 @@ namespace Obrotro.Agent.Tools.AgentConfiguration {
             Mutex singleInstance = new Mutex(true, MutexId, out result);
             if (result) {
                 s_singleInstance = singleInstance;
+            } else {
+                singleInstance.Dispose();
             }
             return result;
         }

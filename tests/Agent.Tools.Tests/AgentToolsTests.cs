@@ -132,6 +132,14 @@ namespace Agent.Tools.Tests
         }
 
         [Fact]
+        public void RunProcessReadsMoreOutputThanAPipeHolds()
+        {
+            var results = ShellUtil.RunProcess("seq", "30000", null, TimeSpan.FromSeconds(10));
+
+            Assert.EndsWith("\n30000", results.StdOut.Trim());
+        }
+
+        [Fact]
         public void RunProcessStopsAProcessThatTakesTooLong()
         {
             Assert.Throws<System.ServiceProcess.TimeoutException>(() => ShellUtil.RunProcess("sleep", "10", null, TimeSpan.FromMilliseconds(200)));

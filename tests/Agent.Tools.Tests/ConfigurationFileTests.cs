@@ -38,6 +38,21 @@ namespace Agent.Tools.Tests
         }
 
         [Fact]
+        public void ConfigurationDataIsWrittenToAFileNameWithoutAFolder()
+        {
+            var file = "Tool." + Guid.NewGuid().ToString("N") + ".log";
+            try
+            {
+                Assert.True(ConfigurationData.WriteToXmlFile(new ConfigurationData { WcfPort = 80 }, file));
+                Assert.Equal(80, ConfigurationData.ReadFromXmlFile(file).WcfPort);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void EditorChangesThePortOfTheServiceEndpointOnSave()
         {
             var exe = WriteConfig(Service("A", 1) + Service("B", 1));

@@ -129,8 +129,9 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.PInvoke
       // access-flag bits.
       rights = rights | (Win32Native.SamDesired)this._view;
       int result = Win32Native.RegOpenKeyEx(_hkey.DangerousGetHandle(), subKeyName, 0, rights, out IntPtr key);
-      // Returning a key needs both a zero result and a handle that is neither 0 nor -1.
-      Win32Native.SafeRegistryHandle hKey = new Win32Native.SafeRegistryHandle(key, this._isPerfData);
+      // Returning a key needs both a zero result and a handle that is neither 0 nor -1. The
+      // subkey owns its handle, so disposing it closes the key, unless it is performance data.
+      Win32Native.SafeRegistryHandle hKey = new Win32Native.SafeRegistryHandle(key, !this._isPerfData);
       if (result == 0 && !hKey.IsInvalid)
       {
         return new RegistryKey(hKey, this.KeyName + "\\" + subKeyName, this._view);
@@ -160,7 +161,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.PInvoke
       StringBuilder pvdata = new StringBuilder((int)lpcbData);
       // The return code is ignored. When the read fails, the builder stays empty and an empty
       // string comes back, as the summary states.
-      Win32Native.RegGetValue(_hkey.DangerousGetHandle(), null, name, Microsoft.Win32.RegistryValueKind.String, out lpType, pvdata, ref lpcbData);
+      Win32Native.RegGetValue(_hkey.DangerousGetHandle(), null, name, Win32Native.RRF_RT_REG_SZ, out lpType, pvdata, ref lpcbData);
       return pvdata.ToString();
     }
 
@@ -234,6 +235,11 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.PInvoke
     private static class Win32Native
     {
       /// <summary>
+      /// RegGetValue flag that restricts the read to string (REG_SZ) values.
+      /// </summary>
+      internal const uint RRF_RT_REG_SZ = 0x00000002;
+
+      /// <summary>
       /// Opens the specified registry key. Note that key names are not case sensitive.
       /// </summary>
       /// <param name="hKey">Handle to an open registry key.</param>
@@ -267,7 +273,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.PInvoke
           IntPtr hKey,
           [MarshalAs(UnmanagedType.LPWStr)] string lpSubKey,
           [MarshalAs(UnmanagedType.LPWStr)] string lpValue,
-          Microsoft.Win32.RegistryValueKind dwFlags,
+          uint dwFlags,
           out uint lpType,
           [MarshalAs(UnmanagedType.LPWStr)] StringBuilder pvData,
           ref uint lpcbData

@@ -672,8 +672,8 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
                 fwRuleObj.Name = name;
                 // Protocol is set before the port list is assigned further down, because the
                 // firewall accepts a port list only on TCP or UDP rules. With any other protocol
-                // that assignment raises a COMException, which is logged and swallowed. The rule,
-                // already added, then stays in place with no port limit.
+                // that assignment raises a COMException, which is logged and swallowed. The rule
+                // is not added yet then, so nothing is opened.
                 fwRuleObj.Protocol = (int)protocol;
                 fwRuleObj.Description = description;
                 // Without an application path the rule matches any program. AddPortException
@@ -705,6 +705,15 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
                 fwRuleObj.EdgeTraversal = false;
                 fwRuleObj.Grouping = groupName;
 
+                //If port field is empty then no restriction on port
+                //this is different than the AddRule input specification (where no ports is set to *)
+                if (!string.IsNullOrEmpty(allowedPorts))
+                {
+                    // An empty or null allowedPorts leaves LocalPorts unset, so the rule is not
+                    // limited by port.
+                    fwRuleObj.LocalPorts = allowedPorts;
+                }
+
                 //Adding rule with other criterias (eg, port/protocol)
                 fwRules.Add(fwRuleObj);
 
@@ -712,15 +721,6 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
                 //firewall Add Rule GUI would display ?? instead of name
                 //in the list of configured firewall rules
                 Interop.NetFwTypeLib.INetFwRule tempObj = fwRules.Item(name);
-
-                //If port field is empty then no restriction on port
-                //this is different than the AddRule input specification (where no ports is set to *)
-                if (!string.IsNullOrEmpty(allowedPorts))
-                {
-                    // An empty or null allowedPorts leaves LocalPorts unset, so the rule is not
-                    // limited by port.
-                    tempObj.LocalPorts = allowedPorts;
-                }
             }
             catch (COMException e)
             {

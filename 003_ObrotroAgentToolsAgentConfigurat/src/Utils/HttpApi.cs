@@ -322,6 +322,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
 
             var result = UnsafeNativeWindowsMethods.HttpSetServiceConfiguration(IntPtr.Zero, UnsafeNativeWindowsMethods.HTTP_SERVICE_CONFIG_ID.HttpServiceConfigUrlAclInfo, inputConfigInfo.InputConfigInfo, inputConfigInfo.Size, IntPtr.Zero);
 
+            Marshal.DestroyStructure(inputConfigInfo.InputConfigInfo, typeof(UnsafeNativeWindowsMethods.HTTP_SERVICE_CONFIG_URLACL_SET));
             Marshal.FreeCoTaskMem(inputConfigInfo.InputConfigInfo);
 
             return result;
@@ -333,6 +334,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
 
             var result = UnsafeNativeWindowsMethods.HttpDeleteServiceConfiguration(IntPtr.Zero, UnsafeNativeWindowsMethods.HTTP_SERVICE_CONFIG_ID.HttpServiceConfigUrlAclInfo, inputConfigInfo.InputConfigInfo, inputConfigInfo.Size, IntPtr.Zero);
 
+            Marshal.DestroyStructure(inputConfigInfo.InputConfigInfo, typeof(UnsafeNativeWindowsMethods.HTTP_SERVICE_CONFIG_URLACL_SET));
             Marshal.FreeCoTaskMem(inputConfigInfo.InputConfigInfo);
 
             return result;
@@ -347,7 +349,8 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
 
         /// <summary>
         /// Allocates an unmanaged copy of the URL ACL set. The caller owns the pointer and must
-        /// free it with FreeCoTaskMem. fDeleteOld is false because the block is freshly allocated.
+        /// free its strings with DestroyStructure, then the block with FreeCoTaskMem. fDeleteOld is
+        /// false because the block is freshly allocated.
         /// </summary>
         private static ConfigRecord GetConfig(string url, string sddl)
         {

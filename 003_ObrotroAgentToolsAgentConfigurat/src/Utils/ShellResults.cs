@@ -8,7 +8,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
         /// Both streams are read to the end here, so the readers can be disposed once this returns.
         /// A null reader gives an empty string.
         /// </summary>
-        public ShellResults(int exitCode, StreamReader stdOut, StreamReader stdErr)
+        public ShellResults(int exitCode, TextReader stdOut, TextReader stdErr)
         {
             this.ExitCode = exitCode;
 

@@ -6,13 +6,14 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
     using System;
     using System.Diagnostics;
     using System.IO;
+    using System.Threading.Tasks;
 
     public static class ShellUtil
     {
         /// <summary>
         /// Runs the command without a shell or window, capturing stdout and stderr. If it is still
         /// running after the timeout, the process is killed and an exception thrown. Output is read
-        /// only after it exits.
+        /// while it runs, so a full pipe cannot stall it.
         /// </summary>
         public static ShellResults RunProcess(string command, string arguments, string workingDir, TimeSpan timeout)
         {
@@ -40,6 +41,8 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
                 using (StreamReader reader = process.StandardOutput)
                 using (StreamReader errors = process.StandardError)
                 {
+                    Task<string> output = reader.ReadToEndAsync();
+                    Task<string> errorOutput = errors.ReadToEndAsync();
                     // A timeout of -1 ms waits without limit.
                     if (!process.WaitForExit((int)timeout.TotalMilliseconds))
                     {
@@ -49,7 +52,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
                         throw new System.ServiceProcess.TimeoutException(ExceptionStrings.ShellUtil_ProcessTimedOut(command));
                     }
 
-                    return new ShellResults(process.ExitCode, reader, errors);
+                    return new ShellResults(process.ExitCode, new StringReader(output.Result), new StringReader(errorOutput.Result));
                 }
             }
         }

@@ -442,12 +442,19 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
       WindowsServiceStatus[] statuses = new WindowsServiceStatus[serviceNames.Length];
       Dictionary<int, ServiceController> services = new Dictionary<int, ServiceController>(serviceNames.Length);
 
-      // Every name is polled, even one already in the wanted state, so no result comes back before
-      // one sleep interval.
+      // Every name that exists is polled, even one already in the wanted state, so no result comes
+      // back before one sleep interval. Unknown names report None, as in Start and Stop.
       for (int index = 0; index < serviceNames.Length; index++)
       {
         ServiceController service = new ServiceController(serviceNames[index]);
-        services.Add(index, service);
+        if (!DoesServiceExist(service))
+        {
+          statuses[index] = WindowsServiceStatus.None;
+        }
+        else
+        {
+          services.Add(index, service);
+        }
       }
 
       DateTime start = DateTime.UtcNow;
@@ -516,7 +523,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
       {
         using (ServiceController controller = new ServiceController(serviceName))
         {
-          if (controller.Status == ServiceControllerStatus.Running)
+          if (DoesServiceExist(controller) && controller.Status == ServiceControllerStatus.Running)
           {
             return true;
           }
@@ -537,7 +544,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
       {
         using (ServiceController controller = new ServiceController(serviceName))
         {
-          if (controller.Status == ServiceControllerStatus.Stopped)
+          if (DoesServiceExist(controller) && controller.Status == ServiceControllerStatus.Stopped)
           {
             return true;
           }
