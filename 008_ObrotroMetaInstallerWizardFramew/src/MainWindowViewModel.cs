@@ -199,8 +199,8 @@ namespace Obrotro.MetaInstaller.WizardFramework
 
         /// <summary>
         /// Any positive increment moves to the next enabled page, any negative one to the previous
-        /// enabled page, and zero stays put. With pages 0..4 and only 0, 2 and 4 enabled, going
-        /// forward from 2 lands on 4 and going back from 2 lands on 0.
+        /// enabled page, and zero stays put unless the page has been disabled. With pages 0..4 and
+        /// only 0, 2 and 4 enabled, going forward from 2 lands on 4 and going back from 2 lands on 0.
         /// </summary>
         private void setPage(int increment)
         {
@@ -238,9 +238,10 @@ namespace Obrotro.MetaInstaller.WizardFramework
                 //look for the next enabled or the last page
                 do
                 {
-                    // With increment 0 this loop still adds 1, so a refresh also steps to the next
-                    // enabled page, or onto lastPage when the current page is the last one.
-                    index += increment;
+                    // With increment 0 this steps only off a disabled page, and no scan steps past
+                    // lastPage, so a refresh stays on an enabled page.
+                    if (index < lastPage && (increment > 0 || !Pages[index].Enabled))
+                        index++;
                 }
                 while (!Pages[index].Enabled && index < lastPage);
             }
@@ -310,7 +311,7 @@ namespace Obrotro.MetaInstaller.WizardFramework
         /// <summary>
         /// This method is called when the PageThread method returns.
         /// </summary>        
-        private void WorkerThreadDone(object sender, EventArgs e)
+        private void WorkerThreadDone(object sender, RunWorkerCompletedEventArgs e)
         {
             workerThreadComplete = true;
             if (_pleaseWaitViewModel != null)
@@ -320,7 +321,8 @@ namespace Obrotro.MetaInstaller.WizardFramework
             }
             IsEnabled = true;
             SetDefaultButtonState();
-            Result result = CurrentPage.PageActivate(operation);
+            // A page whose background work threw is not activated; it counts as failed.
+            Result result = e.Error == null ? CurrentPage.PageActivate(operation) : Result.Error;
             if (result == Result.Success)
             {
                 CurrentPage.PostPageActivate(result);
@@ -628,15 +630,19 @@ namespace Obrotro.MetaInstaller.WizardFramework
             var dialogHost = Container.Resolve<IDialogHost>();
             if (Container.Resolve<IMessageDialog>().ShowQuestion(dialogHost, new UI.Common.Controls.SimpleMessage(new UI.Common.Controls.SimpleMessageViewModel(Obrotro.MetaInstaller.WizardFramework.Properties.Resources.CancelDialogText))))
             {
+                WizardOperation previous = operation;
                 operation = WizardOperation.CancelingWizard;
                 if (CurrentPage != null)
                 {        
-                    // The page can veto the shutdown by returning false. operation stays
-                    // CancelingWizard, so the next call to GetValidPageIndex shuts the application
-                    // down.
+                    // The page can veto the shutdown by returning false. operation then goes back
+                    // to its value before the cancel, so the next navigation does not shut down.
                     if (CurrentPage.WizardCanceled())
                     {
                         Application.Current.Shutdown();
+                    }
+                    else
+                    {
+                        operation = previous;
                     }
                 }
                 else
