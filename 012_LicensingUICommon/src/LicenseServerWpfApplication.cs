@@ -41,8 +41,7 @@ namespace Licensing.UI.Common
                 if (_viewModel != null)
                 {
                     _viewModel.Initialize();
-                    // With no pages nothing is shown and Shutdown is not called here, so the
-                    // application keeps running with no window.
+                    // With no pages nothing is shown and the application shuts down.
                     if (_viewModel.Pages.Count > 0)
                     {
                         var uri = new Uri("Licensing.UI.Common;component/Resources/PageResourceDictionary.xaml", UriKind.Relative);
@@ -64,6 +63,10 @@ namespace Licensing.UI.Common
                                 _lsSplashScreen.Hide();
                         };
                         _mainWindow.Show();
+                    }
+                    else
+                    {
+                        Shutdown();
                     }
                 }
                 else

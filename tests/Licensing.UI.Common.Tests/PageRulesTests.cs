@@ -1,5 +1,7 @@
 using System;
+using System.ComponentModel;
 using System.IO;
+using System.Reflection;
 using Licensing.Common;
 using Licensing.UI.Common;
 using Licensing.UI.Common.DataModels;
@@ -84,6 +86,19 @@ namespace Licensing.UI.Common.Tests
             Assert.False(manager.CancelOperation);
             model.Result = OperationResult.Cancel;
             Assert.True(manager.CancelOperation);
+        }
+
+        [Fact]
+        public void AnOperationThatThrowsEndsAsAnException()
+        {
+            var model = new BaseDataModel();
+            var page = new ProgressPageViewModel(null, model);
+            var completed = typeof(ProgressPageViewModel).GetMethod("OperationComplete", BindingFlags.NonPublic | BindingFlags.Instance);
+            var args = new RunWorkerCompletedEventArgs(null, new InvalidOperationException("install"), false);
+
+            // The page then moves the wizard on, which needs the wizard window (WPF): not here.
+            Assert.ThrowsAny<Exception>(() => completed.Invoke(page, new object[] { null, args }));
+            Assert.Equal(OperationResult.Exception, model.Result);
         }
 
         [Fact]

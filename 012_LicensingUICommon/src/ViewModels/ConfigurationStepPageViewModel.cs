@@ -24,7 +24,7 @@ namespace Licensing.UI.Common.ViewModels
             if (action == Obrotro.MetaInstaller.WizardFramework.WizardOperation.NavigatingForwards || action == Obrotro.MetaInstaller.WizardFramework.WizardOperation.InitializingWizard)
             {
                 JumpToNextPage();
-                IsCurrentPage = true;
+                IsCurrentPage = false;
             }
             else if (action == Obrotro.MetaInstaller.WizardFramework.WizardOperation.NavigatingBackwards)
             {

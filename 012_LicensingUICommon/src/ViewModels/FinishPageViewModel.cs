@@ -79,9 +79,7 @@ namespace Licensing.UI.Common.ViewModels
             }
             set
             {
-                // The expression names the backing field rather than the property. Bindings watch
-                // the notification name this produces.
-                OnPropertyChanged(ref _launchSLS, value, () => _launchSLS);
+                OnPropertyChanged(ref _launchSLS, value, () => LaunchSLS);
             }
         }
 
@@ -359,8 +357,9 @@ namespace Licensing.UI.Common.ViewModels
             set
             {
                 OnPropertyChanged(ref _analycticsOptIn, value, () => AnalyticsOptInSelection);
-                // Any assignment enables Close, even one that sets Empty again.
-                CloseButtonEnabled = true;
+                // A choice enables Close; setting Empty leaves Close as it is.
+                if (value != AnalyticsOptIn.Empty)
+                    CloseButtonEnabled = true;
             }
         }
         #endregion

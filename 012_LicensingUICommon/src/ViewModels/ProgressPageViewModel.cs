@@ -157,6 +157,9 @@ namespace Licensing.UI.Common.ViewModels
         /// </summary>
         void OperationComplete(object sender, RunWorkerCompletedEventArgs e)
         {
+            // An operation that threw set no result, so the failure is recorded here.
+            if (e.Error != null)
+                BaseDataModel.Result = OperationResult.Exception;
             JumpToNextPage();
         }
         #endregion
