@@ -99,11 +99,11 @@ namespace Obrotro.Agent.Tools.Controls
                 return;
             }
 
-            // Keyword goes to the help viewer as a topic id. Without it, the file opens at its
+            // Keyword goes to the help viewer's keyword index. Without it, the file opens at its
             // default page.
             if (!string.IsNullOrEmpty(Keyword))
             {
-                System.Windows.Forms.Help.ShowHelp(null, helpFile, System.Windows.Forms.HelpNavigator.TopicId, Keyword);
+                System.Windows.Forms.Help.ShowHelp(null, helpFile, System.Windows.Forms.HelpNavigator.KeywordIndex, Keyword);
             }
             else
             {

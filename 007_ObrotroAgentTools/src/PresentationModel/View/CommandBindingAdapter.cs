@@ -60,19 +60,18 @@ namespace Obrotro.Agent.Tools.PresentationModel.View
                     }
 
                     break;
-                // Both actions remove OldItems.Count entries at the old index and insert the new
-                // ones at the new index. This only works while the element's collection keeps the
-                // same order as the source.
+                // Both actions remove the old items and add the new ones. The source's indices are
+                // not used, since the element may hold bindings of its own.
                 case NotifyCollectionChangedAction.Replace:
                 case NotifyCollectionChangedAction.Move:
                     for (var i = 0; i < args.OldItems.Count; ++i)
                     {
-                        CommandBindings.RemoveAt(args.OldStartingIndex);
+                        CommandBindings.Remove((CommandBinding) args.OldItems[i]);
                     }
 
                     for (var i = 0; i < args.NewItems.Count; ++i)
                     {
-                        CommandBindings.Insert(args.NewStartingIndex + i, (CommandBinding) args.NewItems[i]);
+                        CommandBindings.Add((CommandBinding) args.NewItems[i]);
                     }
 
                     break;

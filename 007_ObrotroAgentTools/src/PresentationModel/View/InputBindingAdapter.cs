@@ -59,17 +59,16 @@ namespace Obrotro.Agent.Tools.PresentationModel.View
                     break;
                 case NotifyCollectionChangedAction.Replace:
                 case NotifyCollectionChangedAction.Move:
-                    // Items are removed at the same index each time because every removal shifts
-                    // the rest down. For example, OldStartingIndex 2 with 3 old items removes
-                    // index 2 three times.
+                    // The old items are removed and the new ones added by item, not at the source's
+                    // indices, since the element may hold bindings of its own.
                     for (var i = 0; i < args.OldItems.Count; ++i)
                     {
-                        InputBindings.RemoveAt(args.OldStartingIndex);
+                        InputBindings.Remove((InputBinding) args.OldItems[i]);
                     }
 
                     for (var i = 0; i < args.NewItems.Count; ++i)
                     {
-                        InputBindings.Insert(args.NewStartingIndex + i, (InputBinding) args.NewItems[i]);
+                        InputBindings.Add((InputBinding) args.NewItems[i]);
                     }
 
                     break;

@@ -36,7 +36,7 @@ namespace Obrotro.Agent.Tools.PresentationModel.View
             ISupportInitializedNotification notificationReceiver = _owner.DataContext as ISupportInitializedNotification;
             if (notificationReceiver != null)
             {
-                notificationReceiver.Initialized(this);
+                notificationReceiver.Initialized(_owner);
             }            
         }
 
