@@ -39,7 +39,7 @@ namespace Licensing.UI.Common.Controls
             // Pastes carrying no Unicode text are cancelled outright.
             if (text == null)
             {
-                e.Handled = true;
+                e.CancelCommand();
                 return;
             }
 

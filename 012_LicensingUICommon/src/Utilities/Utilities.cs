@@ -253,8 +253,9 @@ namespace Licensing.UI.Common.Utilities
                     {
                         // Takes the text inside the first quote pair: "C:\B\b.exe" -- "%1" splits
                         // on quotes into "", C:\B\b.exe, " -- ", %1, "", so index 1 is the
-                        // executable path.
-                        defaultBrowserPath = Regex.Split(defaultValue, "\"")[1];
+                        // executable path. A command without quotes is taken whole.
+                        string[] parts = Regex.Split(defaultValue, "\"");
+                        defaultBrowserPath = parts.Length > 1 ? parts[1] : defaultValue;
                     }
                     else
                     {

@@ -98,6 +98,10 @@ namespace Licensing.UI.Common.ViewModels
                     Trace.WriteLine(ex.ToString());
                     Trace.WriteLine(ex.StackTrace);
                 }
+                finally
+                {
+                    myProcess.Dispose();
+                }
             }
         }
 
