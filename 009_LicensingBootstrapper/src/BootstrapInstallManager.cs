@@ -262,8 +262,9 @@ namespace Licensing.Bootstrapper
         private void PlanComplete(object sender, PlanCompleteEventArgs e)
         {
             Log.TraceInfo("Planning completed, Apply now");
-            // A negative status means planning failed. Apply is skipped and the status is stored
-            // as the model's result.
+            // A negative status means planning failed. Apply is skipped, so no ApplyComplete
+            // follows: the status is stored as the model's result and as _result, as
+            // ApplyComplete would, and the waiting PerformOperation is released here.
             if (e.Status >= 0)
             {
                 Log.TraceInfo("Planning completed, Apply now");
@@ -272,6 +273,12 @@ namespace Licensing.Bootstrapper
             else
             {
                 LicenseServerBootstrapper.LicenseServerBAModel.Result = e.Status;
+                if (_result == OperationResult.None)
+                {
+                    SetResultToMSIExecCode(e.Status);
+                    _installStatus = e.Status;
+                }
+                SignalActionCompletetion();
             }
             _currentState = InstallationState.PlanningComplete;
         }
@@ -348,12 +355,9 @@ namespace Licensing.Bootstrapper
                 {
                     case InstallMessage.FatalExit:
                     case InstallMessage.Error:
+                        // A fatal or error MSI message is only logged; the waiting PerformOperation
+                        // is released by ApplyComplete, once _result holds the apply's outcome.
                         Log.TraceError("MSI message {0}", e.Message);
-                        // A fatal or error MSI message also releases the waiting PerformOperation
-                        // before ApplyComplete runs, so _result may still be None at that
-                        // point. The AutoResetEvent then stays set, so ApplyComplete's later Set
-                        // is left pending for the next wait.
-                        SignalActionCompletetion();
                         break;
                     default:
                         break;

@@ -17,8 +17,10 @@ namespace BurnEngine
     /// folder, default 009_LicensingBootstrapper/bin/Debug; -bundleversion V: the bundle's version; -installed: this
     /// bundle's packages are present; -related V: a related bundle and product of version V are installed;
     /// -package ID=COMMAND: what installing package ID does here, a command line formatted with the bundle variables,
-    /// e.g. "LicenseServer=stubs/LicenseServer/install.sh [INSTALLDIR]"). Every other argument goes to the
-    /// application's command line, as Burn passes it on; a NAME=VALUE argument also sets that variable.
+    /// e.g. "LicenseServer=stubs/LicenseServer/install.sh [INSTALLDIR]"; -planstatus HRESULT: the status, in hex, that
+    /// planning fails with; -msierror TEXT: an error message each MSI package reports as it executes). Every other
+    /// argument goes to the application's command line, as Burn passes it on; a NAME=VALUE argument also sets that
+    /// variable.
     /// </summary>
     public static class Program
     {
@@ -81,6 +83,10 @@ namespace BurnEngine
                     bundleVersion = args[++i];
                 else if (IsSwitch(arg, "related") && hasValue)
                     engine.RelatedVersion = new Version(args[++i]);
+                else if (IsSwitch(arg, "planstatus") && hasValue)
+                    engine.PlanStatus = Convert.ToInt32(args[++i], 16);
+                else if (IsSwitch(arg, "msierror") && hasValue)
+                    engine.MsiError = args[++i];
                 else if (IsSwitch(arg, "installed"))
                     engine.Installed = true;
                 else if (IsSwitch(arg, "package") && hasValue && args[i + 1].Contains("="))

@@ -50,6 +50,12 @@ namespace BurnEngine
         /// <summary>True when this bundle's packages are already installed.</summary>
         public bool Installed { get; set; }
 
+        /// <summary>The status planning fails with, or 0 when it succeeds.</summary>
+        public int PlanStatus { get; set; }
+
+        /// <summary>An error message each MSI package reports as it executes, or null for none.</summary>
+        public string MsiError { get; set; }
+
         /// <summary>What installing a package does here, by package id: a command line, formatted with the variables.</summary>
         public Dictionary<string, string> PackageCommands { get; } = new Dictionary<string, string>();
 
@@ -180,7 +186,7 @@ namespace BurnEngine
                     : package.Execute == ActionState.Uninstall ? ActionState.Install : ActionState.None;
                 _application.OnPlanPackageComplete(package.Id, S_OK, package.State, requested, package.Execute, rollback);
             }
-            _application.OnPlanComplete(status);
+            _application.OnPlanComplete(status == S_OK ? PlanStatus : status);
         }
 
         private void RunApply()
@@ -224,6 +230,9 @@ namespace BurnEngine
         private int Execute(Package package, int overallPercentage)
         {
             if (Cancelled(_application.OnExecutePackageBegin(package.Id, true)))
+                return E_USEREXIT;
+            if (MsiError != null && string.Equals(package.Type, "Msi", StringComparison.OrdinalIgnoreCase)
+                && Cancelled(_application.OnExecuteMsiMessage(package.Id, InstallMessage.Error, 0, MsiError, 0, new string[0], 0)))
                 return E_USEREXIT;
 
             string packageLog = string.Format("{0}_{1:000}_{2}.log", Path.Combine(Path.GetDirectoryName(_logFile),

@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading.Tasks;
 using Licensing.Bootstrapper;
 using Licensing.Common;
 using Unity;
@@ -55,6 +56,27 @@ namespace Bootstrapper.Tests
                     licenseServer.Stop();
                 }
                 Assert.Contains("Licensing.Configuration.Tool.exe /LSPORT=27020 /VDPORT=27021 /MCPORT=0 /WSLPORT=8093 ", machine.Read("bundle/bundle.log"));
+                Assert.Contains("Install of package LicenseServer", machine.Read(PackageLog));
+            }
+        }
+
+        [Fact]
+        public async Task Install_WhosePlanningFails_EndsWithTheFailure()
+        {
+            using (Machine machine = new Machine())
+            {
+                Task<int> installer = Task.Run(() => machine.Installer("-quiet", "-planstatus 80070643", InstallPackage, "INSTALLDIR=" + machine.InstallDir));
+                Assert.Same(installer, await Task.WhenAny(installer, Task.Delay(TimeSpan.FromMinutes(2))));
+                Assert.Equal(111, await installer); // InstallFailure
+            }
+        }
+
+        [Fact]
+        public void Install_WithAnMsiErrorMessage_EndsWhenApplyCompletes()
+        {
+            using (Machine machine = new Machine())
+            {
+                Assert.Equal(0, machine.Installer("-quiet", "-msierror \"Error 1309.\"", InstallPackage, "INSTALLDIR=" + machine.InstallDir, "CONFIGURE_LATER=1"));
                 Assert.Contains("Install of package LicenseServer", machine.Read(PackageLog));
             }
         }
