@@ -313,9 +313,7 @@ namespace Licensing.Common
                                     out clusterGroupName) && !string.IsNullOrEmpty(clusterGroupName))
                             {
                                 UserPrefs.ClusterGroupName = string.Copy(clusterGroupName);
-                                // The lookup always uses the name "Cluster Group", not the
-                                // ClusterGroup value just read.
-                                UserPrefs.CurrentGroup = InstallationEnvironment.FailoverCluster.GetAssociatedGroupFromGroupName("Cluster Group");
+                                UserPrefs.CurrentGroup = InstallationEnvironment.FailoverCluster.GetAssociatedGroupFromGroupName(clusterGroupName);
                             }
 
                             // Examples: "11.8" vs "11.11" gives minor 8 <= 11, so true; "12.0"
@@ -497,10 +495,10 @@ namespace Licensing.Common
             using (StreamReader configReader = new StreamReader(configPath))
             {
                 string fileContents = configReader.ReadToEnd();
-                // Only the first Listen directive in the file counts, including one that appears
-                // before the active configuration. Example: "Listen 8080" gives WSLPort 8080.
-                string matchString = @"([\r\n])*\s*(Listen)\s+([0-9]+)([\r\n])*\s*";
-                Match m = Regex.Match(fileContents, matchString);
+                // Only the first Listen directive at the start of a line counts, so a commented-out
+                // "#Listen" sample is passed over. Example: "Listen 8080" gives WSLPort 8080.
+                string matchString = @"^([\r\n])*\s*(Listen)\s+([0-9]+)([\r\n])*\s*";
+                Match m = Regex.Match(fileContents, matchString, RegexOptions.Multiline);
                 if (m.Success)
                 {
                     Match p = Regex.Match(m.Value, "([0-9]+)");

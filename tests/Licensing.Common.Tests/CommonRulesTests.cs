@@ -1,6 +1,9 @@
+using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using Licensing.Common.Resources;
+using Microsoft.Win32;
 using Unity;
 using Xunit;
 
@@ -24,6 +27,7 @@ namespace Licensing.Common.Tests
     /// <summary>
     /// Validator reads the registered UserPreferences and reports through the result handler.
     /// </summary>
+    [Collection("InstallationEnvironment")]
     public class ValidatorTests
     {
         private readonly UserPreferences _prefs = new UserPreferences();
@@ -71,6 +75,34 @@ namespace Licensing.Common.Tests
         {
             _prefs.InstallLocation = installLocation;
             Assert.Equal(expected, Validator.ValidateInstallLocation());
+        }
+    }
+
+    /// <summary>
+    /// An upgrade reads the installed web services' port from their httpd.conf.
+    /// </summary>
+    [Collection("InstallationEnvironment")]
+    public class PreInstallConfigHelperTests
+    {
+        [Fact]
+        public void ReadPortsFromConfig_PassesOverTheCommentedSampleListenLine()
+        {
+            TestRegistry.Use();
+            string dir = Path.Combine(Path.GetTempPath(), "PreInstallConfigHelperTests." + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(dir, "Apache", "conf"));
+            File.WriteAllText(Path.Combine(dir, "Apache", "conf", "httpd.conf"), "#Listen 12.34.56.78:80\nListen 8090\n");
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(PreInstallConfigHelper.SimpleLicenseServiceInstallKey))
+            {
+                key.SetValue("sls_Install_Dir", dir);
+            }
+            UserPreferences prefs = new UserPreferences();
+            InstallationEnvironment.Container = new UnityContainer();
+            InstallationEnvironment.Container.RegisterInstance(prefs);
+            InstallationEnvironment.UpgradeFrom = UpgradeFrom.LAC_WITH_SLS;
+
+            Assert.Equal(OperationResult.Success, new PreInstallConfigHelper().ReadPortsFromConfig());
+            Assert.Equal(8090L, prefs.WSLPort);
+            Directory.Delete(dir, true);
         }
     }
 }
