@@ -242,11 +242,11 @@ namespace Licensing.Common
                     // Groups and drives come back as packed runs of null-terminated strings, so
                     // each next string starts right after the previous terminator; readGroupsBytes
                     // and readDrivesBytes carry those running offsets separately.
-                    IntPtr ptr1 = new IntPtr(ptrGroups.ToInt32() + readGroupsBytes);
+                    IntPtr ptr1 = new IntPtr(ptrGroups.ToInt64() + readGroupsBytes);
                     groups[i] = MarshalOutString(ptr1, ref readBytes);
                     readGroupsBytes += readBytes;
                     readBytes = 0;
-                    IntPtr ptr2 = new IntPtr(ptrDrives.ToInt32() + readDrivesBytes);
+                    IntPtr ptr2 = new IntPtr(ptrDrives.ToInt64() + readDrivesBytes);
                     drives[i] = MarshalOutString(ptr2, ref readBytes);
                     readDrivesBytes += readBytes;
                 }
