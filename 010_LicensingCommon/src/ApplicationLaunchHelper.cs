@@ -156,7 +156,7 @@ namespace Licensing.Common
                 if (windowsPrincipal.IsInRole(WindowsBuiltInRole.Administrator))
                 {
                     // current user is admin, launch application with it's user token
-                    LaunchApplicationUsingUserToken(fileName, processCmdName, Environment.SpecialFolder.System, processCmdLaunchCommands);
+                    LaunchApplicationUsingUserToken(fileName, processName, specialFolder, processLaunchCommands, fileAssociation);
                 }
                 else
                 {
