@@ -113,15 +113,15 @@ namespace Licensing.Bootstrapper
             {
                 // NO_FIREWALL is the inverse of ConfigureFirewall: 0 when the firewall should be
                 // configured, 1 when it should not. Each switch ends with a space so the next one
-                // can follow it. LOGPATH has no quotes around it, so a path containing spaces is
-                // split into separate arguments.
-                arg.AppendFormat("/LSPORT={0} /VDPORT={1} /MCPORT={2} /WSLPORT={3} /NO_FIREWALL={4} /LOGPATH={5} ",
+                // can follow it. LOGPATH is quoted, so a path containing spaces stays one argument,
+                // and a trailing backslash is doubled so that it does not escape the closing quote.
+                arg.AppendFormat("/LSPORT={0} /VDPORT={1} /MCPORT={2} /WSLPORT={3} /NO_FIREWALL={4} /LOGPATH=\"{5}\" ",
                                         InstallationEnvironment.UserPrefs.LSPort,
                                         InstallationEnvironment.UserPrefs.VDPort,
                                         InstallationEnvironment.UserPrefs.LACPort,
                                         InstallationEnvironment.UserPrefs.WSLPort,
                                         InstallationEnvironment.UserPrefs.ConfigureFirewall ? 0 : 1,
-                                        InstallationEnvironment.UserPrefs.LogPath);
+                                        InstallationEnvironment.UserPrefs.LogPath + (InstallationEnvironment.UserPrefs.LogPath.EndsWith("\\") ? "\\" : string.Empty));
                 // CEIPOPTIN is left out entirely while no analytics preference is set.
                 if (InstallationEnvironment.UserPrefs.AnalyticsOptInPreference != null)
                 {

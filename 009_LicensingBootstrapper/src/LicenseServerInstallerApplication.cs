@@ -345,6 +345,7 @@ namespace Licensing.Bootstrapper
 
             if (InstallationEnvironment.LaunchMode == LaunchMode.Install)
             {
+                intValue = 0;
                 if (string.IsNullOrEmpty(cmdLineInput[InputArgumentProperty.IsCluster]) == false
                     && int.TryParse(cmdLineInput[InputArgumentProperty.IsCluster], out intValue))
                 {
@@ -359,9 +360,8 @@ namespace Licensing.Bootstrapper
                 // installation.
                 if (!string.IsNullOrEmpty(clusterGroupName) && string.Compare(clusterGroupName, "true", true) != 0 && !(InstallationEnvironment.UserPrefs.IsClusterInstallation))
                 {
-                    // intValue still holds the IsCluster value parsed above, or 0 when no
-                    // IsCluster argument parsed, or whatever the ConfigureLater parse left in it,
-                    // so this flag follows that value, not the group name.
+                    // intValue holds the IsCluster value parsed above, or 0 when no IsCluster
+                    // argument parsed, so this flag follows that value, not the group name.
                     InstallationEnvironment.UserPrefs.IsClusterLastNode = intValue == 1 ? true : false;
                     InstallationEnvironment.UserPrefs.ClusterGroupName = clusterGroupName;
                 }

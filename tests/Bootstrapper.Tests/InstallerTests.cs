@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using Licensing.Bootstrapper;
 using Licensing.Common;
@@ -32,6 +33,16 @@ namespace Bootstrapper.Tests
                 Assert.Contains("#OBROTRO CEIP DIAG", machine.Read("ls/licenses/OBROTRO.opt"));
                 Assert.Contains("Install of package LicenseServer", machine.Read("logs/bundle_000_LicenseServer.log"));
                 Assert.Contains("Launching Post Config tool", machine.Read("logs/bundle.log"));
+            }
+        }
+
+        [Fact]
+        public void Install_WithALogFolderWithABlank_HandsTheWholeFolderToTheTool()
+        {
+            using (Machine machine = new Machine())
+            {
+                machine.Installer("-quiet", InstallPackage, "INSTALLDIR=" + machine.InstallDir, "LOGPATH=\"" + Path.Combine(machine.Folder, "my logs") + "\"");
+                Assert.NotEmpty(Directory.GetFiles(Path.Combine(machine.Folder, "my logs"), "LicenseServerConfiguration_*.log"));
             }
         }
 
@@ -120,6 +131,20 @@ namespace Bootstrapper.Tests
             CommandLineArgumentParser parsed = new CommandLineArgumentParser(arguments.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
             Assert.Equal("1", parsed[InputArgumentProperty.AnalyticsConfigurationOnly]);
             Assert.Equal("1", parsed[InputArgumentProperty.ReadAnalyticsConfigurationOnly]);
+        }
+
+        [Fact]
+        public void ClusterGroupWithoutTheClusterFlag_DoesNotMarkTheLastNode()
+        {
+            InstallationEnvironment.Container = new UnityContainer();
+            InstallationEnvironment.Container.RegisterInstance(new UserPreferences());
+            InstallationEnvironment.LaunchMode = LaunchMode.Install;
+            object application = FormatterServices.GetUninitializedObject(typeof(LicenseServerInstallerApplication));
+
+            typeof(LicenseServerInstallerApplication).GetMethod("ReadUserInputsForUI", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(application, new object[] { new CommandLineArgumentParser(new[] { "CLUSTERGROUP=Licensing", "CONFIGURE_LATER=1" }) });
+
+            Assert.False(InstallationEnvironment.UserPrefs.IsClusterLastNode);
         }
     }
 }
