@@ -24,10 +24,9 @@ namespace Licensing.Bootstrapper
             this.ID = pkgProperty.Package;
             this.Name = pkgProperty.DisplayName;
             this.Description = pkgProperty.Description;
-            // ComponentSize takes PackageSize and InstalledSize takes DownloadSize, so the two are
-            // not named alike on each side.
+            // ComponentSize takes PackageSize, and InstalledSize takes InstalledSize.
             this.ComponentSize = pkgProperty.PackageSize;            
-            this.InstalledSize = pkgProperty.DownloadSize;
+            this.InstalledSize = pkgProperty.InstalledSize;
             this.CompType = GetComponentType(pkgProperty.PackageType);
         }
 

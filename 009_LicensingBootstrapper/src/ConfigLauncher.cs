@@ -91,6 +91,10 @@ namespace Licensing.Bootstrapper
                     res = OperationResult.Exception;
                     return (int)res;
                 }
+                finally
+                {
+                    process.Dispose();
+                }
             }
 
             Log.TraceInfo("No Arguments");

@@ -255,9 +255,9 @@ namespace Licensing.Bootstrapper
                 string temp = System.IO.Path.GetTempPath();
                 int sessionNumber = System.Diagnostics.Process.GetCurrentProcess().SessionId;
                 // The temp path can end in a per-session subfolder named by the session number;
-                // cutting from its last occurrence makes the default folder the same for every
+                // cutting that last folder off makes the default folder the same for every
                 // session. Example: session 2 with temp "C:\Temp\2\" becomes "C:\Temp\".
-                int index = temp.LastIndexOf(sessionNumber.ToString());
+                int index = temp.EndsWith("\\" + sessionNumber + "\\") ? temp.LastIndexOf(sessionNumber.ToString()) : -1;
                 if (index != -1)
                 {
                     temp = temp.Remove(index);

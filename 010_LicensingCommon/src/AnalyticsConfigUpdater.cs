@@ -83,9 +83,8 @@ namespace Licensing.Common
                 FileInfo optFileInfo = new FileInfo(licenseFileName);
                 if (optFileInfo.Exists)
                 {
-                    // Files of 10240 bytes or more are not parsed but replaced outright by the
-                    // bare CEIP line, without a newline. The appends below then add the ID lines
-                    // after it on that same line.
+                    // Files of 10240 bytes or more are not parsed but emptied outright. The appends
+                    // below then write the CEIP and ID lines, as for a missing file.
                     if (optFileInfo.Length < 10240L)
                     {
                         StringBuilder fileContent = new StringBuilder();
@@ -206,7 +205,7 @@ namespace Licensing.Common
                     }
                     else
                     {
-                        File.WriteAllText(licenseFileName, ceipOptionToWrite);
+                        File.WriteAllText(licenseFileName, string.Empty);
                     }
                 }
 

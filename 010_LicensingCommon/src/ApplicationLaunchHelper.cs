@@ -172,8 +172,9 @@ namespace Licensing.Common
                     // set the file name
                     process.StartInfo.FileName = fileName;
 
-                    // start it & set the handle to the current process.
+                    // start it & release the handle to the started process.
                     process.Start();
+                    process.Dispose();
                 }
             }
             catch (Exception ex)

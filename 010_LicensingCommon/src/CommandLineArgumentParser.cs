@@ -62,8 +62,9 @@ namespace Licensing.Common
                                 break;
                             case 2:
                             // "/a=b=c" gives key "a" and value "b=c", because the split is limited
-                            // to two parts.
-                            CmdLineParams.Add(splitArgAndValue[0], splitArgAndValue[1]);
+                            // to two parts. As with flags, the first value given for a key is kept.
+                            if (!CmdLineParams.ContainsKey(splitArgAndValue[0]))
+                                CmdLineParams.Add(splitArgAndValue[0], splitArgAndValue[1]);
                             break;
                         default:
                             break;
@@ -117,7 +118,8 @@ namespace Licensing.Common
                                 }
                                 paramValue = null;
                             }
-                            CmdLineParams.Add(splitArgAndValue[0], splitArgAndValue[1]);
+                            if (!CmdLineParams.ContainsKey(splitArgAndValue[0]))
+                                CmdLineParams.Add(splitArgAndValue[0], splitArgAndValue[1]);
                             break;
                         default:
                             break;

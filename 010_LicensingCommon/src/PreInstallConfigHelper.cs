@@ -132,6 +132,10 @@ namespace Licensing.Common
             {
                 Log.TraceException(e);
             }
+            finally
+            {
+                process.Dispose();
+            }
             // This point is reached only after an exception, so -2 here also covers a missing
             // executable, not just a canceled prompt.
             return -2;

@@ -98,8 +98,7 @@ namespace Licensing.Configuration.Tool
         /// <returns>Operation Result</returns>        
         public OperationResult PerformOperation(Common.LaunchMode runmode)
         {
-            // This traces "Exit" at the start of the method, not "Entry".
-            Log.TraceEntryExit("Exit");
+            Log.TraceEntryExit("Entry");
             OperationResult result = OperationResult.Success;
 
             // Validate the launch mode
