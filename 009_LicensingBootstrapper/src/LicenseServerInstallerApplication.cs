@@ -255,9 +255,9 @@ namespace Licensing.Bootstrapper
                 string temp = System.IO.Path.GetTempPath();
                 int sessionNumber = System.Diagnostics.Process.GetCurrentProcess().SessionId;
                 // The temp path can end in a per-session subfolder named by the session number;
-                // cutting from its last occurrence makes the default folder the same for every
+                // cutting that last folder off makes the default folder the same for every
                 // session. Example: session 2 with temp "C:\Temp\2\" becomes "C:\Temp\".
-                int index = temp.LastIndexOf(sessionNumber.ToString());
+                int index = temp.EndsWith("\\" + sessionNumber + "\\") ? temp.LastIndexOf(sessionNumber.ToString()) : -1;
                 if (index != -1)
                 {
                     temp = temp.Remove(index);
@@ -345,6 +345,7 @@ namespace Licensing.Bootstrapper
 
             if (InstallationEnvironment.LaunchMode == LaunchMode.Install)
             {
+                intValue = 0;
                 if (string.IsNullOrEmpty(cmdLineInput[InputArgumentProperty.IsCluster]) == false
                     && int.TryParse(cmdLineInput[InputArgumentProperty.IsCluster], out intValue))
                 {
@@ -359,9 +360,8 @@ namespace Licensing.Bootstrapper
                 // installation.
                 if (!string.IsNullOrEmpty(clusterGroupName) && string.Compare(clusterGroupName, "true", true) != 0 && !(InstallationEnvironment.UserPrefs.IsClusterInstallation))
                 {
-                    // intValue still holds the IsCluster value parsed above, or 0 when no
-                    // IsCluster argument parsed, or whatever the ConfigureLater parse left in it,
-                    // so this flag follows that value, not the group name.
+                    // intValue holds the IsCluster value parsed above, or 0 when no IsCluster
+                    // argument parsed, so this flag follows that value, not the group name.
                     InstallationEnvironment.UserPrefs.IsClusterLastNode = intValue == 1 ? true : false;
                     InstallationEnvironment.UserPrefs.ClusterGroupName = clusterGroupName;
                 }

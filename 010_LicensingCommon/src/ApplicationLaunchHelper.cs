@@ -156,7 +156,7 @@ namespace Licensing.Common
                 if (windowsPrincipal.IsInRole(WindowsBuiltInRole.Administrator))
                 {
                     // current user is admin, launch application with it's user token
-                    LaunchApplicationUsingUserToken(fileName, processCmdName, Environment.SpecialFolder.System, processCmdLaunchCommands);
+                    LaunchApplicationUsingUserToken(fileName, processName, specialFolder, processLaunchCommands, fileAssociation);
                 }
                 else
                 {
@@ -172,8 +172,9 @@ namespace Licensing.Common
                     // set the file name
                     process.StartInfo.FileName = fileName;
 
-                    // start it & set the handle to the current process.
+                    // start it & release the handle to the started process.
                     process.Start();
+                    process.Dispose();
                 }
             }
             catch (Exception ex)

@@ -3,6 +3,8 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.Serialization;
+using System.Threading.Tasks;
 using Licensing.Bootstrapper;
 using Licensing.Common;
 using Unity;
@@ -35,6 +37,16 @@ namespace Bootstrapper.Tests
         }
 
         [Fact]
+        public void Install_WithALogFolderWithABlank_HandsTheWholeFolderToTheTool()
+        {
+            using (Machine machine = new Machine())
+            {
+                machine.Installer("-quiet", InstallPackage, "INSTALLDIR=" + machine.InstallDir, "LOGPATH=\"" + Path.Combine(machine.Folder, "my logs") + "\"");
+                Assert.NotEmpty(Directory.GetFiles(Path.Combine(machine.Folder, "my logs"), "LicenseServerConfiguration_*.log"));
+            }
+        }
+
+        [Fact]
         public void Upgrade_OverAnOlderVersion_ConfiguresWithThePortsOfTheInstalledServer()
         {
             using (Machine machine = new Machine())
@@ -55,6 +67,27 @@ namespace Bootstrapper.Tests
                     licenseServer.Stop();
                 }
                 Assert.Contains("Licensing.Configuration.Tool.exe /LSPORT=27020 /VDPORT=27021 /MCPORT=0 /WSLPORT=8093 ", machine.Read("bundle/bundle.log"));
+                Assert.Contains("Install of package LicenseServer", machine.Read(PackageLog));
+            }
+        }
+
+        [Fact]
+        public async Task Install_WhosePlanningFails_EndsWithTheFailure()
+        {
+            using (Machine machine = new Machine())
+            {
+                Task<int> installer = Task.Run(() => machine.Installer("-quiet", "-planstatus 80070643", InstallPackage, "INSTALLDIR=" + machine.InstallDir));
+                Assert.Same(installer, await Task.WhenAny(installer, Task.Delay(TimeSpan.FromMinutes(2))));
+                Assert.Equal(111, await installer); // InstallFailure
+            }
+        }
+
+        [Fact]
+        public void Install_WithAnMsiErrorMessage_EndsWhenApplyCompletes()
+        {
+            using (Machine machine = new Machine())
+            {
+                Assert.Equal(0, machine.Installer("-quiet", "-msierror \"Error 1309.\"", InstallPackage, "INSTALLDIR=" + machine.InstallDir, "CONFIGURE_LATER=1"));
                 Assert.Contains("Install of package LicenseServer", machine.Read(PackageLog));
             }
         }
@@ -98,6 +131,20 @@ namespace Bootstrapper.Tests
             CommandLineArgumentParser parsed = new CommandLineArgumentParser(arguments.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
             Assert.Equal("1", parsed[InputArgumentProperty.AnalyticsConfigurationOnly]);
             Assert.Equal("1", parsed[InputArgumentProperty.ReadAnalyticsConfigurationOnly]);
+        }
+
+        [Fact]
+        public void ClusterGroupWithoutTheClusterFlag_DoesNotMarkTheLastNode()
+        {
+            InstallationEnvironment.Container = new UnityContainer();
+            InstallationEnvironment.Container.RegisterInstance(new UserPreferences());
+            InstallationEnvironment.LaunchMode = LaunchMode.Install;
+            object application = FormatterServices.GetUninitializedObject(typeof(LicenseServerInstallerApplication));
+
+            typeof(LicenseServerInstallerApplication).GetMethod("ReadUserInputsForUI", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(application, new object[] { new CommandLineArgumentParser(new[] { "CLUSTERGROUP=Licensing", "CONFIGURE_LATER=1" }) });
+
+            Assert.False(InstallationEnvironment.UserPrefs.IsClusterLastNode);
         }
     }
 }
