@@ -14,7 +14,7 @@ namespace BurnEngine
 
     /// <summary>
     /// Command line: Burn's own switches (-quiet, -passive, -uninstall, -repair, -log FILE) and this stand-in's description of the machine it cannot detect (-ba DIR: the application's
-    /// folder, default 009_LicensingBootstrapper/bin/Debug; -bundleversion V: the bundle's version; -installed: this
+    /// folder, default Licensing.Bootstrapper/bin/Debug; -bundleversion V: the bundle's version; -installed: this
     /// bundle's packages are present; -related V: a related bundle and product of version V are installed;
     /// -package ID=COMMAND: what installing package ID does here, a command line formatted with the bundle variables,
     /// e.g. "LicenseServer=stubs/LicenseServer/install.sh [INSTALLDIR]"; -planstatus HRESULT: the status, in hex, that
@@ -31,7 +31,7 @@ namespace BurnEngine
 
         public static int Main(string[] args)
         {
-            string applicationFolder = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "../../../../009_LicensingBootstrapper/bin/Debug"));
+            string applicationFolder = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "../../../../Licensing.Bootstrapper/bin/Debug"));
             for (int i = 0; i + 1 < args.Length; i++)
             {
                 if (IsSwitch(args[i], "ba"))

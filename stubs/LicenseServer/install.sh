@@ -17,7 +17,7 @@ csharp -e "var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@\"SOFTW
 # with the renewal option); the FLEXlm key's value License names the folder of the options file OBROTRO.opt
 # (a FLEXlm path list, ';'-terminated); PostConfigToolDir is where the configuration tool is.
 cp -r "$here/WebServices" "$here/licenses" "$dir/"
-tool=$(cd "$here/../.." && pwd)/011_LicensingConfiguration/bin/Debug
+tool=$(cd "$here/../.." && pwd)/Licensing.Configuration/bin/Debug
 csharp -e "var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@\"SOFTWARE\\Obrotro\\LicenseServer\\Install\"); key.SetValue(\"ls_install_dir\", @\"$dir\"); key.SetValue(\"wsl_install_dir\", @\"$dir/WebServices\"); key.SetValue(\"ProductVersion\", \"12.0\"); key.SetValue(\"Debug\", \"1\"); key.SetValue(\"PostConfigToolDir\", @\"$tool\"); key.Close(); key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@\"SOFTWARE\\FLEXlm license manager\\obrotro licensing\"); key.SetValue(\"License\", @\"$dir/licenses;\"); key.Close();"
 # Added for the installer (009): a second argument "sls" also records the web services as the earlier Simple License
 # Service does (HKLM\SOFTWARE\Obrotro\Licensing\SimpleLicenseService\Install, value sls_Install_Dir), the server an
