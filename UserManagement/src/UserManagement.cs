@@ -87,7 +87,7 @@ namespace SyleVel
                 // suffix.
                 return "";
             }
-            string _dnsDomainName = (IPGlobalProperties.GetIPGlobalProperties()).DomainName;
+            string dnsDomainName = (IPGlobalProperties.GetIPGlobalProperties()).DomainName;
             if (domain.Contains("."))
             {
                 return domain;
@@ -97,16 +97,16 @@ namespace SyleVel
                 // If the short name is one of the labels of the machine's own DNS domain, the
                 // suffix from that label on is returned, e.g. "pk" with "corp.pk.com" gives
                 // "pk.com".
-                if (FindIndexOfWord(_dnsDomainName, domain) >= 0)
+                if (FindIndexOfWord(dnsDomainName, domain) >= 0)
                 {
-                    _dnsDomainName = _dnsDomainName.Substring(FindIndexOfWord(_dnsDomainName, domain));
-                    return _dnsDomainName;
+                    dnsDomainName = dnsDomainName.Substring(FindIndexOfWord(dnsDomainName, domain));
+                    return dnsDomainName;
                 }
                 else
                 {
                     // Otherwise the machine's suffix is appended, e.g. "sales" with "pk.com" gives
                     // "sales.pk.com".
-                    return domain + "." + _dnsDomainName;
+                    return domain + "." + dnsDomainName;
                 }
             }
         }
@@ -115,20 +115,19 @@ namespace SyleVel
         /// Other apis of using active directory do not 
         /// check the nested groups. So had to use this api.
         /// </summary>
-        public static bool IsDomainUser(string user, string domain, ref bool exceptionInContacingAD)
+        public static bool IsDomainUser(string user, string domain, ref bool exceptionInContactingAD)
         {
             try
             {
                 string defaultNamingContext= ""; //DC=PK,DC=COM Obtained from above.
                 char[] splitCharacter = new char[] { '.' };
                 string dnsDomainName ="";
-                string friendlyDomainName = (IPGlobalProperties.GetIPGlobalProperties()).DomainName;//pk.com in LDAP format.
                 dnsDomainName = FriendlyDomainToLdapDomain(domain);//pk.com in LDAP format.
                 // Builds the naming context from the DNS labels, e.g. "pk.com" becomes
                 // "DC=pk,DC=com" once the trailing comma is cut below.
-                foreach (string dns_Part in dnsDomainName.Split(splitCharacter))
+                foreach (string dnsPart in dnsDomainName.Split(splitCharacter))
                 {
-                    defaultNamingContext += "DC=" + dns_Part + ",";
+                    defaultNamingContext += "DC=" + dnsPart + ",";
                 }
                 defaultNamingContext = defaultNamingContext.Substring(0, defaultNamingContext.Length - 1);
                 PrincipalContext domainContext = new PrincipalContext(ContextType.Domain, dnsDomainName, defaultNamingContext);
@@ -142,7 +141,6 @@ namespace SyleVel
                     return true;
                 }
 
-                GroupPrincipal groupPrincipal = new GroupPrincipal(domainContext);
                 if (GroupPrincipal.FindByIdentity(domainContext, user) != null)
                 {
                     return true;
@@ -154,7 +152,7 @@ namespace SyleVel
                 // Log the error.
                 Log.TraceException(ex);
                 // The error indicates some active directory exception occured.
-                exceptionInContacingAD = true;
+                exceptionInContactingAD = true;
                 // Indicate the error and exit.
                 Console.Write(UserManagementErrors.ERROR_ACTIVE_DIRECTORY_ACCOUNT_RESOLUTION_FAILED);
                 // A directory failure sets the flag and writes its own error, so the caller must
@@ -217,23 +215,23 @@ namespace SyleVel
             }
             // Assumes the file has a configuration/accessControl element; if it is absent the loop
             // below throws outside any catch here.
-            XmlNode userNode = xmlDoc.SelectSingleNode("configuration/accessControl");
+            XmlNode accessControlNode = xmlDoc.SelectSingleNode("configuration/accessControl");
 
             // 2. check div and user name.
             bool userNameAlreadyExists = false;
-            foreach (XmlNode child1 in userNode.ChildNodes)
+            foreach (XmlNode entry in accessControlNode.ChildNodes)
             {
                 // Entries are compared by account name and by domain after resolving both to LDAP
                 // form, so "PK\bob" and "pk.com\bob" count as the same account.
                 string domain = userOrGroup.IndexOf("\\") >= 0 ? userOrGroup.Substring(0, userOrGroup.IndexOf("\\")) : "";
                 // Every child of accessControl must carry an id attribute; a comment node or an
                 // element without id throws here.
-                string domainToBeAdded = child1.Attributes["id"].Value.IndexOf("\\") >= 0 ? child1.Attributes["id"].Value.Substring(0, child1.Attributes["id"].Value.IndexOf("\\")) : "";
+                string domainToBeAdded = entry.Attributes["id"].Value.IndexOf("\\") >= 0 ? entry.Attributes["id"].Value.Substring(0, entry.Attributes["id"].Value.IndexOf("\\")) : "";
 
                 // With no backslash IndexOf gives -1, so the whole string is taken as the name and
                 // the domain is "".
                 string userName = userOrGroup.Substring(userOrGroup.IndexOf("\\") + 1);
-                string userNameToBeAdded = child1.Attributes["id"].Value.Substring(child1.Attributes["id"].Value.IndexOf("\\") + 1);
+                string userNameToBeAdded = entry.Attributes["id"].Value.Substring(entry.Attributes["id"].Value.IndexOf("\\") + 1);
 
                 if (string.Equals(userName, userNameToBeAdded, StringComparison.OrdinalIgnoreCase) && string.Equals(UserManagement.FriendlyDomainToLdapDomain(domain),
                     UserManagement.FriendlyDomainToLdapDomain(domainToBeAdded), StringComparison.OrdinalIgnoreCase))
@@ -251,24 +249,24 @@ namespace SyleVel
                 {
                     // 2.2 copy the user entry
                     // The user will be added to the server.xml.
-                    XmlNode l_child = xmlDoc.SelectSingleNode("configuration/accessControl");
-                    XmlElement l_child1 = xmlDoc.CreateElement("user");
+                    XmlNode accessControl = xmlDoc.SelectSingleNode("configuration/accessControl");
+                    XmlElement userElement = xmlDoc.CreateElement("user");
 
                     string privilege;
                     string type;
                     getUserPrivilegeandType(role, out privilege, out type);
-                    l_child1.SetAttribute("firstName", firstName);
+                    userElement.SetAttribute("firstName", firstName);
                     // The id is stored upper-cased; lookups for modify and delete compare
                     // case-insensitively, so the casing doesn't matter there.
-                    l_child1.SetAttribute("id", userOrGroup.ToUpper());
-                    l_child1.SetAttribute("lastName", lastName);
+                    userElement.SetAttribute("id", userOrGroup.ToUpper());
+                    userElement.SetAttribute("lastName", lastName);
                     // Directory and local accounts keep no password in this file, so a placeholder
                     // is stored.
-                    l_child1.SetAttribute("password", "-N/A-");
-                    l_child1.SetAttribute("passwordExpired", "false");
-                    l_child1.SetAttribute("privileges", privilege);
-                    l_child1.SetAttribute("type", type);
-                    l_child.AppendChild(l_child1);
+                    userElement.SetAttribute("password", "-N/A-");
+                    userElement.SetAttribute("passwordExpired", "false");
+                    userElement.SetAttribute("privileges", privilege);
+                    userElement.SetAttribute("type", type);
+                    accessControl.AppendChild(userElement);
                     xmlDoc.Save(serverXmlFileName);
                     Console.Write(UserManagementErrors.SA_USER_ADDED);
                 }
@@ -345,10 +343,10 @@ namespace SyleVel
                     {
                         break;
                     }
-                    string mykey = args[j].Substring(1);
+                    string key = args[j].Substring(1);
                     // A repeated key makes Add throw, which ends up in the catch below as a
                     // general exception.
-                    userDict.Add(mykey, args[j + 1]);
+                    userDict.Add(key, args[j + 1]);
                 }
                 switch (option)
                 {
@@ -393,7 +391,6 @@ namespace SyleVel
                 Console.Write(UserManagementErrors.ERROR_EXCEPTION);
                 Environment.ExitCode = 1;
             }
-            // The short pause before exit is left as it stands.
             Thread.Sleep(500);
         }
 
@@ -419,8 +416,8 @@ namespace SyleVel
                 return;
             }
                 bool userIsPresent = false;
-                XmlNode userNode = xmlDoc.SelectSingleNode("configuration/accessControl");
-                foreach (XmlNode child in userNode.ChildNodes)
+                XmlNode accessControlNode = xmlDoc.SelectSingleNode("configuration/accessControl");
+                foreach (XmlNode child in accessControlNode.ChildNodes)
                 {
                     // Matches the full id including domain, unlike adding, which also resolves
                     // domains; "PK\bob" will not find an entry stored as "PK.COM\BOB".
@@ -469,9 +466,9 @@ namespace SyleVel
                 Environment.ExitCode = 1;
                 return;
             }
-                bool UserExists = false;
-                XmlNode userNode = xmlDoc.SelectSingleNode("configuration/accessControl");
-                foreach (XmlNode child in userNode.ChildNodes)
+                bool userExists = false;
+                XmlNode accessControlNode = xmlDoc.SelectSingleNode("configuration/accessControl");
+                foreach (XmlNode child in accessControlNode.ChildNodes)
                 {
                     if (string.Equals(userName, child.Attributes["id"].Value, StringComparison.OrdinalIgnoreCase))
                     {
@@ -480,11 +477,11 @@ namespace SyleVel
                         child.ParentNode.RemoveChild(child);
                         xmlDoc.Save(serverXmlFileName);
                         Console.Write(UserManagementErrors.SA_USER_DELETED);
-                        UserExists = true;
+                        userExists = true;
                         break;
                     }
                 }
-            if (!UserExists)
+            if (!userExists)
             {
                 Console.Write(UserManagementErrors.ERROR_NO_SUCH_USER);
                 Environment.ExitCode = 1;
@@ -523,8 +520,8 @@ namespace SyleVel
             }
             else
             {
-                bool exceptionInContacingAD=false;
-                if (IsDomainUser(userNameWithoutDomain, domain, ref exceptionInContacingAD))
+                bool exceptionInContactingAD=false;
+                if (IsDomainUser(userNameWithoutDomain, domain, ref exceptionInContactingAD))
                 {
                     WriteToServerXML(userNameOrGroupName, role, firstName, lastName, getServerXmlPath());
                     return;
@@ -533,7 +530,7 @@ namespace SyleVel
                 {
                     // When the directory could not be reached the error was already printed, so
                     // only a clean "not found" prints this one.
-                    if (!exceptionInContacingAD)
+                    if (!exceptionInContactingAD)
                     {
                         Console.Write(UserManagementErrors.ERROR_NO_SUCH_USER);
                         Environment.ExitCode = 1;
@@ -545,14 +542,14 @@ namespace SyleVel
 
         public static string getServerXmlPath()
         {
-            RegistryHelper mreg = new RegistryHelper(Registry.LocalMachine);
+            RegistryHelper registryHelper = new RegistryHelper(Registry.LocalMachine);
             string serverXmlPath = string.Empty;
             // Tries the native registry path and then the WOW6432Node one for 32-bit installs on
             // 64-bit systems.
-            if (mreg.OpenSubKey(LS_REG_IDENTIFIER, LS_REG_IDENTIFIER_WOW64, false))
+            if (registryHelper.OpenSubKey(LS_REG_IDENTIFIER, LS_REG_IDENTIFIER_WOW64, false))
             {
                 string value = string.Empty;
-                if (mreg.GetValue(LS_INSTALL_DIRECTORY, out value))
+                if (registryHelper.GetValue(LS_INSTALL_DIRECTORY, out value))
                 {
                     serverXmlPath = Path.Combine(value, @"conf\server.xml");
                 }
