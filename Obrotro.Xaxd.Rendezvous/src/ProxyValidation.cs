@@ -33,14 +33,14 @@ namespace Obrotro.Xaxd.Rendezvous
             if (proxyString.EndsWith(".pac", StringComparison.InvariantCultureIgnoreCase))
             {
                 // Validate URI
-                Uri result;
-                if(!Uri.TryCreate(proxyString, UriKind.Absolute, out result))
+                Uri pacUri;
+                if(!Uri.TryCreate(proxyString, UriKind.Absolute, out pacUri))
                 {
                     return ProxyValidationResult.InvalidUri;
                 }
                 // Any scheme beginning with "http" also covers "https", so the second test never
                 // changes the outcome.
-                if(!result.Scheme.StartsWith("http",StringComparison.InvariantCultureIgnoreCase) && !result.Scheme.StartsWith("https",StringComparison.InvariantCultureIgnoreCase))
+                if(!pacUri.Scheme.StartsWith("http",StringComparison.InvariantCultureIgnoreCase) && !pacUri.Scheme.StartsWith("https",StringComparison.InvariantCultureIgnoreCase))
                 {
                     Log.Default.TraceError("ProxyConfig.ValidateProxy: Proxy string '{0}' does not start with http:// or https://", proxyString);
                     return ProxyValidationResult.InvalidProtocol;
@@ -158,7 +158,7 @@ namespace Obrotro.Xaxd.Rendezvous
             try
             {
                 // Building a WebProxy is used only as a syntax check; the object is discarded.
-                WebProxy proxyCheck = new WebProxy(parts[0],port);
+                new WebProxy(parts[0],port);
             }
             catch(UriFormatException e)
             {
