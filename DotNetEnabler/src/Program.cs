@@ -10,17 +10,17 @@ namespace DotNetEnabler
             try
             {
                 Trace.WriteLine("DotNetEnabler: InstallOrEnable");
-                Process p = new Process();
-                p.StartInfo.FileName = "dism";
-                p.StartInfo.Arguments = "/online /enable-feature /norestart /featurename:NetFx3";
-                p.StartInfo.CreateNoWindow = true;
+                Process dism = new Process();
+                dism.StartInfo.FileName = "dism";
+                dism.StartInfo.Arguments = "/online /enable-feature /norestart /featurename:NetFx3";
+                dism.StartInfo.CreateNoWindow = true;
                 // UseShellExecute must be false for CreateNoWindow to apply; dism is then resolved
                 // through the search path rather than the shell.
-                p.StartInfo.UseShellExecute = false;
-                p.Start();
-                p.WaitForExit();
-                Trace.WriteLine("Exit Code : " + p.ExitCode);
-                return p.ExitCode;
+                dism.StartInfo.UseShellExecute = false;
+                dism.Start();
+                dism.WaitForExit();
+                Trace.WriteLine("Exit Code : " + dism.ExitCode);
+                return dism.ExitCode;
             }
             catch (Exception ex)
             {
