@@ -31,11 +31,10 @@ namespace Licensing.Configuration.Tool
         public LicenseConfigurationApplication(string[] args)
         {
             _cmdLineParser = new CommandLineArgumentParser(args);
-            DateTime dt = DateTime.Now;
             // The timestamp uses the invariant culture, so the log name looks like
             // LicenseServerConfiguration_20240131153045.log on any locale. Seconds are the finest
             // unit, so two runs in the same second get the same name.
-            LogFileName = string.Format("{0}_{1}.log", _logFileInitial, dt.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
+            LogFileName = string.Format("{0}_{1}.log", _logFileInitial, DateTime.Now.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
             // This is set for the whole process before anything else runs, so it is also visible
             // to child processes started later.
             Environment.SetEnvironmentVariable("FORCE_NO_SERVICE", "1");
@@ -102,12 +101,12 @@ namespace Licensing.Configuration.Tool
                 //Supports two modes of operation CEIP Option Only configuration and Full Configuration
 
                 // Check for Analytics Config Only Mode
-                OperationResult cmdLineResult = CheckForAnalyticsOnlyInvocation();
+                OperationResult result = CheckForAnalyticsOnlyInvocation();
                 // A parse failure is only logged. The mode flag was reset to false before parsing,
                 // so a bad value falls through to the next mode.
-                if (cmdLineResult != OperationResult.Success)
+                if (result != OperationResult.Success)
                 {
-                    Log.TraceInfo("Failed in checking for CEIP Only argument parsing {0}", cmdLineResult.ToString());
+                    Log.TraceInfo("Failed in checking for CEIP Only argument parsing {0}", result.ToString());
                 }
 
                 // If configuration is possible without requiring full 
@@ -117,10 +116,10 @@ namespace Licensing.Configuration.Tool
                 }
 
                 // Check for Read Analytics Config Only Mode
-                cmdLineResult = CheckForReadAnalyticsOnlyInvocation();
-                if (cmdLineResult != OperationResult.Success)
+                result = CheckForReadAnalyticsOnlyInvocation();
+                if (result != OperationResult.Success)
                 {
-                    Log.TraceInfo("Failed in checking for READCEIP Only argument parsing {0}", cmdLineResult.ToString());
+                    Log.TraceInfo("Failed in checking for READCEIP Only argument parsing {0}", result.ToString());
                 }
 
                 // If configuration is possible without requiring full 
@@ -144,10 +143,10 @@ namespace Licensing.Configuration.Tool
 
 
                 // Check if its silent installation
-                bool displayGUI = (_cmdLineParser.Count >= 4);
+                bool silent = (_cmdLineParser.Count >= 4);
 
                 //Attempt configuration in normal Full Configuraion Mode
-                if (displayGUI)
+                if (silent)
                 {
                     Log.TraceInfo("Its Silent Installation");
                     InstallationEnvironment.UserPrefs.DisplayMode = Common.DisplayMode.Quiet;
@@ -155,47 +154,47 @@ namespace Licensing.Configuration.Tool
 
                 LaunchMode mode = LaunchMode.Repair;
                 // Repair is only an initial value. Detect always overwrites it.
-                cmdLineResult = InstallationEnvironment.Manager.Detect(ref mode);
+                result = InstallationEnvironment.Manager.Detect(ref mode);
 
-                if (cmdLineResult != OperationResult.Success)
+                if (result != OperationResult.Success)
                 {
                     Licensing.UI.Common.Utilities.Utilities.ReportError(InstallationEnvironment.ResultHandler.Message);
 
                     // write LicenseServer specific event log
                     EventLogWriter eventLogWriter = new EventLogWriter("Application", Licensing.Common.Resources.ErrorStrings.EventLogSourceName_Configuration);
                     eventLogWriter.LogError(InstallationEnvironment.ResultHandler.Message, 3000);
-                    return cmdLineResult;
+                    return result;
                 }
 
                 InstallationEnvironment.LaunchMode = mode;
 
-                cmdLineResult = _configHelper.UpdateInstallDetails();
+                result = _configHelper.UpdateInstallDetails();
 
-                if (cmdLineResult != OperationResult.Success)
+                if (result != OperationResult.Success)
                 {
                     Licensing.UI.Common.Utilities.Utilities.ReportError(InstallationEnvironment.ResultHandler.Message);
 
                     // write LicenseServer specific event log
                     EventLogWriter eventLogWriter = new EventLogWriter("Application", Licensing.Common.Resources.ErrorStrings.EventLogSourceName_Configuration);
                     eventLogWriter.LogError(InstallationEnvironment.ResultHandler.Message, 3000);
-                    return cmdLineResult;
+                    return result;
                 }
 
                 // A LAC_WITH_SLS upgrade that already has a renewal option configured is forced
                 // into silent mode even with fewer than four arguments.
-                if (!displayGUI)
+                if (!silent)
                 {
                     if (InstallationEnvironment.UpgradeFrom == UpgradeFrom.LAC_WITH_SLS && InstallationEnvironment.SARenewalOptionConfigured)
                     {
 
                         // LACWEB upgrade (SLS installation)
                         Log.TraceInfo("Upgrade from LAC with SLS");
-                        displayGUI = true;
+                        silent = true;
                     }
                 }
 
                 //Start the configuration
-                if (!displayGUI)
+                if (!silent)
                 {
                     // Show UI.
                     Log.TraceInfo("Configuring in GUI mode");
@@ -208,23 +207,23 @@ namespace Licensing.Configuration.Tool
                 {
                     Log.TraceInfo("Configuring in Silent mode");
                     InstallationEnvironment.UserPrefs.DisplayMode = Common.DisplayMode.Quiet;
-                    cmdLineResult = InstallationEnvironment.Manager.ReadAndValidateUserInputs(_cmdLineParser);
-                    if (cmdLineResult != OperationResult.Success)
+                    result = InstallationEnvironment.Manager.ReadAndValidateUserInputs(_cmdLineParser);
+                    if (result != OperationResult.Success)
                     {
                         Licensing.UI.Common.Utilities.Utilities.ReportError(InstallationEnvironment.ResultHandler.Message);
 
                         // write LicenseServer specific event log
                         EventLogWriter eventLogWriter = new EventLogWriter("Application", Licensing.Common.Resources.ErrorStrings.EventLogSourceName_Configuration);
                         eventLogWriter.LogError(InstallationEnvironment.ResultHandler.Message, 3000);
-                        return cmdLineResult;
+                        return result;
                     }
 
                     // An exception from Configure is only traced. The method then returns whatever
                     // InstallResult held before the call.
                     try
                     {
-                        cmdLineResult = _configHelper.Configure();
-                        InstallationEnvironment.InstallResult = cmdLineResult;
+                        result = _configHelper.Configure();
+                        InstallationEnvironment.InstallResult = result;
                         // A failed result is written to the event log, but ReportError is not
                         // called on this path.
                         if (InstallationEnvironment.InstallResult != OperationResult.Success)
@@ -233,7 +232,7 @@ namespace Licensing.Configuration.Tool
                             EventLogWriter eventLogWriter = new EventLogWriter("Application", Licensing.Common.Resources.ErrorStrings.EventLogSourceName_Configuration);
                             eventLogWriter.LogError(InstallationEnvironment.ResultHandler.Message, 3000);
                         }
-                        return cmdLineResult;
+                        return result;
                     }
                     catch (Exception exception)
                     {
@@ -322,12 +321,12 @@ namespace Licensing.Configuration.Tool
 
             else
             {
-                string cebDirectory = _cmdLineParser[InputArgumentProperty.LogPathVariable];
-                if (!string.IsNullOrEmpty(cebDirectory))
+                string logDirectory = _cmdLineParser[InputArgumentProperty.LogPathVariable];
+                if (!string.IsNullOrEmpty(logDirectory))
                 {
-                    if (Path.IsPathRooted(cebDirectory))
+                    if (Path.IsPathRooted(logDirectory))
                     {
-                        InstallationEnvironment.UserPrefs.LogPath = cebDirectory;
+                        InstallationEnvironment.UserPrefs.LogPath = logDirectory;
                     }
                     else
                     {
@@ -335,7 +334,7 @@ namespace Licensing.Configuration.Tool
                         if (executingAssembly != null)
                         {
                             string currentDirectory = Path.GetDirectoryName(executingAssembly.Location);
-                            InstallationEnvironment.UserPrefs.LogPath = Path.Combine(currentDirectory, cebDirectory);
+                            InstallationEnvironment.UserPrefs.LogPath = Path.Combine(currentDirectory, logDirectory);
                         }
                     }
                 }
@@ -393,10 +392,10 @@ namespace Licensing.Configuration.Tool
             InstallationEnvironment.UserPrefs.ConfigureAnalyticsOnly = false;
             if (!string.IsNullOrEmpty(_cmdLineParser[InputArgumentProperty.AnalyticsConfigurationOnly]))
             {
-                int noFirewall = 0;
+                int analyticsOnly = 0;
                 Log.TraceInfo("Called for CEIP Only Configuration");
 
-                if (!int.TryParse(_cmdLineParser[InputArgumentProperty.AnalyticsConfigurationOnly], out noFirewall))
+                if (!int.TryParse(_cmdLineParser[InputArgumentProperty.AnalyticsConfigurationOnly], out analyticsOnly))
                 {
                     Log.TraceError("Called for CEIP Only Configuration with incorrect arguments");
                     InstallationEnvironment.ResultHandler.SetResult(OperationResult.IncorrectArgs);
@@ -405,7 +404,7 @@ namespace Licensing.Configuration.Tool
 
                 // Only exactly 1 enables the mode. Values such as 2 or -1 parse correctly but
                 // leave it disabled.
-                InstallationEnvironment.UserPrefs.ConfigureAnalyticsOnly = (noFirewall == 1) ? true : false;
+                InstallationEnvironment.UserPrefs.ConfigureAnalyticsOnly = (analyticsOnly == 1) ? true : false;
             }
 
             return OperationResult.Success;
@@ -419,17 +418,17 @@ namespace Licensing.Configuration.Tool
             InstallationEnvironment.UserPrefs.ReadAnalyticsOnly = false;
             if (!string.IsNullOrEmpty(_cmdLineParser[InputArgumentProperty.ReadAnalyticsConfigurationOnly]))
             {
-                int noFirewall = 0;
+                int readAnalyticsOnly = 0;
                 Log.TraceInfo("Called for CEIP Only Configuration");
 
-                if (!int.TryParse(_cmdLineParser[InputArgumentProperty.ReadAnalyticsConfigurationOnly], out noFirewall))
+                if (!int.TryParse(_cmdLineParser[InputArgumentProperty.ReadAnalyticsConfigurationOnly], out readAnalyticsOnly))
                 {
                     Log.TraceError("Called for CEIP Only Configuration with incorrect arguments");
                     InstallationEnvironment.ResultHandler.SetResult(OperationResult.IncorrectArgs);
                     return OperationResult.IncorrectArgs;
                 }
 
-                InstallationEnvironment.UserPrefs.ReadAnalyticsOnly = (noFirewall == 1) ? true : false;
+                InstallationEnvironment.UserPrefs.ReadAnalyticsOnly = (readAnalyticsOnly == 1) ? true : false;
             }
 
             return OperationResult.Success;
