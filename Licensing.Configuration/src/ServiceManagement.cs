@@ -353,27 +353,27 @@ namespace Licensing.Configuration
         {
             try
             {
-                ProcessStartInfo strProcessStartInfo = new ProcessStartInfo();
+                ProcessStartInfo scStartInfo = new ProcessStartInfo();
                 // "sc" is resolved through the PATH. If it cannot be started, Process.Start throws
                 // and the catch below maps that to LicensingServiceStartFailure.
-                strProcessStartInfo.FileName = "sc";
+                scStartInfo.FileName = "sc";
                 // UseShellExecute must be false for CreateNoWindow to take effect, so no console
                 // window appears during setup.
-                strProcessStartInfo.UseShellExecute = false;
-                strProcessStartInfo.CreateNoWindow = true;
+                scStartInfo.UseShellExecute = false;
+                scStartInfo.CreateNoWindow = true;
 
                 #region SLS
                 // sc requires a space after "start=", and the service name is quoted because it
                 // contains a space.
-                strProcessStartInfo.Arguments = "config \"Obrotro Licensing\" start= auto";
+                scStartInfo.Arguments = "config \"Obrotro Licensing\" start= auto";
 
                 Log.TraceInfo("SetServiceAuto: {0}, {1}",
-                    strProcessStartInfo.FileName, strProcessStartInfo.Arguments);
+                    scStartInfo.FileName, scStartInfo.Arguments);
 
-                Process strProcess = Process.Start(strProcessStartInfo);
+                Process licensingProcess = Process.Start(scStartInfo);
                 // WaitForExit has no timeout, so a hung sc process blocks this call indefinitely.
-                strProcess.WaitForExit();
-                if (strProcess.ExitCode != 0)
+                licensingProcess.WaitForExit();
+                if (licensingProcess.ExitCode != 0)
                 {
                     Log.TraceError("Failed to set service startup type to auto for {0}", "Obrotro Licensing");
                     InstallationEnvironment.ResultHandler.SetResult(OperationResult.LicensingServiceStartFailure);
@@ -385,15 +385,15 @@ namespace Licensing.Configuration
 
                 #region ObrotroWebServicesForLicensing
                 // The same ProcessStartInfo is reused; only Arguments changes between services.
-                strProcessStartInfo.Arguments =
+                scStartInfo.Arguments =
                     "config \"ObrotroWebServicesForLicensing\" start= auto";
 
                 Log.TraceInfo("SetServiceAuto: {0}, {1}",
-                    strProcessStartInfo.FileName, strProcessStartInfo.Arguments);
+                    scStartInfo.FileName, scStartInfo.Arguments);
 
-                Process strProcess2 = Process.Start(strProcessStartInfo);
-                strProcess2.WaitForExit();
-                if (strProcess2.ExitCode != 0)
+                Process webServicesProcess = Process.Start(scStartInfo);
+                webServicesProcess.WaitForExit();
+                if (webServicesProcess.ExitCode != 0)
                 {
                     Log.TraceError("Failed to set service startup type to auto for {0}",
                         "ObrotroWebServicesForLicensing");
@@ -405,14 +405,14 @@ namespace Licensing.Configuration
                 UpdateProgress(66);
 
                 #region ObrotroLSPortSvc
-                strProcessStartInfo.Arguments = "config \"GalretiaLSPortSvc\" start= auto";
+                scStartInfo.Arguments = "config \"GalretiaLSPortSvc\" start= auto";
 
                 Log.TraceInfo("SetServiceAuto: {0}, {1}",
-                    strProcessStartInfo.FileName, strProcessStartInfo.Arguments);
+                    scStartInfo.FileName, scStartInfo.Arguments);
 
-                Process strProcess3 = Process.Start(strProcessStartInfo);
-                strProcess3.WaitForExit();
-                if (strProcess3.ExitCode != 0)
+                Process portServiceProcess = Process.Start(scStartInfo);
+                portServiceProcess.WaitForExit();
+                if (portServiceProcess.ExitCode != 0)
                 {
                     Log.TraceError("Failed to set service startup type to auto for {0}", "GalretiaLSPortSvc");
                     InstallationEnvironment.ResultHandler.SetResult(OperationResult.SupportServiceStartFailure);
@@ -441,21 +441,21 @@ namespace Licensing.Configuration
         {
             try
             {
-                ProcessStartInfo strProcessStartInfo = new ProcessStartInfo();
-                strProcessStartInfo.FileName = "sc";
-                strProcessStartInfo.UseShellExecute = false;
-                strProcessStartInfo.CreateNoWindow = true;
+                ProcessStartInfo scStartInfo = new ProcessStartInfo();
+                scStartInfo.FileName = "sc";
+                scStartInfo.UseShellExecute = false;
+                scStartInfo.CreateNoWindow = true;
 
                 #region SLS
                 // The space after "start=" is required by sc.
-                strProcessStartInfo.Arguments = "config \"Obrotro Licensing\" start= disabled";
+                scStartInfo.Arguments = "config \"Obrotro Licensing\" start= disabled";
 
                 Log.TraceInfo("SetServiceAuto: {0} {1}",
-                    strProcessStartInfo.FileName, strProcessStartInfo.Arguments);
+                    scStartInfo.FileName, scStartInfo.Arguments);
 
-                Process strProcess = Process.Start(strProcessStartInfo);
-                strProcess.WaitForExit();
-                if (strProcess.ExitCode != 0)
+                Process licensingProcess = Process.Start(scStartInfo);
+                licensingProcess.WaitForExit();
+                if (licensingProcess.ExitCode != 0)
                 {
                     Log.TraceError("Failed to set service startup type to disabled for {0}", "Obrotro Licensing");
                     return OperationResult.ServiceStopError;
@@ -463,15 +463,15 @@ namespace Licensing.Configuration
                 #endregion
 
                 #region ObrotroWebServicesForLicensing
-                strProcessStartInfo.Arguments =
+                scStartInfo.Arguments =
                     "config \"ObrotroWebServicesForLicensing\" start= disabled";
 
                 Log.TraceInfo("SetServiceAuto: {0} {1}",
-                    strProcessStartInfo.FileName, strProcessStartInfo.Arguments);
+                    scStartInfo.FileName, scStartInfo.Arguments);
 
-                Process strProcess2 = Process.Start(strProcessStartInfo);
-                strProcess2.WaitForExit();
-                if (strProcess2.ExitCode != 0)
+                Process webServicesProcess = Process.Start(scStartInfo);
+                webServicesProcess.WaitForExit();
+                if (webServicesProcess.ExitCode != 0)
                 {
                     Log.TraceError("Failed to set service startup type to disabled for {0}",
                         "ObrotroWebServicesForLicensing");
@@ -480,14 +480,14 @@ namespace Licensing.Configuration
                 #endregion
 
                 #region ObrotroLSPortSvc
-                strProcessStartInfo.Arguments = "config \"GalretiaLSPortSvc\" start= disabled";
+                scStartInfo.Arguments = "config \"GalretiaLSPortSvc\" start= disabled";
 
                 Log.TraceInfo("SetServiceAuto: {0} {1}",
-                    strProcessStartInfo.FileName, strProcessStartInfo.Arguments);
+                    scStartInfo.FileName, scStartInfo.Arguments);
 
-                Process strProcess3 = Process.Start(strProcessStartInfo);
-                strProcess3.WaitForExit();
-                if (strProcess3.ExitCode != 0)
+                Process portServiceProcess = Process.Start(scStartInfo);
+                portServiceProcess.WaitForExit();
+                if (portServiceProcess.ExitCode != 0)
                 {
                     Log.TraceError("Failed to set service startup type to disabled for {0}", "GalretiaLSPortSvc");
                     return OperationResult.ServiceStopError;
