@@ -5,10 +5,10 @@ namespace Obrotro.Xaxd.Utils.Strings
 {
     public static class Password
     {
-        private const string Base64 = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789~!@#$%^&*_-+=`|\\(){}[]:;\"'<>,.?/";
+        private const string Alphabet = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789~!@#$%^&*_-+=`|\\(){}[]:;\"'<>,.?/";
 
         /// <summary>
-        /// Each character consumes four fresh random bytes, mapped into the alphabet below. A
+        /// Each character consumes four fresh random bytes, mapped into Alphabet. A
         /// length of zero gives an empty string; a negative length throws when the array is
         /// allocated.
         /// </summary>
@@ -25,8 +25,8 @@ namespace Obrotro.Xaxd.Utils.Strings
                 {
                     rng.GetBytes(resultBuffer);
 
-                    UInt32 num = NumInRange(BitConverter.ToUInt32(resultBuffer, 0), (UInt32)Base64.Length);
-                    values[i++] = Base64[(Int32)(num % (UInt32)Base64.Length)];
+                    UInt32 charIndex = NumInRange(BitConverter.ToUInt32(resultBuffer, 0), (UInt32)Alphabet.Length);
+                    values[i++] = Alphabet[(Int32)(charIndex % (UInt32)Alphabet.Length)];
                 }
 
                 return new string(values);
