@@ -447,19 +447,19 @@ namespace Obrotro.Xaxd.Utils.Strings
             }
 
             // If there is only one invalid character and it is at the end of the string, then everything is ok
-            if (invalidCharIndex == -1 || invalidCharIndex != s.Length - 1 || invalidCharIndex == -1)
+            if (invalidCharIndex == -1 || invalidCharIndex != s.Length - 1)
             {
                 throw new FormatException("The input string '" + s + "' is not in the right format");
             }
 
             // Get the prefix number
-            string s2 = s.Substring(0, invalidCharIndex).Trim();
+            string digits = s.Substring(0, invalidCharIndex).Trim();
             // Equal length means trimming removed nothing, so the digits had no surrounding
             // spaces.
-            if (s2.Length == invalidCharIndex)
+            if (digits.Length == invalidCharIndex)
             {
                 // NumberStyles.None takes bare digits only, so "-1k" and "1.5k" throw.
-                return GetSizeMultiplier(s, invalidCharIndex, s[invalidCharIndex]) * long.Parse(s2, NumberStyles.None, CultureInfo.InvariantCulture);
+                return GetSizeMultiplier(s, invalidCharIndex, s[invalidCharIndex]) * long.Parse(digits, NumberStyles.None, CultureInfo.InvariantCulture);
             }
 
             throw new FormatException("The input string '" + s + "' is not in the right format");
@@ -478,7 +478,7 @@ namespace Obrotro.Xaxd.Utils.Strings
             }
 
             // This might not be pretty but returning on first conversion error is more efficient than bulk operations like split.
-            long totalMilliseconds = 0;
+            long totalSeconds = 0;
             long thisValue = 0;
 
             int stringLength = s.Length;
@@ -507,7 +507,7 @@ namespace Obrotro.Xaxd.Utils.Strings
                         continue;
                     }
 
-                    totalMilliseconds += thisValue * GetTimeMultiplier(s, i, c);
+                    totalSeconds += thisValue * GetTimeMultiplier(s, i, c);
                     thisValue = 0;
                 }
             }
@@ -516,7 +516,7 @@ namespace Obrotro.Xaxd.Utils.Strings
             // passes without one.
             if (thisValue == 0)
             {
-                return TimeSpan.FromSeconds(totalMilliseconds);
+                return TimeSpan.FromSeconds(totalSeconds);
             }
 
             throw new FormatException("'" + s + "': missing duration specifier in the end of the string. Supported characters are s,m,h,d,w and y");
