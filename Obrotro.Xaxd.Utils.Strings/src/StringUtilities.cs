@@ -250,10 +250,9 @@ namespace Obrotro.Xaxd.Utils.Strings
 
             foreach (var b in bytes)
             {
-                int curVal = b;
                 // High nibble first: 0xAB becomes "ab".
-                chars[idx++] = ByteToHexTable[(curVal >> 4) & 0xf];
-                chars[idx++] = ByteToHexTable[curVal & 0xf];
+                chars[idx++] = ByteToHexTable[(b >> 4) & 0xf];
+                chars[idx++] = ByteToHexTable[b & 0xf];
             }
 
             return new string(chars);
@@ -272,10 +271,9 @@ namespace Obrotro.Xaxd.Utils.Strings
 
             foreach (var b in bytes)
             {
-                int curVal = b;
                 // Low nibble first: 0xAB becomes "ba". Byte order in the output is unchanged.
-                chars[idx++] = ByteToHexTable[curVal & 0xf];
-                chars[idx++] = ByteToHexTable[(curVal >> 4) & 0xf];
+                chars[idx++] = ByteToHexTable[b & 0xf];
+                chars[idx++] = ByteToHexTable[(b >> 4) & 0xf];
             }
 
             return new string(chars);
@@ -286,10 +284,8 @@ namespace Obrotro.Xaxd.Utils.Strings
         /// </summary>
         /// <param name="ts">Strinng to convert.</param>
         /// <returns>TimeSpan representation of the string.</returns>
-#pragma warning disable CA1055 // Uri return values should not be strings
 #pragma warning disable CA1055 // Uri return values should not be strings; throwing is the obvious alternative
         public static TimeSpan ToTimeSpan(string ts)
-#pragma warning restore CA1055 // Uri return values should not be strings
 #pragma warning restore CA1055 // Uri return values should not be strings
         {
             if (string.IsNullOrEmpty(ts))
