@@ -44,12 +44,12 @@ namespace Licensing.UI.Common
                     // With no pages nothing is shown and the application shuts down.
                     if (_viewModel.Pages.Count > 0)
                     {
-                        var uri = new Uri("Licensing.UI.Common;component/Resources/PageResourceDictionary.xaml", UriKind.Relative);
-                        var uri2 = new Uri("CommonControls;Component/ResourceDictionary/BaseResourceDictionary.xaml", UriKind.Relative);
+                        var pageResourcesUri = new Uri("Licensing.UI.Common;component/Resources/PageResourceDictionary.xaml", UriKind.Relative);
+                        var baseResourcesUri = new Uri("CommonControls;Component/ResourceDictionary/BaseResourceDictionary.xaml", UriKind.Relative);
                         // The merged dictionaries must be added before MainWindow is built so its
                         // styles resolve at construction.
-                        Resources.MergedDictionaries.Add((ResourceDictionary)LoadComponent(uri));
-                        Resources.MergedDictionaries.Add((ResourceDictionary)LoadComponent(uri2));
+                        Resources.MergedDictionaries.Add((ResourceDictionary)LoadComponent(pageResourcesUri));
+                        Resources.MergedDictionaries.Add((ResourceDictionary)LoadComponent(baseResourcesUri));
                         _mainWindow = new MainWindow { DataContext = _viewModel };
                         // The window has not been shown yet, so its handle is created here; the
                         // server object needs it before the window is shown.

@@ -18,18 +18,18 @@ namespace Licensing.UI.Common.Controls
         {
             if (value != null)
             {
-                int intVal;
+                int port;
 
-                intVal = (int)value;
+                port = (int)value;
                 // Valid ports run from 1 to 65535; zero and negatives fail.
-                var portValid = (intVal <= ushort.MaxValue && intVal >= 1);
+                var portValid = (port <= ushort.MaxValue && port >= 1);
                 if (!portValid)
                 {
                     return new ValidationResult(false, null);
                 }
 
                 // A port already in use on this machine is rejected even when in range.
-                var portInUse = Validator.IsPortInUse(intVal);
+                var portInUse = Validator.IsPortInUse(port);
                 if (portInUse)
                 {
                     return new ValidationResult(false, null);

@@ -57,8 +57,8 @@ namespace Licensing.UI.Common.Utilities
 
             // SelectedPath changes only when the user confirms and the choice parses as a folder;
             // otherwise it keeps its old value.
-            var commonfiledialogresult = browseFolder.ShowDialog();
-            if (commonfiledialogresult == CommonFileDialogResult.Ok)
+            var dialogResult = browseFolder.ShowDialog();
+            if (dialogResult == CommonFileDialogResult.Ok)
             {
                 try
                 {
@@ -75,12 +75,12 @@ namespace Licensing.UI.Common.Utilities
                 catch (Exception e)
                 {
                     Log.TraceError("Could not parse folder from CommonOpenFileDialog. Error: {0}", e.Message);
-                    commonfiledialogresult = CommonFileDialogResult.Cancel;
+                    dialogResult = CommonFileDialogResult.Cancel;
                 }
 
             }
 
-            return commonfiledialogresult;
+            return dialogResult;
         }
 
     }

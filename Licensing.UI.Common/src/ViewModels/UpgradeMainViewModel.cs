@@ -56,33 +56,33 @@ namespace Licensing.UI.Common.ViewModels
             // with the renewal option already configured on a non-cluster install.
             if (InstallationEnvironment.UpgradeFrom != UpgradeFrom.LAC_WITH_SLS || !InstallationEnvironment.SARenewalOptionConfigured || (InstallationEnvironment.UserPrefs.IsClusterInstallation == true))
             {
-                WizardPage leinstallPage = null;
+                WizardPage configurationStepPage = null;
 
                 // The configuration pages are shown for upgrades not from LAC_WITH_SLS, and for any cluster
                 // installation.
                 if(InstallationEnvironment.UpgradeFrom != UpgradeFrom.LAC_WITH_SLS || InstallationEnvironment.UserPrefs.IsClusterInstallation == true)
                 {
                     //configuration of license server
-                    leinstallPage = new ConfigurationStepPageViewModel(this, _dataModel);
-                    pages.Add(leinstallPage);
+                    configurationStepPage = new ConfigurationStepPageViewModel(this, _dataModel);
+                    pages.Add(configurationStepPage);
 
-                    WizardPage configurationPage = new ConfigurationPageViewModel(this, _dataModel, leinstallPage);
+                    WizardPage configurationPage = new ConfigurationPageViewModel(this, _dataModel, configurationStepPage);
                     pages.Add(configurationPage);
                     // The configuration page is attached as a child of the step page that comes
                     // before it.
-                    leinstallPage.AddChildPage(configurationPage);
+                    configurationStepPage.AddChildPage(configurationPage);
                 }
 
                 // The renewal page is shown unless this is a LAC_WITH_SLS upgrade with renewal already
-                // configured. On a LAC_WITH_SLS non-cluster upgrade leinstallPage is null, so the renewal
+                // configured. On a LAC_WITH_SLS non-cluster upgrade configurationStepPage is null, so the renewal
                 // page has no parent.
                 if (InstallationEnvironment.UpgradeFrom != UpgradeFrom.LAC_WITH_SLS || !InstallationEnvironment.SARenewalOptionConfigured)
                 {
-                    WizardPage sarenewalsPage = new ConfigSARenewalsPageViewModel(this, _dataModel, leinstallPage);
+                    WizardPage sarenewalsPage = new ConfigSARenewalsPageViewModel(this, _dataModel, configurationStepPage);
                     pages.Add(sarenewalsPage);
-                    if (leinstallPage != null)
+                    if (configurationStepPage != null)
                     {
-                        leinstallPage.AddChildPage(sarenewalsPage);
+                        configurationStepPage.AddChildPage(sarenewalsPage);
                     }
                 }
             }
