@@ -87,8 +87,8 @@ namespace Licensing.UI.Common.Utilities
                 // and falls back to a plain MessageBox, so the text is still shown.
                 try
                 {
-                    IDialogHost dialogHostWindow = (IDialogHost)InstallationEnvironment.Container.Resolve<IDialogHost>();
-                    IMessageDialog messageDialog = (IMessageDialog)InstallationEnvironment.Container.Resolve<IMessageDialog>();
+                    IDialogHost dialogHostWindow = InstallationEnvironment.Container.Resolve<IDialogHost>();
+                    IMessageDialog messageDialog = InstallationEnvironment.Container.Resolve<IMessageDialog>();
 
                     switch (type)
                     {
@@ -126,23 +126,23 @@ namespace Licensing.UI.Common.Utilities
         /// <summary>
         /// Report error in console mode or message box.
         /// </summary>
-        public static void ReportError(Exception errorText)
+        public static void ReportError(Exception exception)
         {
-            ReportException(errorText, messageType.Error);
+            ReportException(exception, messageType.Error);
         }
 
         /// <summary>
         /// Report warning in console mode or message box.
         /// </summary> 
-        public static void ReportWarning(Exception errorText)
+        public static void ReportWarning(Exception exception)
         {
-            ReportException(errorText, messageType.Warning);
+            ReportException(exception, messageType.Warning);
         }
 
         /// <summary>
         /// Report exception in console mode or in a dialog.
         /// </summary> 
-        static void ReportException(Exception errorText, messageType type)
+        static void ReportException(Exception exception, messageType type)
         {
 
             // Like ReportText, this uses the product name; unlike it, the console line has no spaces
@@ -150,14 +150,14 @@ namespace Licensing.UI.Common.Utilities
             string applicationName = LicenseServerApplication.ApplicationName;
             string messageTypeString = type.ToString();
 
-            Log.TraceException(errorText);
+            Log.TraceException(exception);
 
             // Concatenating the exception writes its ToString, so the console gets type, message
             // and stack trace, e.g. "Error:<name>:System.IO.IOException: ...".
             if (InstallationEnvironment.UserPrefs.DisplayMode == DisplayMode.Quiet)
             {
                 // Check for UI mode and Console mode, in Console mode, report error to Console
-                Console.Error.Write(messageTypeString + ":" + applicationName + ":" + errorText);
+                Console.Error.Write(messageTypeString + ":" + applicationName + ":" + exception);
             }
             else
             {
@@ -165,18 +165,18 @@ namespace Licensing.UI.Common.Utilities
                 IDialogHost dialogHostWindow = new DefaultDialogHost(null);
                 // There is no try/catch here, so a failure to resolve or show the dialog
                 // propagates to the caller.
-                IMessageDialog messageDialog = (IMessageDialog)InstallationEnvironment.Container.Resolve<IMessageDialog>();
+                IMessageDialog messageDialog = InstallationEnvironment.Container.Resolve<IMessageDialog>();
 
                 switch (type)
                 {
                     case messageType.Information:
-                        messageDialog.ShowSuccessMessage(dialogHostWindow, errorText);
+                        messageDialog.ShowSuccessMessage(dialogHostWindow, exception);
                         break;
                     case messageType.Warning:
-                        messageDialog.ShowWarning(dialogHostWindow, errorText);
+                        messageDialog.ShowWarning(dialogHostWindow, exception);
                         break;
                     case messageType.Error:
-                        messageDialog.ShowError(dialogHostWindow, errorText);
+                        messageDialog.ShowError(dialogHostWindow, exception);
                         break;
                 }
             }
