@@ -110,9 +110,7 @@ namespace Licensing.UI.Common.ViewModels
         #region Overriden Methods
         public override Result PageActivate(WizardOperation action)
         {
-            var result = base.PageActivate(action);
-
-            return result;
+            return base.PageActivate(action);
         }
 
         #endregion

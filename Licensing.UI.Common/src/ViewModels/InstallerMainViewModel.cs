@@ -68,8 +68,7 @@ namespace Licensing.UI.Common.ViewModels
             var owner = Container.Resolve<IDialogHost>();
             var messageDialog = Container.Resolve<IMessageDialog>();
             // The cancel is recorded only after the user confirms.
-            bool result = messageDialog.ShowQuestion(owner, new SimpleMessage(new SimpleMessageViewModel(Resources.UIPageStrings.Warning_InstallInProgress)));
-            if (result)
+            if (messageDialog.ShowQuestion(owner, new SimpleMessage(new SimpleMessageViewModel(Resources.UIPageStrings.Warning_InstallInProgress))))
             {
                 _dataModel.Result = OperationResult.Cancel;
                 //set this to cancelled, especially in the case of crashes, the progress page
