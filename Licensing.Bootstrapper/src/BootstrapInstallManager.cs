@@ -21,7 +21,7 @@ namespace Licensing.Bootstrapper
     {
         private AutoResetEvent _waitDetectCompleteEvent = new AutoResetEvent(false);
         private AutoResetEvent _waitActionCompleteEvent = new AutoResetEvent(false);
-        private readonly string LicenseServerBAlicationDataXml = "BootstrapperApplicationData.xml";
+        private readonly string BootstrapperApplicationDataFileName = "BootstrapperApplicationData.xml";
         private LaunchMode _predictedRunMode;
         private LaunchMode _predictedBundleRunMode;
         private InstallationState _currentState;
@@ -85,11 +85,10 @@ namespace Licensing.Bootstrapper
             get
             {
                 using (FileStream fileStream = new FileStream(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
-                    LicenseServerBAlicationDataXml), FileMode.Open, FileAccess.Read))
+                    BootstrapperApplicationDataFileName), FileMode.Open, FileAccess.Read))
                 {
                     XmlSerializer deserializer = new XmlSerializer(typeof(BootstrapperApplicationData), "http://schemas.microsoft.com/wix/2010/BootstrapperApplicationData");
-                    BootstrapperApplicationData data = (BootstrapperApplicationData)deserializer.Deserialize(fileStream);
-                    return data;
+                    return (BootstrapperApplicationData)deserializer.Deserialize(fileStream);
                 }
             }
         }
@@ -655,8 +654,8 @@ namespace Licensing.Bootstrapper
         public OperationResult ReadAndValidateUserInputs(CommandLineArgumentParser cmdLineInput)
         {
             Log.TraceInfo("Start");
-            long val = 0;
-            int cfg = 0;
+            long portValue = 0;
+            int intValue = 0;
             // The port is reset to 0 on every call. It is only ever logged further down.
             InstallationEnvironment.UserPrefs.LACPort = 0;
             if (InstallationEnvironment.LaunchMode == LaunchMode.Install || (InstallationEnvironment.LaunchMode == LaunchMode.Upgrade
@@ -667,23 +666,23 @@ namespace Licensing.Bootstrapper
                 // checked here and is left to Validator.
                 if (!string.IsNullOrEmpty(cmdLineInput[InputArgumentProperty.LicenseServerPort]))
                 {
-                    if (!long.TryParse(cmdLineInput[InputArgumentProperty.LicenseServerPort], out val))
+                    if (!long.TryParse(cmdLineInput[InputArgumentProperty.LicenseServerPort], out portValue))
                     {
                         InstallationEnvironment.ResultHandler.SetResult(OperationResult.LSPortInvalid);
                         return OperationResult.LSPortInvalid;
                     }
-                    if (val != 0)
-                        InstallationEnvironment.UserPrefs.LSPort = val;
+                    if (portValue != 0)
+                        InstallationEnvironment.UserPrefs.LSPort = portValue;
                 }
                 if (!string.IsNullOrEmpty(cmdLineInput[InputArgumentProperty.VendorDaemonPort]))
                 {
-                    if (!long.TryParse(cmdLineInput[InputArgumentProperty.VendorDaemonPort],out val))
+                    if (!long.TryParse(cmdLineInput[InputArgumentProperty.VendorDaemonPort],out portValue))
                     {
                         InstallationEnvironment.ResultHandler.SetResult(OperationResult.VDPortInvalid);
                         return OperationResult.VDPortInvalid;
                     }
-                    if(val != 0)
-                        InstallationEnvironment.UserPrefs.VDPort = val;
+                    if(portValue != 0)
+                        InstallationEnvironment.UserPrefs.VDPort = portValue;
                 }
             }
 
@@ -692,23 +691,23 @@ namespace Licensing.Bootstrapper
             {
                 if (!string.IsNullOrEmpty(cmdLineInput[InputArgumentProperty.WebServicesForLicensingPort]))
                 {
-                    if (!long.TryParse(cmdLineInput[InputArgumentProperty.WebServicesForLicensingPort], out val))
+                    if (!long.TryParse(cmdLineInput[InputArgumentProperty.WebServicesForLicensingPort], out portValue))
                     {
                         InstallationEnvironment.ResultHandler.SetResult(OperationResult.WSLPortInvalid);
                         return OperationResult.WSLPortInvalid;
                     }
-                    if (val != 0)
-                        InstallationEnvironment.UserPrefs.WSLPort = val;
+                    if (portValue != 0)
+                        InstallationEnvironment.UserPrefs.WSLPort = portValue;
                 }
                 if (!string.IsNullOrEmpty(cmdLineInput[InputArgumentProperty.ConfigureLater]))
                 {
-                    if (!int.TryParse(cmdLineInput[InputArgumentProperty.ConfigureLater], out cfg))
+                    if (!int.TryParse(cmdLineInput[InputArgumentProperty.ConfigureLater], out intValue))
                     {
                         InstallationEnvironment.ResultHandler.SetResult(OperationResult.IncorrectArgs);
                         return OperationResult.IncorrectArgs;
                     }
                     // Only 1 enables configure-later. Any other integer disables it.
-                    InstallationEnvironment.UserPrefs.ConfigureLater = (cfg == 1) ? true : false;
+                    InstallationEnvironment.UserPrefs.ConfigureLater = (intValue == 1) ? true : false;
                 }
 
                 string installLocation = string.Empty;
@@ -781,14 +780,14 @@ namespace Licensing.Bootstrapper
             }
             if (!string.IsNullOrEmpty(cmdLineInput[InputArgumentProperty.NoFirewallException]))
             {
-                if (!int.TryParse(cmdLineInput[InputArgumentProperty.NoFirewallException], out cfg))
+                if (!int.TryParse(cmdLineInput[InputArgumentProperty.NoFirewallException], out intValue))
                 {
                     InstallationEnvironment.ResultHandler.SetResult(OperationResult.IncorrectArgs);
                     return OperationResult.IncorrectArgs;
                 }
                 // Here 0 means "add a firewall exception", so the stored flag is the inverse of
                 // the input.
-                InstallationEnvironment.UserPrefs.ConfigureFirewall = (cfg == 0) ? true : false;
+                InstallationEnvironment.UserPrefs.ConfigureFirewall = (intValue == 0) ? true : false;
             }
             
             Log.TraceInfo("LSPORT : {0}, VDPORT : {1}, WSLPORT : {2}, MCPORT : {3}, CONFIGURE_LATER : {4}, ISCLUSTER : {5}, CLUSTERGROUP : {6}, NO_FIREWALL : {7}, INSTALLDIR : {8}, CEIPOPTIN : {9}, SARENEWALOPTIN : {10}", InstallationEnvironment.UserPrefs.LSPort,
