@@ -3,12 +3,12 @@ using Licensing.Common;
 namespace Licensing.Bootstrapper
 {
     /// <summary>
-    /// Reverse mapping. It keeps the name ToRelatedComponentOperation even though it returns Burn's
-    /// RelatedOperation, and any value without its own case becomes RelatedOperation.None.
+    /// Reverse mapping onto Burn's RelatedOperation. Any value without its own case becomes
+    /// RelatedOperation.None.
     /// </summary>
     public static class RelatedOperationExtension
     {
-        public static Microsoft.Tools.WindowsInstallerXml.Bootstrapper.RelatedOperation ToRelatedComponentOperation(this RelatedComponentOperation value)
+        public static Microsoft.Tools.WindowsInstallerXml.Bootstrapper.RelatedOperation ToRelatedOperation(this RelatedComponentOperation value)
         {
             switch (value)
             {
