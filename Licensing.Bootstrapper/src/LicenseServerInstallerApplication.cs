@@ -262,12 +262,12 @@ namespace Licensing.Bootstrapper
                 {
                     temp = temp.Remove(index);
                 }
-                string defolderPath = Path.Combine(temp, "Obrotro\\Licensing");
-                Log.TraceInfo("Wix bundle log file location {0} and Default Log Location {1} and wixlogfile's parend directory {2}", wixLog, defolderPath, Path.GetDirectoryName(wixLog));
+                string defaultFolderPath = Path.Combine(temp, "Obrotro\\Licensing");
+                Log.TraceInfo("Wix bundle log file location {0} and Default Log Location {1} and wixlogfile's parend directory {2}", wixLog, defaultFolderPath, Path.GetDirectoryName(wixLog));
                 // The Burn log is adopted as this program's log file only when it lies outside the
                 // default Obrotro\Licensing folder under temp; in the default location the user
                 // preferences keep their own log path and file.
-                if (Path.GetDirectoryName(wixLog) != defolderPath)
+                if (Path.GetDirectoryName(wixLog) != defaultFolderPath)
                 {
                     Log.TraceInfo("Not the default location");
                     if (Path.IsPathRooted(wixLog))
