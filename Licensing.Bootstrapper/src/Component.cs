@@ -24,7 +24,6 @@ namespace Licensing.Bootstrapper
             this.ID = pkgProperty.Package;
             this.Name = pkgProperty.DisplayName;
             this.Description = pkgProperty.Description;
-            // ComponentSize takes PackageSize, and InstalledSize takes InstalledSize.
             this.ComponentSize = pkgProperty.PackageSize;            
             this.InstalledSize = pkgProperty.InstalledSize;
             this.CompType = GetComponentType(pkgProperty.PackageType);
@@ -34,7 +33,7 @@ namespace Licensing.Bootstrapper
 
         /// <summary>
         /// Matches the package type exactly, case included. Any other string, null among them, maps
-        /// to NONE.
+        /// to UNKNOWN.
         /// </summary>
         private ComponentType GetComponentType(string packageType)
         {
@@ -98,7 +97,7 @@ namespace Licensing.Bootstrapper
         }
 
 		/// <summary>
-		/// Never assigned in the shown code, so it stays null.
+		/// Never assigned, so it stays null.
 		/// </summary>
 		public string Version
 		{
