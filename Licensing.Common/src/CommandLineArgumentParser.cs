@@ -34,7 +34,7 @@ namespace Licensing.Common
             Regex quotedQuotesRegex = new Regex(@"^['""]*['""]", RegexOptions.IgnoreCase | RegexOptions.Compiled);
             // Matches ending with single or double quotes
             Regex quotedStringRegex = new Regex(@"^['""]?(.*?)['""]?$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
-            string paramValue = null;
+            string pendingParamName = null;
 
             foreach (string arg in arguments)
             {
@@ -46,19 +46,19 @@ namespace Licensing.Common
                     currentArg = commandLinePrefixRegex.Split(arg)[1];
 
                     string[] splitArgAndValue = splitRegex.Split(currentArg, 2);
-                    if (paramValue != null)
+                    if (pendingParamName != null)
                     {
-                        if (!CmdLineParams.ContainsKey(paramValue))
+                        if (!CmdLineParams.ContainsKey(pendingParamName))
                         {
-                            CmdLineParams.Add(paramValue, "true");
+                            CmdLineParams.Add(pendingParamName, "true");
                         }
-                        paramValue = null;
+                        pendingParamName = null;
                     }
                     switch (splitArgAndValue.Length)
                     {
                         // Keys can be considered both flag and parameter
                         case 1:
-                                paramValue = splitArgAndValue[0];
+                                pendingParamName = splitArgAndValue[0];
                                 break;
                             case 2:
                             // "/a=b=c" gives key "a" and value "b=c", because the split is limited
@@ -75,16 +75,16 @@ namespace Licensing.Common
                 // characters (such as "1") cannot be one, and IsMatch would throw for it.
                 else if(currentArg.Length >= 2 && quotedQuotesRegex.IsMatch(currentArg, 2))
                 {
-                    if (paramValue != null)
+                    if (pendingParamName != null)
                     {
-                        if (!CmdLineParams.ContainsKey(paramValue))
+                        if (!CmdLineParams.ContainsKey(pendingParamName))
                         {
                             // The result of Replace is discarded here, so the argument is stored
                             // with its quotes.
                             quotedStringRegex.Replace(arg, @"$1");
-                            CmdLineParams.Add(paramValue, arg);
+                            CmdLineParams.Add(pendingParamName, arg);
                         }
-                        paramValue = null;
+                        pendingParamName = null;
                     }                
                 }
                 else
@@ -93,30 +93,30 @@ namespace Licensing.Common
                     switch (splitArgAndValue.Length)
                     {
                         case 1:
-                            if (paramValue != null)
+                            if (pendingParamName != null)
                             {
-                                if (!CmdLineParams.ContainsKey(paramValue))
+                                if (!CmdLineParams.ContainsKey(pendingParamName))
                                 {
                                     // Removes one leading and one trailing quote, so "'x'" is
                                     // stored as "x".
                                     splitArgAndValue[0] = quotedStringRegex.Replace(splitArgAndValue[0], @"$1");
-                                    CmdLineParams.Add(paramValue, splitArgAndValue[0]);
+                                    CmdLineParams.Add(pendingParamName, splitArgAndValue[0]);
                                 }
-                                paramValue = null;
+                                pendingParamName = null;
                             }
                             else
                             {
-                                paramValue = splitArgAndValue[0];
+                                pendingParamName = splitArgAndValue[0];
                             }
                             break;
                         case 2:
-                            if (paramValue != null)
+                            if (pendingParamName != null)
                             {
-                                if (!CmdLineParams.ContainsKey(paramValue))
+                                if (!CmdLineParams.ContainsKey(pendingParamName))
                                 {
-                                    CmdLineParams.Add(paramValue, "true");
+                                    CmdLineParams.Add(pendingParamName, "true");
                                 }
-                                paramValue = null;
+                                pendingParamName = null;
                             }
                             if (!CmdLineParams.ContainsKey(splitArgAndValue[0]))
                                 CmdLineParams.Add(splitArgAndValue[0], splitArgAndValue[1]);
@@ -128,9 +128,9 @@ namespace Licensing.Common
                 }
             }
             // A trailing flag with no value is recorded as "true".
-            if (paramValue != null && !CmdLineParams.ContainsKey(paramValue))
+            if (pendingParamName != null && !CmdLineParams.ContainsKey(pendingParamName))
             {
-                CmdLineParams.Add(paramValue, "true");
+                CmdLineParams.Add(pendingParamName, "true");
             }
         }
 
