@@ -68,13 +68,13 @@ namespace Licensing.Common
                         return true;
                     }
 
-                    using (RegistryHelper reghelper2 = new RegistryHelper(Registry.LocalMachine))
+                    using (RegistryHelper slsRegHelper = new RegistryHelper(Registry.LocalMachine))
                     {
                         string wslInstallDir;
                         // Either source is enough to recognise a LAC_WITH_SLS install.
                         // Permission repair is needed only when both are unreadable, and
                         // UpgradeInfoBeforeInstall checks the same pair in the same order.
-                        if (!reghelper2.OpenSubKey(SimpleLicenseServiceInstallKey, SimpleLicenseServiceInstallKeyWow64, false) && 
+                        if (!slsRegHelper.OpenSubKey(SimpleLicenseServiceInstallKey, SimpleLicenseServiceInstallKeyWow64, false) && 
                             !reghelper.GetValue("wsl_install_dir", out wslInstallDir))
                         {
                             return true;
@@ -233,13 +233,13 @@ namespace Licensing.Common
                         return opResult;
                     }
                     
-                    using (RegistryHelper reghelper1 = new RegistryHelper(Registry.LocalMachine))
+                    using (RegistryHelper slsRegHelper = new RegistryHelper(Registry.LocalMachine))
                     {
                         // The default is LAC_WITHOUT_SLS, raised to LAC_WITH_SLS if the
                         // SimpleLicenseService key opens or wsl_install_dir is set.
                         // ReadPortsFromConfig depends on this value being final before it runs.
                         UpgradeFrom = UpgradeFrom.LAC_WITHOUT_SLS;
-                        if (reghelper1.OpenSubKey(SimpleLicenseServiceInstallKey, SimpleLicenseServiceInstallKeyWow64, false))
+                        if (slsRegHelper.OpenSubKey(SimpleLicenseServiceInstallKey, SimpleLicenseServiceInstallKeyWow64, false))
                         {
                             UpgradeFrom = UpgradeFrom.LAC_WITH_SLS;
                             opResult = OperationResult.Success;
@@ -307,7 +307,7 @@ namespace Licensing.Common
                                     out configureclusteringenabled))
                     {
                         // Only the value 1 enables clustering; any other value turns it off.
-                        UserPrefs.IsClusterInstallation = (1 == configureclusteringenabled) ? true : false;
+                        UserPrefs.IsClusterInstallation = 1 == configureclusteringenabled;
 
                         if (UserPrefs.IsClusterInstallation)
                         {
@@ -374,11 +374,11 @@ namespace Licensing.Common
             {
                 if (reghelper.OpenSubKey(LicenseServerInstallKey, LicenseServerInstallKeyWow64, false))
                 {
-                    string slsInstallDir = string.Empty;
-                    if (reghelper.GetValue("ls_install_dir", out slsInstallDir))
+                    string lsInstallDir = string.Empty;
+                    if (reghelper.GetValue("ls_install_dir", out lsInstallDir))
                     {
 
-                        string serverxmlPath = Path.Combine(slsInstallDir, @"conf\server.xml");
+                        string serverxmlPath = Path.Combine(lsInstallDir, @"conf\server.xml");
 
                         XmlDocument serverXml = new XmlDocument();
                         // With a null resolver, the loader does not fetch external DTDs or
@@ -400,16 +400,16 @@ namespace Licensing.Common
                             // A webServer or licenseServer node that has no port attribute, or a
                             // port value that is not numeric, throws. This method does not catch
                             // that exception.
-                            long WSLPort = long.Parse(serverNode.Attributes["port"].Value);
+                            long webServerPort = long.Parse(serverNode.Attributes["port"].Value);
 
                             // A port of 0 means the secure port is used for wsl
-                            if (WSLPort == 0)
+                            if (webServerPort == 0)
                             {
                                 // Example: port="0" securePort="8443" stores 8443 in LACPort.
-                                WSLPort = long.Parse(serverNode.Attributes["securePort"].Value);
+                                webServerPort = long.Parse(serverNode.Attributes["securePort"].Value);
                             }
 
-                            UserPrefs.LACPort = WSLPort;
+                            UserPrefs.LACPort = webServerPort;
                         }
 
                         serverNode = serverXml.SelectSingleNode("configuration/licenseServer");
@@ -502,13 +502,13 @@ namespace Licensing.Common
                 // Only the first Listen directive at the start of a line counts, so a commented-out
                 // "#Listen" sample is passed over. Example: "Listen 8080" gives WSLPort 8080.
                 string matchString = @"^([\r\n])*\s*(Listen)\s+([0-9]+)([\r\n])*\s*";
-                Match m = Regex.Match(fileContents, matchString, RegexOptions.Multiline);
-                if (m.Success)
+                Match listenMatch = Regex.Match(fileContents, matchString, RegexOptions.Multiline);
+                if (listenMatch.Success)
                 {
-                    Match p = Regex.Match(m.Value, "([0-9]+)");
-                    if (p.Success)
+                    Match portMatch = Regex.Match(listenMatch.Value, "([0-9]+)");
+                    if (portMatch.Success)
                     {
-                        UserPrefs.WSLPort = long.Parse(p.Value.Trim(' '));
+                        UserPrefs.WSLPort = long.Parse(portMatch.Value.Trim(' '));
                         UserPrefs.InstalledPorts.Add(UserPrefs.WSLPort.Value);
                         Log.TraceInfo("WSL port read from httpd.conf is : {0}", UserPrefs.WSLPort.ToString());
                     }
