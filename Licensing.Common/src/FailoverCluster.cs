@@ -52,7 +52,7 @@ namespace Licensing.Common
          
         #endregion
 
-        #region imports
+        #region string marshalling
         //use these functions to marshal strings
 
         //Marshal a null-terminated native string to a .NET string
@@ -194,8 +194,7 @@ namespace Licensing.Common
 
         private int CoreIsCluster()
         {
-            int result = core_IsCluster();
-            return result;
+            return core_IsCluster();
         }
 
         private int GetSuitableGroups(ref string[] groups, ref string[] drives, ref string errorMessage)
@@ -242,12 +241,12 @@ namespace Licensing.Common
                     // Groups and drives come back as packed runs of null-terminated strings, so
                     // each next string starts right after the previous terminator; readGroupsBytes
                     // and readDrivesBytes carry those running offsets separately.
-                    IntPtr ptr1 = new IntPtr(ptrGroups.ToInt64() + readGroupsBytes);
-                    groups[i] = MarshalOutString(ptr1, ref readBytes);
+                    IntPtr ptrCurrentGroup = new IntPtr(ptrGroups.ToInt64() + readGroupsBytes);
+                    groups[i] = MarshalOutString(ptrCurrentGroup, ref readBytes);
                     readGroupsBytes += readBytes;
                     readBytes = 0;
-                    IntPtr ptr2 = new IntPtr(ptrDrives.ToInt64() + readDrivesBytes);
-                    drives[i] = MarshalOutString(ptr2, ref readBytes);
+                    IntPtr ptrCurrentDrive = new IntPtr(ptrDrives.ToInt64() + readDrivesBytes);
+                    drives[i] = MarshalOutString(ptrCurrentDrive, ref readBytes);
                     readDrivesBytes += readBytes;
                 }
 
@@ -458,22 +457,19 @@ namespace Licensing.Common
 
         public ClusterGroup GetAssociatedGroup(string drive)
         {
-            var result = _readOnlyClusterGroupList.FirstOrDefault(x => x.Drive == drive);
-            return result;
+            return _readOnlyClusterGroupList.FirstOrDefault(x => x.Drive == drive);
         }
 
         public ClusterGroup GetAssociatedGroupFromGroupName(string groupName)
         {
-            var result = _readOnlyClusterGroupList.FirstOrDefault(x => x.Name == groupName);
-            return result;
+            return _readOnlyClusterGroupList.FirstOrDefault(x => x.Name == groupName);
         }
 
         public string GetAssociatedGroupName(string drive)
         {
             // GetAssociatedGroup returns null for an unknown drive, so this throws
             // NullReferenceException in that case.
-            var result = GetAssociatedGroup(drive).Name;
-            return result;
+            return GetAssociatedGroup(drive).Name;
         }
 
         // For legacy cluster configuration this function need to be called to add the default
