@@ -76,11 +76,11 @@ namespace Licensing.Common
             // Read the existing file if exists and update it
             try
             {
-                string licenseFileName = Path.Combine(baseLicenseDataPath, "OBROTRO.opt");
+                string optFilePath = Path.Combine(baseLicenseDataPath, "OBROTRO.opt");
                 bool needsNewCeip = true;
                 bool needsNewLSINFO = true;
                 bool needsNewLSINFO_UNID = true;
-                FileInfo optFileInfo = new FileInfo(licenseFileName);
+                FileInfo optFileInfo = new FileInfo(optFilePath);
                 if (optFileInfo.Exists)
                 {
                     // Files of 10240 bytes or more are not parsed but emptied outright. The appends
@@ -96,7 +96,7 @@ namespace Licensing.Common
                             needsNewCeip = false;
                         }
 
-                        using (StreamReader optFileReader = new StreamReader(licenseFileName))
+                        using (StreamReader optFileReader = new StreamReader(optFilePath))
                         {
                             string line;
                             while ((line = optFileReader.ReadLine()) != null)
@@ -121,8 +121,8 @@ namespace Licensing.Common
                                 }
                                 else if (line.StartsWith("#") && line.Contains("#OBROTRO LSINFO "))
                                 {
-                                    int anonGuidStart = line.IndexOf("#OBROTRO LSINFO ") + "#OBROTRO LSINFO ".Length;
-                                    Log.TraceInfo("Found LSINFO GUID {0}", line.Substring(anonGuidStart));
+                                    int guidStart = line.IndexOf("#OBROTRO LSINFO ") + "#OBROTRO LSINFO ".Length;
+                                    Log.TraceInfo("Found LSINFO GUID {0}", line.Substring(guidStart));
                                     // On a fresh install every existing ID line is dropped so new
                                     // GUIDs are generated. In other modes a line is kept only if
                                     // the 32 characters after the tag parse as an "N" format GUID.
@@ -135,7 +135,7 @@ namespace Licensing.Common
                                         // Substring throws when fewer than 32 characters follow
                                         // the tag. The catch treats that the same as a bad GUID
                                         // and drops the line.
-                                        Guid.ParseExact(line.Substring(anonGuidStart, 32), "N");
+                                        Guid.ParseExact(line.Substring(guidStart, 32), "N");
                                     }
                                     catch (Exception exception)
                                     {
@@ -146,8 +146,8 @@ namespace Licensing.Common
                                 }
                                 else if (line.StartsWith("#") && line.Contains("#OBROTRO LSINFO_UNID "))
                                 {
-                                    int anonGuidStart = line.IndexOf("#OBROTRO LSINFO_UNID ") + "#OBROTRO LSINFO_UNID ".Length;
-                                    Log.TraceInfo("Found LSINFO_UNID GUID {0}", line.Substring(anonGuidStart));
+                                    int guidStart = line.IndexOf("#OBROTRO LSINFO_UNID ") + "#OBROTRO LSINFO_UNID ".Length;
+                                    Log.TraceInfo("Found LSINFO_UNID GUID {0}", line.Substring(guidStart));
 
                                     if (InstallationEnvironment.LaunchMode == LaunchMode.Install)
                                     {
@@ -155,7 +155,7 @@ namespace Licensing.Common
                                     }
                                     try
                                     {
-                                        Guid.ParseExact(line.Substring(anonGuidStart, 32), "N");
+                                        Guid.ParseExact(line.Substring(guidStart, 32), "N");
                                     }
                                     catch (Exception exception)
                                     {
@@ -169,10 +169,10 @@ namespace Licensing.Common
                                 {
                                     // The offset is taken before the rename. Both tags are the
                                     // same length, so it still points at the GUID afterwards.
-                                    int anonGuidStart = line.IndexOf("#OBROTRO LSINFO_ANON ") + "#OBROTRO LSINFO_ANON ".Length;
+                                    int guidStart = line.IndexOf("#OBROTRO LSINFO_ANON ") + "#OBROTRO LSINFO_ANON ".Length;
                                     Log.TraceInfo("Replacing LSINFO_ANON with LSINFO_UNID");
                                     line = line.Replace("LSINFO_ANON", "LSINFO_UNID");
-                                    Log.TraceInfo("Found LSINFO_UNID GUID {0}", line.Substring(anonGuidStart));
+                                    Log.TraceInfo("Found LSINFO_UNID GUID {0}", line.Substring(guidStart));
 
                                     if (InstallationEnvironment.LaunchMode == LaunchMode.Install)
                                     {
@@ -180,7 +180,7 @@ namespace Licensing.Common
                                     }
                                     try
                                     {
-                                        var guid = line.Substring(anonGuidStart, 32);
+                                        var guid = line.Substring(guidStart, 32);
                                         Log.TraceInfo("GUID string for LSINFO_UNID GUID is {0}", guid);
 
                                         Guid.ParseExact(guid, "N");
@@ -201,11 +201,11 @@ namespace Licensing.Common
                         }
                         // The whole file is rewritten from the kept lines before any append. The
                         // appends below therefore always land after the surviving content.
-                        File.WriteAllText(licenseFileName, fileContent.ToString());
+                        File.WriteAllText(optFilePath, fileContent.ToString());
                     }
                     else
                     {
-                        File.WriteAllText(licenseFileName, string.Empty);
+                        File.WriteAllText(optFilePath, string.Empty);
                     }
                 }
 
@@ -214,7 +214,7 @@ namespace Licensing.Common
                 if (needsNewCeip)
                 {
                     Log.TraceInfo("Writing new CEIP {0}", ceipOptionToWrite);
-                    using (StreamWriter sw = File.AppendText(licenseFileName))
+                    using (StreamWriter sw = File.AppendText(optFilePath))
                     {
                         sw.WriteLine(ceipOptionToWrite);
                     }
@@ -223,7 +223,7 @@ namespace Licensing.Common
                 {
                     Log.TraceInfo("Writing new LSINFO");
                     var guidOptionToWrite = "#OBROTRO LSINFO " + Guid.NewGuid().ToString("N");
-                    using (StreamWriter sw = File.AppendText(licenseFileName))
+                    using (StreamWriter sw = File.AppendText(optFilePath))
                     {
                         sw.WriteLine(guidOptionToWrite);
                     }
@@ -232,7 +232,7 @@ namespace Licensing.Common
                 {
                     Log.TraceInfo("Writing new LSINFO_UNID");
                     var guidOption_UNIDToWrite = "#OBROTRO LSINFO_UNID " + Guid.NewGuid().ToString("N");
-                    using (StreamWriter sw = File.AppendText(licenseFileName))
+                    using (StreamWriter sw = File.AppendText(optFilePath))
                     {
                         sw.WriteLine(guidOption_UNIDToWrite);
                     }
@@ -278,12 +278,12 @@ namespace Licensing.Common
                 Log.TraceInfo("ReadOptionFileAnalytics: License File Location : {0} and License File location trimmed {1}", baseLicenseDataPath, trimmedBaseLicenseDataPath);
                 // Read the existing file if exists and update it
 
-                string licenseFilePath = Path.Combine(baseLicenseDataPath, "OBROTRO.opt");
-                FileInfo optFileInfo = new FileInfo(licenseFilePath);
+                string optFilePath = Path.Combine(baseLicenseDataPath, "OBROTRO.opt");
+                FileInfo optFileInfo = new FileInfo(optFilePath);
                 if (optFileInfo.Exists && optFileInfo.Length < 10240L)
                 {
                     StringBuilder fileContent = new StringBuilder();
-                    using (StreamReader optFileReader = new StreamReader(licenseFilePath))
+                    using (StreamReader optFileReader = new StreamReader(optFilePath))
                     {
                         string line;
                         while ((line = optFileReader.ReadLine()) != null)
