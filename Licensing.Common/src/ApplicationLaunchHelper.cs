@@ -31,9 +31,9 @@ namespace Licensing.Common
         /// <param name="fileAssociation">file association (used with task scheduler)</param>
         /// <returns>string, which can be used to execute particular process (like cmd.exe)</returns>
         private static string ConstructCommandLineParameter(string fileName,
-                                                            string processName = "cmd.exe",
-                                                            Environment.SpecialFolder specialFolder = Environment.SpecialFolder.System,
-                                                            string processLaunchCommands = "\"{0}\" /c start \"\" \"{1}\"",
+                                                            string processName = processCmdName,
+                                                            Environment.SpecialFolder specialFolder = processCmdFolder,
+                                                            string processLaunchCommands = processCmdLaunchCommands,
                                                             string fileAssociation = null)
         {
             Log.TraceEntryExit("Entry");
@@ -97,9 +97,9 @@ namespace Licensing.Common
         /// <param name="fileAssociation">used with task schedular</param>
         private static void LaunchApplicationUsingUserToken(
             string fileName,
-            string processName = "cmd.exe",
-            Environment.SpecialFolder specialFolder = Environment.SpecialFolder.System,
-            string processLaunchCommands = "\"{0}\" /c start \"\" \"{1}\"",
+            string processName = processCmdName,
+            Environment.SpecialFolder specialFolder = processCmdFolder,
+            string processLaunchCommands = processCmdLaunchCommands,
             string fileAssociation = null)
         {
             Log.TraceEntryExit("Entry");
@@ -143,9 +143,9 @@ namespace Licensing.Common
         /// <param name="fileAssociation">used with task schedular</param>
         public static void LaunchApplication(
             string fileName,
-            string processName = "cmd.exe",
-            Environment.SpecialFolder specialFolder = Environment.SpecialFolder.System,
-            string processLaunchCommands = "\"{0}\" /c start \"\" \"{1}\"",
+            string processName = processCmdName,
+            Environment.SpecialFolder specialFolder = processCmdFolder,
+            string processLaunchCommands = processCmdLaunchCommands,
             string fileAssociation = null)
         {
             Log.TraceEntryExit("Entry");
