@@ -3,13 +3,9 @@ using System;
 namespace Licensing.Common
 {
     /// <summary>
-    /// The attribute sits above the XML summary. It still applies to the class, but the summary is
-    /// not attached to it as documentation.
-    /// </summary>
-    [Serializable]
-    /// <summary>
     /// Main event arguments for installation events
     /// </summary>
+    [Serializable]
     public class ProgressEventArgs : EventArgs
     {
         /// <summary>
