@@ -13,7 +13,7 @@ namespace Obrotro.Agent.Tools.Controls
     public partial class HelpIcon
     {
         /// <summary>
-        ///     False if the tooltip was opened due to a control below the mouse, true if it was opened due to the <see cref="ShowtToolTip" />
+        ///     False if the tooltip was opened due to a control below the mouse, true if it was opened due to the <see cref="ShowToolTip" />
         ///     method and the <see cref="s_toolTipKey" /> key.
         /// </summary>
         private bool _isOpenedByToolTipService;
@@ -63,7 +63,7 @@ namespace Obrotro.Agent.Tools.Controls
             set { SetValue(KeywordProperty, value); }
         }
 
-        private void ShowtToolTip()
+        private void ShowToolTip()
         {
             // A hover-opened tooltip is already owned by ToolTipService, so opening another would
             // show two.
@@ -193,7 +193,7 @@ namespace Obrotro.Agent.Tools.Controls
 
             // position the tooltip next to this HelpIcon
             SetPlacement(this, this);
-            // Set before base so that F12 skips ShowtToolTip while this hover tooltip is open.
+            // Set before base so that F12 skips ShowToolTip while this hover tooltip is open.
             _isOpenedByToolTipService = true;
 
             base.OnToolTipOpening(e);
@@ -221,7 +221,7 @@ namespace Obrotro.Agent.Tools.Controls
                     var helpIcon = GetHelpIcon((FrameworkElement)sender);
                     if (helpIcon != null)
                     {
-                        helpIcon.ShowtToolTip();
+                        helpIcon.ShowToolTip();
                     }
                     args.Handled = true;
                 }
