@@ -13,7 +13,7 @@ namespace Obrotro.Agent.Tools.Controls
     public partial class HelpIcon
     {
         /// <summary>
-        ///     False if the tooltip was opened due to a control below the mouse, true if it was opened due to the <see cref="ShowToolTip" />
+        ///     True if the tooltip was opened due to a control below the mouse, false if it was opened due to the <see cref="ShowToolTip" />
         ///     method and the <see cref="s_toolTipKey" /> key.
         /// </summary>
         private bool _isOpenedByToolTipService;

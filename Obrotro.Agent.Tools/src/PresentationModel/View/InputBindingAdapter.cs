@@ -7,8 +7,7 @@ using System.Windows.Input;
 namespace Obrotro.Agent.Tools.PresentationModel.View
 {
     /// <summary>
-    /// Does for InputBindings what CommandBindingAdapter does for command bindings, with the same
-    /// rule that the two collections must stay in the same order.
+    /// Does for InputBindings what CommandBindingAdapter does for command bindings.
     /// </summary>
     internal sealed class InputBindingAdapter
     {
