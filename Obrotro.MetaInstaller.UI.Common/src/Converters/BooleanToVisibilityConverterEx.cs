@@ -117,10 +117,10 @@ namespace Obrotro.MetaInstaller.UI.Common.Converters
             // is parsed case-insensitively, so "truehidden" works. Because Enum.Parse also takes
             // numbers, "2" gives TrueCollapsed, which makes the declaration order of the enum
             // significant.
-            var stringMode = parameter as BooleanToVisibilityConverterMode?;
-            if (stringMode != null)
+            var parameterMode = parameter as BooleanToVisibilityConverterMode?;
+            if (parameterMode != null)
             {
-                mode = stringMode.Value;
+                mode = parameterMode.Value;
             }
             else
             {

@@ -21,12 +21,12 @@ namespace Obrotro.MetaInstaller.UI.Common.Converters
                 string text = value.ToString();
                 // Only the first underscore counts. "_Next" gives "N", and "Save_" gives an empty
                 // key because nothing follows the underscore.
-                int ampersandIndex = text.IndexOf('_');
+                int underscoreIndex = text.IndexOf('_');
                 // The upper bound guarantees one character exists after the underscore, so
                 // Substring cannot run past the end.
-                if (ampersandIndex >= 0 && ampersandIndex <= text.Length - 2)
+                if (underscoreIndex >= 0 && underscoreIndex <= text.Length - 2)
                 {
-                    return text.Substring(ampersandIndex + 1, 1);
+                    return text.Substring(underscoreIndex + 1, 1);
                 }
             }
 
