@@ -37,15 +37,15 @@ namespace Obrotro.MetaInstaller.UI.Common.Automation
         /// <returns>Automation name for the <see cref="ObrotroTextBlock2"/>.</returns>
         protected override string GetNameCore()
         {
-            var taskTextUC = this.Owner as ObrotroTextBlock2;
-            if (taskTextUC == null)
+            var textBlock = this.Owner as ObrotroTextBlock2;
+            if (textBlock == null)
             {
                 return string.Empty;
             }
 
             // The name is only the owner's Text run through GetCleanText. Other automation name
             // sources set on the element are not consulted here.
-            return taskTextUC.Text.GetCleanText();
+            return textBlock.Text.GetCleanText();
         }
     }
 }
