@@ -98,10 +98,8 @@ namespace Obrotro.MetaInstaller.WizardFramework
         /// </summary>
         public virtual void Initialize()
         {
-            var _wizardPages = CreatePages();
-
             int pageIndex = 0;
-            foreach (WizardPage page in _wizardPages)
+            foreach (WizardPage page in CreatePages())
             {
                 this._writablePages.Add(page);
                 page.PageIndex = pageIndex++;
@@ -343,16 +341,16 @@ namespace Obrotro.MetaInstaller.WizardFramework
         /// <param name="args"></param>
         internal void WaitForPleaseWait(object sender, EventArgs args)
         {
-            BackgroundWorker __this = (BackgroundWorker)sender;
-            long started = (DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) + 2000;
+            BackgroundWorker worker = (BackgroundWorker)sender;
+            long deadline = (DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) + 2000;
 
             for (int i = 0; i < 100; i++)
             {
-                if (__this.CancellationPending)
+                if (worker.CancellationPending)
                 {
                     break;
                 }
-                if (started < DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond)
+                if (deadline < DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond)
                 {
                     break;
                 }
