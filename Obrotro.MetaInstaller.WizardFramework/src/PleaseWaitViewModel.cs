@@ -11,9 +11,9 @@ namespace Obrotro.MetaInstaller.WizardFramework
         /// The message is kept for the view to bind to; the window itself is created only when Show
         /// is called.
         /// </summary>
-        public PleaseWaitViewModel(string m)
+        public PleaseWaitViewModel(string message)
         {
-            Message = m;
+            Message = message;
         }
 
         public string Message
