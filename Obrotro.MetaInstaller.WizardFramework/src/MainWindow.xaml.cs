@@ -28,7 +28,7 @@ namespace Obrotro.MetaInstaller.WizardFramework
             this.DataContextChanged += DataContextChangedHandler;
 
             // This line ensures that the resource strings are tied to the current culture, or whichever
-            // culture is supergipped by a test harness.
+            // culture is set by a test harness.
             Properties.Resources.Culture = CultureInfo.CurrentCulture;
 
             // The window can be dragged from any place where the left mouse button is pressed and
