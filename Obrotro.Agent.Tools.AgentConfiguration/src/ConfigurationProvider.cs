@@ -238,9 +238,9 @@ namespace Obrotro.Agent.Tools.AgentConfiguration
                     // Names are split on single spaces and compared without regard to order. "a b"
                     // against "b a" has equal counts and no difference either way, so nothing is
                     // flagged. "a a b" against "a b" differs in count and is flagged.
-                    var strArray1 = currentControllers.Split(' ');
-                    var strArray2 = controllerNames.Split(' ');
-                    if (strArray1.Count() != strArray2.Count())
+                    var currentNames = currentControllers.Split(' ');
+                    var newNames = controllerNames.Split(' ');
+                    if (currentNames.Count() != newNames.Count())
                     {
                         listOfDDCsChanged = true;
                         // The override flag is only ever set to 1 here and is never cleared when
@@ -249,7 +249,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration
                     }
                     else
                     {
-                        var names = strArray1.Except(strArray2);
+                        var names = currentNames.Except(newNames);
                         if (names.Count() != 0)
                         {
                             listOfDDCsChanged = true;
@@ -257,7 +257,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration
                         }
                         else
                         {
-                            names = strArray2.Except(strArray1);
+                            names = newNames.Except(currentNames);
                             if (names.Count() != 0)
                             {
                                 listOfDDCsChanged = true;
@@ -266,7 +266,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration
                         }
                     }
 
-                    _logger.LogInfo("currentControllers = " + string.Join(" ", strArray1) + " newControllers = " + string.Join(" ", strArray2) + " listOfDDCsChanged = " + listOfDDCsChanged);
+                    _logger.LogInfo("currentControllers = " + string.Join(" ", currentNames) + " newControllers = " + string.Join(" ", newNames) + " listOfDDCsChanged = " + listOfDDCsChanged);
 
                     // Clear out the search key if exists, which is no longer used by xmd.
                     DeleteValue(Strings.RegKey_VirtualDesktopAgent, Strings.KeyName_FarmGUID);

@@ -773,13 +773,13 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
             // Two identical objects are built. One goes into the standard profile list and the
             // other into the domain profile list, so each Add gets its own instance. Both are
             // released in the finally.
-            Interop.NetFwTypeLib.INetFwAuthorizedApplication appAuthTmp = Activator.CreateInstance(objectType) as Interop.NetFwTypeLib.INetFwAuthorizedApplication;
+            Interop.NetFwTypeLib.INetFwAuthorizedApplication domainAppAuth = Activator.CreateInstance(objectType) as Interop.NetFwTypeLib.INetFwAuthorizedApplication;
 
-            appAuth.Name = appAuthTmp.Name = appName;
-            appAuth.ProcessImageFileName = appAuthTmp.ProcessImageFileName = applicationPath;
-            appAuth.Scope = appAuthTmp.Scope = Interop.NetFwTypeLib.NET_FW_SCOPE_.NET_FW_SCOPE_ALL;
-            appAuth.IpVersion = appAuthTmp.IpVersion = Interop.NetFwTypeLib.NET_FW_IP_VERSION_.NET_FW_IP_VERSION_ANY;
-            appAuth.Enabled = appAuthTmp.Enabled = true;
+            appAuth.Name = domainAppAuth.Name = appName;
+            appAuth.ProcessImageFileName = domainAppAuth.ProcessImageFileName = applicationPath;
+            appAuth.Scope = domainAppAuth.Scope = Interop.NetFwTypeLib.NET_FW_SCOPE_.NET_FW_SCOPE_ALL;
+            appAuth.IpVersion = domainAppAuth.IpVersion = Interop.NetFwTypeLib.NET_FW_IP_VERSION_.NET_FW_IP_VERSION_ANY;
+            appAuth.Enabled = domainAppAuth.Enabled = true;
 
             try
             {
@@ -815,7 +815,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
                     {
                         // This has its own try, separate from the standard profile add, so a
                         // COMException there does not skip this one.
-                        fwManager.LocalPolicy.GetProfileByType(Interop.NetFwTypeLib.NET_FW_PROFILE_TYPE_.NET_FW_PROFILE_DOMAIN).AuthorizedApplications.Add(appAuthTmp);
+                        fwManager.LocalPolicy.GetProfileByType(Interop.NetFwTypeLib.NET_FW_PROFILE_TYPE_.NET_FW_PROFILE_DOMAIN).AuthorizedApplications.Add(domainAppAuth);
                         _logger.LogInfo("{0}: Successfully added application to firewall Domain Profile exception list and enabled it.", appName);
                     }
                     catch (COMException e)
@@ -833,7 +833,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
             finally
             {
                 System.Runtime.InteropServices.Marshal.ReleaseComObject(appAuth);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(appAuthTmp);
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(domainAppAuth);
             }
         }
 
@@ -885,15 +885,15 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
         {
             Type objectType = Type.GetTypeFromProgID(PROGID_OPEN_PORT);
             Interop.NetFwTypeLib.INetFwOpenPort objPort = Activator.CreateInstance(objectType) as Interop.NetFwTypeLib.INetFwOpenPort;
-            Interop.NetFwTypeLib.INetFwOpenPort objPortTmp = Activator.CreateInstance(objectType) as Interop.NetFwTypeLib.INetFwOpenPort;
+            Interop.NetFwTypeLib.INetFwOpenPort domainOpenPort = Activator.CreateInstance(objectType) as Interop.NetFwTypeLib.INetFwOpenPort;
 
-            objPort.Name = objPortTmp.Name = friendlyName;
+            objPort.Name = domainOpenPort.Name = friendlyName;
             // Both objects carry the same port, protocol and scope. Only the profile they are
             // added to differs.
-            objPort.Port = objPortTmp.Port = portNum;
-            objPort.Scope = objPortTmp.Scope = Interop.NetFwTypeLib.NET_FW_SCOPE_.NET_FW_SCOPE_ALL;
-            objPort.Protocol = objPortTmp.Protocol = protocol;
-            objPort.IpVersion = objPortTmp.IpVersion = Interop.NetFwTypeLib.NET_FW_IP_VERSION_.NET_FW_IP_VERSION_ANY;
+            objPort.Port = domainOpenPort.Port = portNum;
+            objPort.Scope = domainOpenPort.Scope = Interop.NetFwTypeLib.NET_FW_SCOPE_.NET_FW_SCOPE_ALL;
+            objPort.Protocol = domainOpenPort.Protocol = protocol;
+            objPort.IpVersion = domainOpenPort.IpVersion = Interop.NetFwTypeLib.NET_FW_IP_VERSION_.NET_FW_IP_VERSION_ANY;
 
             try
             {
@@ -927,7 +927,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
                     //For W2K8 Domain type profile is not present
                     try
                     {
-                        fwManager.LocalPolicy.GetProfileByType(Interop.NetFwTypeLib.NET_FW_PROFILE_TYPE_.NET_FW_PROFILE_DOMAIN).GloballyOpenPorts.Add(objPortTmp);
+                        fwManager.LocalPolicy.GetProfileByType(Interop.NetFwTypeLib.NET_FW_PROFILE_TYPE_.NET_FW_PROFILE_DOMAIN).GloballyOpenPorts.Add(domainOpenPort);
                         _logger.LogInfo("{0} {1}: Successfully opened port in firewall domain profile.", friendlyName, portNum);
                     }
                     catch (COMException e)
@@ -944,7 +944,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
             finally
             {
                 System.Runtime.InteropServices.Marshal.ReleaseComObject(objPort);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(objPortTmp);
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(domainOpenPort);
             }
         }
 

@@ -55,15 +55,15 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
 
             lock(packageProductLock)
             {
-                using (var messageHandle = new MsiHandle())
+                using (var productHandle = new MsiHandle())
                 {
                     // Dialogs are suppressed while the product is opened. The previous level is
                     // returned here so it can be put back afterwards.
                     var existingInternalInstallUI = SetInternalUI(UnsafeNativeWindowsMethods.InstallUILevel.None, IntPtr.Zero); // ensure that UI dialogs are suppressed
 
-                    if (OpenProduct(productCode, messageHandle) == 0) // ERROR_SUCCESS
+                    if (OpenProduct(productCode, productHandle) == 0) // ERROR_SUCCESS
                     {
-                        value = GetProductProperty(messageHandle, property);    // read property from handle and return
+                        value = GetProductProperty(productHandle, property);    // read property from handle and return
                     }
 
                     SetInternalUI(existingInternalInstallUI, IntPtr.Zero); // restore previous UI level
