@@ -66,7 +66,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration
                         // InvalidCastException. A missing key or value gives -1 and so false.
                         productInstalled = (int)key.GetValue(Strings.KeyName_ProductInstalled, -1);
                     }
-                    func.ReturnValue = (productInstalled == 8);
+                    func.ReturnValue = (productInstalled == MainDataModel.BrokerAgentInstallVersion);
                     return func.ReturnValue;
                 }
             }

@@ -262,7 +262,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration {
             // Actions is rebuilt on the property bag's dispatcher thread. Invoke blocks, so Commit
             // iterates only after the list is filled.
             if (_propertyBag.Dispatcher != Dispatcher.CurrentDispatcher) {
-                _propertyBag.Dispatcher.Invoke((Action) InitializeActions);
+                _propertyBag.Dispatcher.Invoke(InitializeActions);
                 return;
             }
 

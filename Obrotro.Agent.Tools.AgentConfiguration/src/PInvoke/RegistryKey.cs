@@ -201,7 +201,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.PInvoke
       {
         // This close runs only when the key is a performance-data key and Dispose was called
         // explicitly.
-        Win32Native.SafeRegistryHandle.RegCloseKey(new IntPtr(unchecked((int)0x80000004)));
+        Win32Native.SafeRegistryHandle.RegCloseKey(new IntPtr((int)Microsoft.Win32.RegistryHive.PerformanceData));
       }
 
       // Only child keys dispose their handle. Hive keys keep _hkey and are only marked disposed.

@@ -652,13 +652,12 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
 
                 //Check to see if a rule with name already exists
                 //we need to delete the rule and create a new one with same name
-                foreach (object fwRuleObjTmp in fwRules)
+                foreach (Interop.NetFwTypeLib.INetFwRule existingRule in fwRules)
                 {
                     // An existing rule with the same name is removed before the new one is added,
                     // so a repeated add replaces the rule instead of adding a second copy. The
                     // loop stops at the first match.
-                    var tmp = (Interop.NetFwTypeLib.INetFwRule) fwRuleObjTmp;
-                    if (tmp.Name == name)
+                    if (existingRule.Name == name)
                     {
                         fwRules.Remove(name);
                         break;
@@ -720,7 +719,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
                 //This is done to get the COM ACL set right. Otherwise,
                 //firewall Add Rule GUI would display ?? instead of name
                 //in the list of configured firewall rules
-                Interop.NetFwTypeLib.INetFwRule tempObj = fwRules.Item(name);
+                fwRules.Item(name);
             }
             catch (COMException e)
             {

@@ -61,7 +61,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
                     // returned here so it can be put back afterwards.
                     var existingInternalInstallUI = SetInternalUI(UnsafeNativeWindowsMethods.InstallUILevel.None, IntPtr.Zero); // ensure that UI dialogs are suppressed
 
-                    if (OpenProduct(productCode, productHandle) == 0) // ERROR_SUCCESS
+                    if (OpenProduct(productCode, productHandle) == ERROR_SUCCESS)
                     {
                         value = GetProductProperty(productHandle, property);    // read property from handle and return
                     }
@@ -141,7 +141,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
             var result = UnsafeNativeWindowsMethods.MsiCloseHandle(msiHandle.Handle);
 
             // The handle is cleared only on success, so a failed close leaves it set.
-            if (result == 0) // ERROR_SUCCESS
+            if (result == ERROR_SUCCESS)
             {
                 msiHandle.Handle = IntPtr.Zero;
             }
@@ -175,7 +175,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
 
             var result = UnsafeNativeWindowsMethods.MsiGetProductProperty(msiHandle.Handle, property, valueBuf, ref valueLength);
 
-            if (result != 0) // ERROR_SUCCESS
+            if (result != ERROR_SUCCESS)
             {
                 return string.Empty; // return empty string if any result other than ERROR_SUCCESS
             }
