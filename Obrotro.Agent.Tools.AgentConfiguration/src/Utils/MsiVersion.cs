@@ -162,14 +162,14 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
 
         public override bool Equals(object obj)
         {
-            var osv = obj as MsiVersion;
+            var other = obj as MsiVersion;
 
-            if (null == osv)
+            if (null == other)
             {
                 return false;
             }
 
-            return _version == osv._version;
+            return _version == other._version;
         }
 
         #endregion
