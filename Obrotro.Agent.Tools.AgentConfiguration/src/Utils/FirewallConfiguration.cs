@@ -652,13 +652,12 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
 
                 //Check to see if a rule with name already exists
                 //we need to delete the rule and create a new one with same name
-                foreach (object fwRuleObjTmp in fwRules)
+                foreach (Interop.NetFwTypeLib.INetFwRule existingRule in fwRules)
                 {
                     // An existing rule with the same name is removed before the new one is added,
                     // so a repeated add replaces the rule instead of adding a second copy. The
                     // loop stops at the first match.
-                    var tmp = (Interop.NetFwTypeLib.INetFwRule) fwRuleObjTmp;
-                    if (tmp.Name == name)
+                    if (existingRule.Name == name)
                     {
                         fwRules.Remove(name);
                         break;
@@ -720,7 +719,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
                 //This is done to get the COM ACL set right. Otherwise,
                 //firewall Add Rule GUI would display ?? instead of name
                 //in the list of configured firewall rules
-                Interop.NetFwTypeLib.INetFwRule tempObj = fwRules.Item(name);
+                fwRules.Item(name);
             }
             catch (COMException e)
             {
@@ -773,13 +772,13 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
             // Two identical objects are built. One goes into the standard profile list and the
             // other into the domain profile list, so each Add gets its own instance. Both are
             // released in the finally.
-            Interop.NetFwTypeLib.INetFwAuthorizedApplication appAuthTmp = Activator.CreateInstance(objectType) as Interop.NetFwTypeLib.INetFwAuthorizedApplication;
+            Interop.NetFwTypeLib.INetFwAuthorizedApplication domainAppAuth = Activator.CreateInstance(objectType) as Interop.NetFwTypeLib.INetFwAuthorizedApplication;
 
-            appAuth.Name = appAuthTmp.Name = appName;
-            appAuth.ProcessImageFileName = appAuthTmp.ProcessImageFileName = applicationPath;
-            appAuth.Scope = appAuthTmp.Scope = Interop.NetFwTypeLib.NET_FW_SCOPE_.NET_FW_SCOPE_ALL;
-            appAuth.IpVersion = appAuthTmp.IpVersion = Interop.NetFwTypeLib.NET_FW_IP_VERSION_.NET_FW_IP_VERSION_ANY;
-            appAuth.Enabled = appAuthTmp.Enabled = true;
+            appAuth.Name = domainAppAuth.Name = appName;
+            appAuth.ProcessImageFileName = domainAppAuth.ProcessImageFileName = applicationPath;
+            appAuth.Scope = domainAppAuth.Scope = Interop.NetFwTypeLib.NET_FW_SCOPE_.NET_FW_SCOPE_ALL;
+            appAuth.IpVersion = domainAppAuth.IpVersion = Interop.NetFwTypeLib.NET_FW_IP_VERSION_.NET_FW_IP_VERSION_ANY;
+            appAuth.Enabled = domainAppAuth.Enabled = true;
 
             try
             {
@@ -815,7 +814,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
                     {
                         // This has its own try, separate from the standard profile add, so a
                         // COMException there does not skip this one.
-                        fwManager.LocalPolicy.GetProfileByType(Interop.NetFwTypeLib.NET_FW_PROFILE_TYPE_.NET_FW_PROFILE_DOMAIN).AuthorizedApplications.Add(appAuthTmp);
+                        fwManager.LocalPolicy.GetProfileByType(Interop.NetFwTypeLib.NET_FW_PROFILE_TYPE_.NET_FW_PROFILE_DOMAIN).AuthorizedApplications.Add(domainAppAuth);
                         _logger.LogInfo("{0}: Successfully added application to firewall Domain Profile exception list and enabled it.", appName);
                     }
                     catch (COMException e)
@@ -833,7 +832,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
             finally
             {
                 System.Runtime.InteropServices.Marshal.ReleaseComObject(appAuth);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(appAuthTmp);
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(domainAppAuth);
             }
         }
 
@@ -885,15 +884,15 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
         {
             Type objectType = Type.GetTypeFromProgID(PROGID_OPEN_PORT);
             Interop.NetFwTypeLib.INetFwOpenPort objPort = Activator.CreateInstance(objectType) as Interop.NetFwTypeLib.INetFwOpenPort;
-            Interop.NetFwTypeLib.INetFwOpenPort objPortTmp = Activator.CreateInstance(objectType) as Interop.NetFwTypeLib.INetFwOpenPort;
+            Interop.NetFwTypeLib.INetFwOpenPort domainOpenPort = Activator.CreateInstance(objectType) as Interop.NetFwTypeLib.INetFwOpenPort;
 
-            objPort.Name = objPortTmp.Name = friendlyName;
+            objPort.Name = domainOpenPort.Name = friendlyName;
             // Both objects carry the same port, protocol and scope. Only the profile they are
             // added to differs.
-            objPort.Port = objPortTmp.Port = portNum;
-            objPort.Scope = objPortTmp.Scope = Interop.NetFwTypeLib.NET_FW_SCOPE_.NET_FW_SCOPE_ALL;
-            objPort.Protocol = objPortTmp.Protocol = protocol;
-            objPort.IpVersion = objPortTmp.IpVersion = Interop.NetFwTypeLib.NET_FW_IP_VERSION_.NET_FW_IP_VERSION_ANY;
+            objPort.Port = domainOpenPort.Port = portNum;
+            objPort.Scope = domainOpenPort.Scope = Interop.NetFwTypeLib.NET_FW_SCOPE_.NET_FW_SCOPE_ALL;
+            objPort.Protocol = domainOpenPort.Protocol = protocol;
+            objPort.IpVersion = domainOpenPort.IpVersion = Interop.NetFwTypeLib.NET_FW_IP_VERSION_.NET_FW_IP_VERSION_ANY;
 
             try
             {
@@ -927,7 +926,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
                     //For W2K8 Domain type profile is not present
                     try
                     {
-                        fwManager.LocalPolicy.GetProfileByType(Interop.NetFwTypeLib.NET_FW_PROFILE_TYPE_.NET_FW_PROFILE_DOMAIN).GloballyOpenPorts.Add(objPortTmp);
+                        fwManager.LocalPolicy.GetProfileByType(Interop.NetFwTypeLib.NET_FW_PROFILE_TYPE_.NET_FW_PROFILE_DOMAIN).GloballyOpenPorts.Add(domainOpenPort);
                         _logger.LogInfo("{0} {1}: Successfully opened port in firewall domain profile.", friendlyName, portNum);
                     }
                     catch (COMException e)
@@ -944,7 +943,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
             finally
             {
                 System.Runtime.InteropServices.Marshal.ReleaseComObject(objPort);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(objPortTmp);
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(domainOpenPort);
             }
         }
 
