@@ -69,7 +69,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.PInvoke
       IntPtr hkey = new IntPtr((int)hive);
       // Clearing the top bits turns the hive value into an index into s_keyNames. For example,
       // LocalMachine (0x80000002) gives 2, which is "HKEY_LOCAL_MACHINE".
-      int hiveKey = (int)hive & unchecked((int)0x0FFFFFFF);
+      int keyNameIndex = (int)hive & 0x0FFFFFFF;
 
       this._isPerfData = hive == Microsoft.Win32.RegistryHive.PerformanceData;
       // The handle owns its close only for the performance-data hive. Other hive handles are never
@@ -80,7 +80,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.PInvoke
       this._isHiveKey = true;
 
       // A hive value whose index is past the end of the table throws IndexOutOfRangeException.
-      this.KeyName = s_keyNames[hiveKey];
+      this.KeyName = s_keyNames[keyNameIndex];
     }
 
     /// <summary>

@@ -6,26 +6,26 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
         {
             // Adding one makes "no backslash" come out as zero, so one test covers both cases;
             // "CORP\bob" gives 5 and yields "bob".
-            var lastIndexOfSlash = userAccount.LastIndexOf('\\') + 1;
+            var userNameStart = userAccount.LastIndexOf('\\') + 1;
 
-            if (lastIndexOfSlash <= 0)
+            if (userNameStart <= 0)
             {
                 return userAccount;
             }
 
-            return userAccount.Substring(lastIndexOfSlash, userAccount.Length - lastIndexOfSlash);
+            return userAccount.Substring(userNameStart, userAccount.Length - userNameStart);
         }
 
         public static string GetDomainName(string userAccount)
         {
-            var lastIndexOfSlash = userAccount.LastIndexOf('\\');
+            var userNameStart = userAccount.LastIndexOf('\\');
 
-            if (lastIndexOfSlash < 0)
+            if (userNameStart < 0)
             {
                 return string.Empty;
             }
 
-            return userAccount.Substring(0, lastIndexOfSlash);
+            return userAccount.Substring(0, userNameStart);
         }
 
         /// <summary>

@@ -85,15 +85,15 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
         {
             get
             {
-                using (var logger = _logger.LogFunction<bool>(ClassName, "IsFirewallEnabled"))
+                using (var func = _logger.LogFunction<bool>(ClassName, "IsFirewallEnabled"))
                 {
                     try
                     {
                         // Any failure returns false, including a null manager, so false also means
                         // the state could not be read. ReturnValue is set so the logging scope
                         // records the result.
-                        logger.ReturnValue = fwManager.LocalPolicy.CurrentProfile.FirewallEnabled;
-                        return logger.ReturnValue;
+                        func.ReturnValue = fwManager.LocalPolicy.CurrentProfile.FirewallEnabled;
+                        return func.ReturnValue;
                     }
                     catch (COMException e)
                     {
@@ -122,11 +122,11 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
             get
             {
                 var isFwServiceRunning = false;
-                using (var logger = _logger.LogFunction<bool>(ClassName, "IsFirewallServiceRunning"))
+                using (var func = _logger.LogFunction<bool>(ClassName, "IsFirewallServiceRunning"))
                 {
                     // The value is stored in the logging scope before the scope is disposed, so
                     // the exit log records the result.
-                    isFwServiceRunning = (logger.ReturnValue = WindowsService.IsServiceRunning(WindowsFirewallServiceName));
+                    isFwServiceRunning = (func.ReturnValue = WindowsService.IsServiceRunning(WindowsFirewallServiceName));
                 }
                 return isFwServiceRunning;
             }

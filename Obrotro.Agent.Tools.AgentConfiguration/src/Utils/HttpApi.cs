@@ -217,12 +217,12 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
         {
             ICollection<string> urlEntries = new List<string>();
 
-            uint queryTokenResults = 0;
+            uint token = 0;
             string result = null;
 
             try
             {
-                while ((result = GetNextUrl(queryTokenResults++)) != null)
+                while ((result = GetNextUrl(token++)) != null)
                 {
                     urlEntries.Add(result);
                 }
@@ -285,7 +285,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
                 if (ERROR_INSUFFICIENT_BUFFER == result)
                 {
                     Marshal.FreeCoTaskMem(outputConfigInfoQuery);
-                    outputConfigInfoQuery = Marshal.AllocCoTaskMem(Convert.ToInt32(outputConfigInfoQueryLength));
+                    outputConfigInfoQuery = Marshal.AllocCoTaskMem(outputConfigInfoQueryLength);
 
                     result = UnsafeNativeWindowsMethods.HttpQueryServiceConfiguration(IntPtr.Zero, UnsafeNativeWindowsMethods.HTTP_SERVICE_CONFIG_ID.HttpServiceConfigUrlAclInfo, pInputConfigInfoQuery, inputConfigInfoQueryLength, outputConfigInfoQuery, outputConfigInfoQueryLength, out outputConfigInfoQueryLength, IntPtr.Zero);
                 }

@@ -151,9 +151,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
 
         internal static UnsafeNativeWindowsMethods.InstallUILevel SetInternalUI(UnsafeNativeWindowsMethods.InstallUILevel uiLevel, IntPtr phWindow)
         {
-            var result = UnsafeNativeWindowsMethods.MsiSetInternalUI((uint)uiLevel, phWindow);
-
-            return (UnsafeNativeWindowsMethods.InstallUILevel)result;
+            return (UnsafeNativeWindowsMethods.InstallUILevel)UnsafeNativeWindowsMethods.MsiSetInternalUI((uint)uiLevel, phWindow);
         }
 
         /// <summary>
@@ -185,9 +183,7 @@ namespace Obrotro.Agent.Tools.AgentConfiguration.Utils
 
         internal static UnsafeNativeWindowsMethods.PackageInstallState QueryProductState(string product)
         {
-            var result = UnsafeNativeWindowsMethods.MsiQueryProductState(product);
-
-            return (UnsafeNativeWindowsMethods.PackageInstallState)result;
+            return (UnsafeNativeWindowsMethods.PackageInstallState)UnsafeNativeWindowsMethods.MsiQueryProductState(product);
         }
 
         public static string EnumRelatedProducts(string upgradeCode, uint index)
