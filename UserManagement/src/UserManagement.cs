@@ -99,8 +99,7 @@ namespace SyleVel
                 // "pk.com".
                 if (FindIndexOfWord(dnsDomainName, domain) >= 0)
                 {
-                    dnsDomainName = dnsDomainName.Substring(FindIndexOfWord(dnsDomainName, domain));
-                    return dnsDomainName;
+                    return dnsDomainName.Substring(FindIndexOfWord(dnsDomainName, domain));
                 }
                 else
                 {
@@ -226,15 +225,15 @@ namespace SyleVel
                 string domain = userOrGroup.IndexOf("\\") >= 0 ? userOrGroup.Substring(0, userOrGroup.IndexOf("\\")) : "";
                 // Every child of accessControl must carry an id attribute; a comment node or an
                 // element without id throws here.
-                string domainToBeAdded = entry.Attributes["id"].Value.IndexOf("\\") >= 0 ? entry.Attributes["id"].Value.Substring(0, entry.Attributes["id"].Value.IndexOf("\\")) : "";
+                string entryDomain = entry.Attributes["id"].Value.IndexOf("\\") >= 0 ? entry.Attributes["id"].Value.Substring(0, entry.Attributes["id"].Value.IndexOf("\\")) : "";
 
                 // With no backslash IndexOf gives -1, so the whole string is taken as the name and
                 // the domain is "".
                 string userName = userOrGroup.Substring(userOrGroup.IndexOf("\\") + 1);
-                string userNameToBeAdded = entry.Attributes["id"].Value.Substring(entry.Attributes["id"].Value.IndexOf("\\") + 1);
+                string entryUserName = entry.Attributes["id"].Value.Substring(entry.Attributes["id"].Value.IndexOf("\\") + 1);
 
-                if (string.Equals(userName, userNameToBeAdded, StringComparison.OrdinalIgnoreCase) && string.Equals(UserManagement.FriendlyDomainToLdapDomain(domain),
-                    UserManagement.FriendlyDomainToLdapDomain(domainToBeAdded), StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(userName, entryUserName, StringComparison.OrdinalIgnoreCase) && string.Equals(UserManagement.FriendlyDomainToLdapDomain(domain),
+                    UserManagement.FriendlyDomainToLdapDomain(entryDomain), StringComparison.OrdinalIgnoreCase))
                 {
                     userNameAlreadyExists = true;
                     break;
@@ -324,7 +323,7 @@ namespace SyleVel
             // Should Always Log Exception as this is entry point of this .NET assembly.
             try
             {
-                Dictionary<string, string> userDict = new Dictionary<string, string>();
+                Dictionary<string, string> options = new Dictionary<string, string>();
                 if (args.Count() < 2)
                 {
                     Console.Write(UserManagementErrors.ERROR);
@@ -346,7 +345,7 @@ namespace SyleVel
                     string key = args[j].Substring(1);
                     // A repeated key makes Add throw, which ends up in the catch below as a
                     // general exception.
-                    userDict.Add(key, args[j + 1]);
+                    options.Add(key, args[j + 1]);
                 }
                 switch (option)
                 {
@@ -354,24 +353,24 @@ namespace SyleVel
                         string nameValue;
                         // Names are passed only when both are given; otherwise both default to
                         // "-N/A-".
-                        if (userDict.TryGetValue("firstName", out nameValue) && userDict.TryGetValue("lastName", out nameValue))
+                        if (options.TryGetValue("firstName", out nameValue) && options.TryGetValue("lastName", out nameValue))
                         {
                             // A missing "Role" or operation key throws KeyNotFoundException,
                             // reported as a general exception.
-                            addUser(userDict["useradd"], userDict["Role"], userDict["firstName"], userDict["lastName"]);
+                            addUser(options["useradd"], options["Role"], options["firstName"], options["lastName"]);
                         }
                         else
                         {
-                            addUser(userDict["useradd"], userDict["Role"]);
+                            addUser(options["useradd"], options["Role"]);
                         }
                         break;
 
                     case "userdel":
-                        deleteUser(userDict["userdel"], getServerXmlPath());
+                        deleteUser(options["userdel"], getServerXmlPath());
                         break;
 
                     case "usermod":
-                        modifyUser(userDict["usermod"], userDict["Role"], getServerXmlPath());
+                        modifyUser(options["usermod"], options["Role"], getServerXmlPath());
                         break;
 
                     default:
