@@ -257,7 +257,7 @@ namespace Licensing.Common
             // failure.
             var baseLicenseDataPath = string.Empty;
             string trimmedBaseLicenseDataPath = string.Empty;
-            AnalyticsOptIn analyticsOptInFromNode = AnalyticsOptIn.Empty;
+            AnalyticsOptIn optInFromFile = AnalyticsOptIn.Empty;
             // Get License file path from registry
             using (var registryHelper = new RegistryHelper(Registry.LocalMachine))
             {
@@ -282,7 +282,6 @@ namespace Licensing.Common
                 FileInfo optFileInfo = new FileInfo(optFilePath);
                 if (optFileInfo.Exists && optFileInfo.Length < 10240L)
                 {
-                    StringBuilder fileContent = new StringBuilder();
                     using (StreamReader optFileReader = new StreamReader(optFilePath))
                     {
                         string line;
@@ -296,17 +295,17 @@ namespace Licensing.Common
                                 // Unidentified, and an unknown value such as EMPTY returns Empty.
                                 if (line.Contains("UNID") || line.Contains("ANON"))
                                 {
-                                    analyticsOptInFromNode = AnalyticsOptIn.Unidentified;
+                                    optInFromFile = AnalyticsOptIn.Unidentified;
                                 }
                                 else if (line.Contains("DIAG"))
                                 {
-                                    analyticsOptInFromNode = AnalyticsOptIn.Diagnostic;
+                                    optInFromFile = AnalyticsOptIn.Diagnostic;
                                 }
                                 else if (line.Contains("NONE"))
                                 {
-                                    analyticsOptInFromNode = AnalyticsOptIn.None;
+                                    optInFromFile = AnalyticsOptIn.None;
                                 }
-                                return analyticsOptInFromNode;
+                                return optInFromFile;
                             }                            
                         }
                     }

@@ -62,8 +62,8 @@ namespace Licensing.Common
                 // initialize proc location of processName (like cmd.exe) only, if processName is not circumvented
                 if (!string.IsNullOrWhiteSpace(processName))
                 {
-                    string processWithLocation = Environment.GetFolderPath(specialFolder);
-                    processLocation = Path.Combine(processWithLocation, processName);
+                    string folderPath = Environment.GetFolderPath(specialFolder);
+                    processLocation = Path.Combine(folderPath, processName);
                 }
                 // otherwise get it's location based on file association
                 else

@@ -218,8 +218,7 @@ namespace Licensing.Common
                 {
                     UpgradeFrom = UpgradeFrom.LMC;
                     Log.TraceError("Upgradefrom {0} {1}", UpgradeFrom.ToString(), InstallationEnvironment.UpgradeFrom.ToString());
-                    opResult = ReadandUpdatePortsFromLicenseFile();
-                    return opResult;
+                    return ReadandUpdatePortsFromLicenseFile();
                 }
                 else
                 {
