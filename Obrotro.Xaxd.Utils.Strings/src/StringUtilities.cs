@@ -141,11 +141,11 @@ namespace Obrotro.Xaxd.Utils.Strings
                         patternIsDir = true;
                     }
 
-                    string[] split = pattern.Split('/');
+                    string[] segments = pattern.Split('/');
 
                     // A slash anywhere inside the pattern anchors it at the start of the input,
                     // the same as a leading "/".
-                    if (split.Length > 1)
+                    if (segments.Length > 1)
                     {
                         regexPattern = "^";
                     }
@@ -155,45 +155,45 @@ namespace Obrotro.Xaxd.Utils.Strings
                         pattern = pattern.Replace("/**/**/", "/**/");
                     }
 
-                    string patternCopy = "";
-                    split = pattern.Split('/');
+                    string regexBody = "";
+                    segments = pattern.Split('/');
 
                     // This starts as true so the first literal segment gets no leading "/". Each
                     // "**" expansion supplies its own separators, so the segment after it also
                     // skips the "/".
                     bool previousWasDoubleStar = true;
 
-                    for (int patternIndex = 0; patternIndex < split.Length; patternIndex++)
+                    for (int segmentIndex = 0; segmentIndex < segments.Length; segmentIndex++)
                     {
-                        if (split[patternIndex] == "**")
+                        if (segments[segmentIndex] == "**")
                         {
-                            if (patternIndex == 0)
+                            if (segmentIndex == 0)
                             {
-                                patternCopy += "(?:[^/]+/)*";
+                                regexBody += "(?:[^/]+/)*";
                             }
-                            else if (patternIndex == (split.Length - 1))
+                            else if (segmentIndex == (segments.Length - 1))
                             {
                                 // A trailing "**" matches everything below the preceding path.
-                                patternCopy += "/[^/]*(?:/[^/]+)*/?";
+                                regexBody += "/[^/]*(?:/[^/]+)*/?";
                             }
                             else
                             {
-                                patternCopy += "(?:/[^/]+)*/";
+                                regexBody += "(?:/[^/]+)*/";
                             }
 
                             previousWasDoubleStar = true;
                         }
                         else
                         {
-                            string str = split[patternIndex];
+                            string segment = segments[segmentIndex];
 
                             // Regex characters of a file name are escaped before "*" and "?" are
                             // expanded, so the expansions stay as they are: "c++" matches itself.
-                            str = Regex.Replace(str, @"[.+()$|{}]", @"\$&");
-                            str = str.Replace("*", "[^/]*");
-                            str = str.Replace("?", "[^/]");
+                            segment = Regex.Replace(segment, @"[.+()$|{}]", @"\$&");
+                            segment = segment.Replace("*", "[^/]*");
+                            segment = segment.Replace("?", "[^/]");
 
-                            patternCopy += (previousWasDoubleStar ? "" : "/") + str;
+                            regexBody += (previousWasDoubleStar ? "" : "/") + segment;
 
                             previousWasDoubleStar = false;
                         }
@@ -214,7 +214,7 @@ namespace Obrotro.Xaxd.Utils.Strings
                     // Patterns are evaluated in order and the last one that matches decides the
                     // result, so a later "!foo" overrides an earlier "foo". A pattern that does
                     // not match leaves the current result unchanged.
-                    Regex r = new Regex(regexPattern + patternCopy + ending);
+                    Regex r = new Regex(regexPattern + regexBody + ending);
 #pragma warning restore CA1062 // Validate arguments of public methods
 
                     bool isMatch = r.IsMatch(input);
