@@ -26,7 +26,7 @@ namespace Licensing.Bootstrapper
         private LaunchMode _predictedBundleRunMode;
         private InstallationState _currentState;
         private OperationResult _result = OperationResult.None;
-        private int _phase = 1;
+        private int _phaseCount = 1;
         private int _installStatus = 0;
         private BootstrapperApplication Bootstrapper
         {
@@ -385,12 +385,12 @@ namespace Licensing.Bootstrapper
             lock (this)
             {
                 _cacheProgress = 100;
-                // Cache and execute each report 0 to 100, so dividing their sum by _phase gives
+                // Cache and execute each report 0 to 100, so dividing their sum by _phaseCount gives
                 // the combined share, and _configProgress is taken off to leave room for
-                // post-install configuration. Example: a clean install with _phase 2 and
+                // post-install configuration. Example: a clean install with _phaseCount 2 and
                 // _configProgress 20, cache 100 and execute 50, gives (100 + 50) / 2 - 20 = 55.
                 // UpdateProgress clamps the result to 0..100.
-                _overallProgress = (_cacheProgress + _executeProgress) / _phase - _configProgress;
+                _overallProgress = (_cacheProgress + _executeProgress) / _phaseCount - _configProgress;
                 UpdateProgress(_overallProgress);
                 e.Result = CancelOperation ? Result.Cancel : Result.Ok;
             }
@@ -407,7 +407,7 @@ namespace Licensing.Bootstrapper
             lock (this)
             {
                 _cacheProgress = e.OverallPercentage;
-                _overallProgress = (_cacheProgress + _executeProgress) / _phase - _configProgress;
+                _overallProgress = (_cacheProgress + _executeProgress) / _phaseCount - _configProgress;
                 UpdateProgress(_overallProgress);
                 e.Result = CancelOperation ? Result.Cancel : Result.Ok;
             }
@@ -426,7 +426,7 @@ namespace Licensing.Bootstrapper
             lock (this)
             {
                 _executeProgress = e.ProgressPercentage;
-                _overallProgress = (_cacheProgress + _executeProgress) / _phase - _configProgress;
+                _overallProgress = (_cacheProgress + _executeProgress) / _phaseCount - _configProgress;
                 UpdateProgress(_overallProgress);
                 e.Result = CancelOperation ? Result.Cancel : Result.Ok;
             }
@@ -559,7 +559,7 @@ namespace Licensing.Bootstrapper
                     // Install and upgrade run both cache and execute phases, so progress is
                     // averaged over two. A config share of 20 is reserved only when configuration
                     // will run immediately.
-                    _phase = 2;
+                    _phaseCount = 2;
                     if(!InstallationEnvironment.UserPrefs.ConfigureLater)
                     {
                         _configProgress = 20;
@@ -573,7 +573,7 @@ namespace Licensing.Bootstrapper
                 }
                 else if (runmode == LaunchMode.Remove)
                 {
-                    _phase = 1;
+                    _phaseCount = 1;
                     // Remove (also the add-node prediction) plans an Uninstall action through the engine.
                     LicenseServerBootstrapper.LicenseServerBAModel.Engine.Plan(LaunchAction.Uninstall);
                     _waitActionCompleteEvent.WaitOne();

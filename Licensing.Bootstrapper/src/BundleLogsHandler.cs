@@ -60,14 +60,14 @@ namespace Licensing.Bootstrapper
             {
                 if (Bootstrapper.Engine.StringVariables.Contains(logVariable))
                 {
-                    string bundleLog = Bootstrapper.Engine.StringVariables[logVariable];
+                    string logFilePath = Bootstrapper.Engine.StringVariables[logVariable];
                     // A missing file is skipped, and so is a log already in the target folder,
                     // since copying it onto itself would fail. The check compares the directory
                     // strings exactly, so a trailing separator or a difference in case counts as
                     // another folder.
-                    if (File.Exists(bundleLog) && (Path.GetDirectoryName(bundleLog) != logPath))
+                    if (File.Exists(logFilePath) && (Path.GetDirectoryName(logFilePath) != logPath))
                     {                        
-                        FileInfo srcFileInfo = new FileInfo(bundleLog);
+                        FileInfo srcFileInfo = new FileInfo(logFilePath);
                         // With overwrite false, a file of the same name already in the folder
                         // throws. That lands in the catch below and ends the whole loop, so the
                         // logs still waiting in the list are not copied either.
