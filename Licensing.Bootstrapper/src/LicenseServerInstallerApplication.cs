@@ -221,9 +221,9 @@ namespace Licensing.Bootstrapper
             }
         }
 
-        public override void SetWindowPtr(IntPtr intPtr)
+        public override void SetWindowPtr(IntPtr windowHandle)
         {
-            LicenseServerBootstrapper.LicenseServerBAModel.WindowHandle = intPtr;
+            LicenseServerBootstrapper.LicenseServerBAModel.WindowHandle = windowHandle;
         }
 
         #region Functions-private

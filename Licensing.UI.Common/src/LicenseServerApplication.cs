@@ -32,6 +32,6 @@ namespace Licensing.UI.Common
         /// <summary>
         /// Receives the handle of the wizard window.
         /// </summary>
-        public abstract void SetWindowPtr(IntPtr intPtr);
+        public abstract void SetWindowPtr(IntPtr windowHandle);
     }
 }

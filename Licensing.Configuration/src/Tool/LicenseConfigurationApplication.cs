@@ -277,9 +277,9 @@ namespace Licensing.Configuration.Tool
             }
         }
 
-        public override void SetWindowPtr(IntPtr intPtr)
+        public override void SetWindowPtr(IntPtr windowHandle)
         {
-            _windowHandle = intPtr;
+            _windowHandle = windowHandle;
         }
 
         /// <summary>
