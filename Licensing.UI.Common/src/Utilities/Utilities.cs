@@ -39,23 +39,23 @@ namespace Licensing.UI.Common.Utilities
         /// <summary>
         /// Report warning in console mode or message box.
         /// </summary> 
-        public static void ReportWarning(string errorText)
+        public static void ReportWarning(string text)
         {
-            ReportText(errorText, messageType.Warning);
+            ReportText(text, messageType.Warning);
         }
 
         /// <summary>
         /// Report info in console mode or message box.
         /// </summary> 
-        public static void ReportInfo(string errorText)
+        public static void ReportInfo(string text)
         {
-            ReportText(errorText, messageType.Information);
+            ReportText(text, messageType.Information);
         }
 
         /// <summary>
         /// Report message in console mode or message box.
         /// </summary> 
-        private static void ReportText(string errorText, messageType type)
+        private static void ReportText(string text, messageType type)
         {
             string applicationName = LicenseServerApplication.ApplicationName;
 
@@ -65,10 +65,10 @@ namespace Licensing.UI.Common.Utilities
             {
                 case messageType.Information:
                 case messageType.Warning:
-                    Log.TraceInfo("{0}: {1}: {2}", messageTypeString, applicationName, errorText);
+                    Log.TraceInfo("{0}: {1}: {2}", messageTypeString, applicationName, text);
                     break;
                 case messageType.Error:
-                    Log.TraceError("{0}: {1}: {2}", messageTypeString, applicationName, errorText);
+                    Log.TraceError("{0}: {1}: {2}", messageTypeString, applicationName, text);
                     break;
             }
 
@@ -77,7 +77,7 @@ namespace Licensing.UI.Common.Utilities
             {
                 // Written to standard error with no trailing newline, e.g. "Error: License
                 // Server: Port in use".
-                Console.Error.Write(messageTypeString + ": " + applicationName + ": " + errorText);
+                Console.Error.Write(messageTypeString + ": " + applicationName + ": " + text);
             }
 
                 // Else write to GUI
@@ -94,13 +94,13 @@ namespace Licensing.UI.Common.Utilities
                     {
                         case messageType.Information:
                             // Information is shown with the success-style dialog.
-                            messageDialog.ShowSuccessMessage(dialogHostWindow, errorText);
+                            messageDialog.ShowSuccessMessage(dialogHostWindow, text);
                             break;
                         case messageType.Warning:
-                            messageDialog.ShowWarning(dialogHostWindow, errorText);
+                            messageDialog.ShowWarning(dialogHostWindow, text);
                             break;
                         case messageType.Error:
-                            messageDialog.ShowError(dialogHostWindow, errorText);
+                            messageDialog.ShowError(dialogHostWindow, text);
                             break;
                     }
                 }
@@ -110,7 +110,7 @@ namespace Licensing.UI.Common.Utilities
                     Log.TraceException(applicationDialogException);
                     Log.TraceInfo("End non-Fatal exception, while reporting an error");
                     // safely fall back and use an windows dialog
-                    ShowMessageBox(errorText, applicationName);
+                    ShowMessageBox(text, applicationName);
                 }
             }
         }
@@ -271,12 +271,12 @@ namespace Licensing.UI.Common.Utilities
                 if (!String.IsNullOrEmpty(defaultBrowserPath))
                 {
                     // Url to open in browser
-                    string arguments = null;
+                    string url = null;
                     switch (webConsole)
                     {
                         // WSL URL   
                         case WebConsole.SLS:
-                            arguments = String.Format("https://localhost:{0}/#InstallLicense",
+                            url = String.Format("https://localhost:{0}/#InstallLicense",
                                 InstallationEnvironment.UserPrefs.WSLPort);
                             break;
                     }
@@ -286,7 +286,7 @@ namespace Licensing.UI.Common.Utilities
                     {
                             // The empty quoted pair is start's window title; without it start
                             // would take the quoted URL as the title.
-                            ApplicationLaunchHelper.LaunchApplication(arguments, "cmd.exe", System.Environment.SpecialFolder.System, "\"{0}\" /c start \"\" \"{1}\"", null);
+                            ApplicationLaunchHelper.LaunchApplication(url, "cmd.exe", System.Environment.SpecialFolder.System, "\"{0}\" /c start \"\" \"{1}\"", null);
                     }
                     catch (Exception ex)
                     {

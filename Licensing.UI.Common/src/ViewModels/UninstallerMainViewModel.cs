@@ -72,14 +72,12 @@ namespace Licensing.UI.Common.ViewModels
 
             // Removal starts as soon as the progress page is activated, so the confirmation on the
             // remove page is the only step before it.
-            WizardPage[] pages = new WizardPage[]
+            return new WizardPage[]
             {
                 new RemovePageViewModel(this, _dataModel),
                 new ProgressPageViewModel(this, _dataModel),
                 new FinishPageViewModel(this, _dataModel)
             };
-
-            return pages;
         }
 
        /// <summary>

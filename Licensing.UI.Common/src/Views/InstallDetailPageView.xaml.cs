@@ -21,8 +21,6 @@ namespace Licensing.UI.Common.Views
         /// </summary>
         public InstallDetailPageView()
         {
-            // The log text names the finish page though this view is the install-details page, so
-            // the log line does not identify this view.
             Licensing.Common.Log.TraceInfo("Creating FinishPageView");
             InitializeComponent();
         }
